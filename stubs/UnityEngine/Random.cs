@@ -1,0 +1,30 @@
+// Stand-in for the Unity engine: Random, the engine's seedable random numbers (views only).
+namespace UnityEngine
+{
+    public static class Random
+    {
+        static System.Random generator = new System.Random(0);
+
+        public static void InitState(int seed)
+        {
+            generator = new System.Random(seed);
+        }
+
+        /// <summary>Both bounds included.</summary>
+        public static float Range(float minInclusive, float maxInclusive)
+        {
+            return minInclusive + (float)generator.NextDouble() * (maxInclusive - minInclusive);
+        }
+
+        /// <summary>The maximum is excluded; an empty range gives the minimum.</summary>
+        public static int Range(int minInclusive, int maxExclusive)
+        {
+            return maxExclusive <= minInclusive ? minInclusive : generator.Next(minInclusive, maxExclusive);
+        }
+
+        public static float value
+        {
+            get { return (float)generator.NextDouble(); }
+        }
+    }
+}
