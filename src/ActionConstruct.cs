@@ -118,7 +118,7 @@ namespace Brinetor
 
                 if (unit.point != approach)
                 {
-                    unit.InsertMoveTo(approach, ActionMoveTo.MovePriority.low, 0.4f, this);
+                    unit.InsertMoveTo(approach, ActionMoveTo.MovePriority.low, 0.4f, this, true);
                     return;
                 }
                 else
@@ -231,7 +231,7 @@ namespace Brinetor
                     {
                         if (building.constructionSite.AllMatsDeliveredOrComing())
                         {
-                            unit.InsertMoveTo(building.point, ActionMoveTo.MovePriority.low, this);
+                            unit.InsertMoveTo(building.point, ActionMoveTo.MovePriority.low, this, true);
                             return;
                         }
                         else
@@ -246,7 +246,7 @@ namespace Brinetor
                         {
                             if (unit.point != matSource.building.point)
                             {
-                                unit.InsertMoveTo(matSource.building.point, ActionMoveTo.MovePriority.low, 0.4f, this);
+                                unit.InsertMoveTo(matSource.building.point, ActionMoveTo.MovePriority.low, 0.4f, this, true);
                                 return;
                             }
                             else
@@ -304,13 +304,13 @@ namespace Brinetor
                 if (p == null)
                 {
                     approach = building.point;
-                    unit.InsertMoveTo(building.point, ActionMoveTo.MovePriority.low, 0.4f, this);
+                    unit.InsertMoveTo(building.point, ActionMoveTo.MovePriority.low, 0.4f, this, true);
                     return;
                 }
                 else
                 {
                     approach = p;
-                    unit.InsertMoveTo(p, ActionMoveTo.MovePriority.low, 0.4f, this);
+                    unit.InsertMoveTo(p, ActionMoveTo.MovePriority.low, 0.4f, this, true);
                     return;
                 }
             }

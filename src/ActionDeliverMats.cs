@@ -63,7 +63,7 @@ namespace Brinetor
                         return;
                     }
                 }
-                unit.InsertMoveTo(p, ActionMoveTo.MovePriority.low, 0.4f, this);
+                unit.InsertMoveTo(p, ActionMoveTo.MovePriority.low, 0.4f, this, true);
                 return;
             }
 

@@ -210,7 +210,7 @@ namespace Brinetor
                 // waits instead of chasing it.
                 foreach (Action a in unit.inVehicle.actions)
                 {
-                    if (a.type == Type.move && ((ActionMoveTo)a).destination == unit.point)
+                    if (a.type == Type.moveTo && ((ActionMoveTo)a).destination == unit.point)
                     {
                         return;
                     }
@@ -244,7 +244,7 @@ namespace Brinetor
                     if (unit.point != unit.inVehicle.point)
                     {
                         unit.InsertMoveTo(unit.inVehicle.point,
-                            ActionMoveTo.MovePriority.low, this);
+                            ActionMoveTo.MovePriority.low, this, true);
                         return;
 
                     }

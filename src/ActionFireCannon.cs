@@ -41,7 +41,7 @@ namespace Brinetor
             }
 
             // A planned cannon is built first; ActionConstruct runs ahead of this action.
-            if (building.status == Building.Status.planned)
+            if (building.status == Building.Status.underConstruction)
             {
                 unit.actions.Insert(0, new ActionConstruct(unit, building));
                 return;

@@ -38,7 +38,7 @@ namespace Brinetor
 			if (unit.GetWorkplace() == null) { Complete(); return; }
 
 			// An unbuilt workplace is constructed first; this action stays queued behind it.
-			if (building.status == Building.Status.notStarted)
+			if (building.status == Building.Status.underConstruction)
 			{
 				unit.actions.Insert(0, new ActionConstruct(unit, building)); return;
 			}

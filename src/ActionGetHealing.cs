@@ -96,7 +96,7 @@ namespace Brinetor
 		{
 			base.Complete();
 			// Walks back to the origin unless a move is already queued.
-			if (!unit.ActionTypeScheduled(Type.moveTo) && originX != 0) unit.actions.Insert(0, new ActionMoveTo(unit, originX, originZ, ActionMoveTo.MovePriority.low, caller: null, true));
+			if (!unit.ActionTypeScheduled(Type.moveTo) && originX != 0) unit.actions.Insert(0, new ActionMoveTo(unit, originX, originZ, ActionMoveTo.MovePriority.low, dependsOnIt: null, true));
 		}
 	}
 }

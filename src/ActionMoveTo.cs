@@ -365,7 +365,7 @@ namespace Brinetor
 				// On an attack-move, a unit that cannot fight stops short of enemies 2 to 3 tiles
 				// ahead. A vehicle with only melee damage counts as unable to fight. Stopping
 				// means the path is not popped.
-				if (attackMove && unit.RangedDamage() == 0 && (unit.MeleeDamage() == 0 || unit.GetBlueprint().isVehicle))
+				if (attackMove && unit.RangedDamage(true) == 0 && (unit.MeleeDamage() == 0 || unit.GetBlueprint().isVehicle))
 				{
 					dontRunInEnemy = DontRunInEnemy();
 				}
@@ -486,7 +486,7 @@ namespace Brinetor
 				unit.actions.Insert(0, new ActionFightMelee(unit));
 				return true;
 			}
-			if(unit.RangedDamage() > 0)
+			if(unit.RangedDamage(true) > 0)
 			{
 				if(path == null || path.Count == 0)
 				{

@@ -26,7 +26,7 @@ namespace Brinetor
                 return;
             }
 
-            if ((building.status == Building.Status.blueprint))
+            if ((building.status == Building.Status.underConstruction))
             {                             
                 // Construction is pushed in front, so this action stays queued and resumes once
                 // the building is built.

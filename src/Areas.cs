@@ -755,7 +755,7 @@ namespace Brinetor
             }
             area.buildings.Add(building);
             // Only buildings registered while under construction enter constructionSites here.
-            if (building.status == Building.Status.construction)
+            if (building.status == Building.Status.underConstruction)
             {
                 if (area.constructionSites == null)
                 {
@@ -1231,7 +1231,7 @@ namespace Brinetor
                                             continue;
                                         }
                                     }
-                                    if (building.status == Building.Status.construction)
+                                    if (building.status == Building.Status.underConstruction)
                                     {
                                         if (Point.Distance(around, building.point) < maxRange)
                                         {
@@ -1379,7 +1379,7 @@ namespace Brinetor
                                     {
                                         if (!SimManager.instance.sim.horde.EnemyPresent(building.point))
                                         {
-                                            if (building.status == Building.Status.construction)
+                                            if (building.status == Building.Status.underConstruction)
                                             {
                                                 if (Point.Distance(around, building.point) < maxRange)
                                                 {
@@ -1442,7 +1442,7 @@ namespace Brinetor
                                     {
                                         if (!SimManager.instance.sim.horde.EnemyPresent(building.point))
                                         {
-                                            if (building.status == Building.Status.construction)
+                                            if (building.status == Building.Status.underConstruction)
                                             {
                                                 if (Point.Distance(around, building.point) < maxRange)
                                                 {
@@ -2363,7 +2363,7 @@ namespace Brinetor
         {
             List<Mats.Type> missingTypes = new List<Mats.Type>();
             BuildingBlueprint blueprint = building.GetBlueprint();
-            if (building.status != Building.Status.construction)
+            if (building.status != Building.Status.underConstruction)
             {
                 return false;
             }
@@ -2444,7 +2444,7 @@ namespace Brinetor
             int[] matsAvailable = new int[MatManager.NumOfMatTypes()];
             List<Mats.Type> missingTypes = new List<Mats.Type>();
             BuildingBlueprint blueprint = building.GetBlueprint();
-            if (building.status != Building.Status.construction)
+            if (building.status != Building.Status.underConstruction)
             {
                 return matsAvailable;
             }
@@ -3039,7 +3039,7 @@ namespace Brinetor
                                         // A unit counts as available when idle or on an attack
                                         // move. This cast assumes every action of type move is an
                                         // ActionMoveTo.
-                                        if (unit.CurrentActionType() == Action.Type.none || (unit.CurrentActionType() == Action.Type.move && (unit.CurrentAction() as ActionMoveTo).attackMove))
+                                        if (unit.CurrentActionType() == Action.Type.none || (unit.CurrentActionType() == Action.Type.moveTo && (unit.CurrentAction() as ActionMoveTo).attackMove))
                                         {
 
                                             if (UnitManager.instance.CanMoveOver(UnitBlueprint.MovementType.ground, unit.point))
@@ -3424,7 +3424,7 @@ namespace Brinetor
                                             }
                                             else
                                             {
-                                                if (building.status != Building.Status.construction)
+                                                if (building.status != Building.Status.underConstruction)
                                                 {
                                                     continue;
                                                 }
@@ -3674,7 +3674,7 @@ namespace Brinetor
                                             }
                                             else
                                             {
-                                                if (forBuilding.status != Building.Status.construction)
+                                                if (forBuilding.status != Building.Status.underConstruction)
                                                 {
                                                     continue;
                                                 }
@@ -3885,7 +3885,7 @@ namespace Brinetor
                                 Building building = area.buildings[i];
                                 // Construction sites never block spawning, while any other
                                 // building within range does, whatever its health.
-                                if (building.status != Building.Status.construction)
+                                if (building.status != Building.Status.underConstruction)
                                 {
                                     if (Point.Distance(building.point, aroundPoint) < minClearSpawnRange)
                                     {

@@ -266,7 +266,7 @@ namespace Brinetor
         {
             // Any selection, the start screen, or the intro before digging is researched closes
             // the tool and hides its menus.
-            if (select.selectedBuilding != null || select.selectedResource != null || select.selectedEnemy != null || select.selectedUnits.Count > 0 || startGame.activeSelf || SimManager.instance.sim.simData.isIntro && !SimManager.instance.sim.simData.tech[(int)Tech.Type.digging])
+            if (select.selectedBuilding != null || select.selectedResource != null || select.selectedEnemy != null || select.selectedUnits.Count > 0 || startGame.activeSelf || SimManager.instance.sim.simData.isIntro && !SimManager.instance.sim.simData.tech[(int)Tech.TechType.digging])
             {
                 CancelConstruction();
 
@@ -307,7 +307,7 @@ namespace Brinetor
 
             Point mp = groundCamera.GetMousePoint();
 
-            BiomeBlueprint biomeBlueprint;
+            Biome biomeBlueprint;
             BuildingBlueprint _ghostBpt;
             bool isLine;
             bool _available;
@@ -844,7 +844,7 @@ namespace Brinetor
                     {
                         // A material is listed as missing when none can be found within
                         // ActionConstruct.lookForMatRange of the tile.
-                        if (_ghostBpt.ConstructionMaterials()[i] > 0 && SimManager.instance.sim.areas.LookForMaterial(mp, ActionConstruct.lookForMatRange, (Mats.Type)i).findResult == FindResult.noResult)
+                        if (_ghostBpt.ConstructionMaterials(mp)[i] > 0 && SimManager.instance.sim.areas.LookForMaterial(mp, ActionConstruct.lookForMatRange, (Mats.Type)i, null).findResult == Areas.FindResult.notFound)
                         {
                             missingRes.Add(i);
                         }

@@ -60,7 +60,7 @@ namespace Brinetor
                     if ((int)buildingBlueprint.constructionCategory == i)
                     {
                         //is there any unlocked construction in this category?
-                        if (buildingBlueprint.dependentTech != Tech.Type.none && Tech.TechUnlocked(BuildingManager.instance.blueprints[q].dependentTech))
+                        if (buildingBlueprint.dependentTech != Tech.TechType.none && Tech.TechUnlocked(BuildingManager.instance.blueprints[q].dependentTech))
                         {
                             isAnyUnlocked = true;
 

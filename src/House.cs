@@ -99,20 +99,20 @@ namespace Brinetor {
                             //equip by default
                             Building markeyPlace = SimManager.instance.sim.areas.FindClosestBuilding(point, Building.Type.marketplace, Building.Status.open, BuildingManager.instance.blueprints[(int)Building.Type.marketplace].serviceReach);
                             if (markeyPlace == null) {
-                                unit.StepOut();
+                                unit.StepOut(true);
                             } else {
                                 Building finalDestination = BuildingManager.instance.GetBuilding(markeyPlace.rallyPoint);
                                 if (finalDestination != null && (finalDestination.type == Building.Type.firingRange || finalDestination.type == Building.Type.fittingStation)) {
                                     // Both building types must be StorageBuilding, because the
                                     // cast result is used without a null check.
                                     StorageBuilding rifle = finalDestination as StorageBuilding;
-                                    if (rifle.storage.NumOfMats(Mats.Type.backpack) > 0) {
+                                    if (rifle.storage.NumOfMats(Mats.Type.backpack, MatContainer.MatAmountParam.available) > 0) {
                                         unit.actions.Add(new ActionEquip(unit, rifle));
                                         if(unit.GetWorkplace() == null)
                                         {
                                             // Without a workplace, the housekeeper returns to the
                                             // point it held when equipping was queued.
-                                            unit.actions.Add(new ActionMoveTo(unit, unit.point));
+                                            unit.actions.Add(new ActionMoveTo(unit, unit.point, ActionMoveTo.MovePriority.low, null, false));
                                         }
                                     }
                                 }
@@ -123,9 +123,9 @@ namespace Brinetor {
                             // Recruits rally at the nearest open marketplace within its service
                             // reach, and otherwise step out.
                             if (markeyPlace == null) {
-                                unit.StepOut();
+                                unit.StepOut(true);
                             } else {
-                                unit.RallyTo(markeyPlace.point);
+                                unit.RallyTo(markeyPlace.point, true);
                             }
                         }
                         return true;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using UnityEngine;
 using System.Diagnostics;
+using Debug = UnityEngine.Debug;
 using System.Threading.Tasks;
 
 
@@ -157,7 +158,7 @@ namespace Brinetor
                             // Dictionary.Add throws on a duplicate ID, which ends this step in the
                             // catch below with the rest of the queue unprocessed.
                             data.units.Add(unitToAdd.ID, unitToAdd);
-                            areas.RegisterUnit(unitToAdd);
+                            areas.RegisterUnit(unitToAdd, null);
                             Ground.instance.unitSpawner.newBorns.Add(unitToAdd);
                             safeListUnits.Add(unitToAdd);
                         }
@@ -470,7 +471,7 @@ namespace Brinetor
             // Cleanup furnace and other constructors lists
             foreach (Building building in data.buildings.Values)
             {
-                if (building.status == Building.Status.constructing)
+                if (building.status == Building.Status.underConstruction)
                 {
                     if (building.constructors != null)
                     {
@@ -507,7 +508,7 @@ namespace Brinetor
                         {
                             construction.Complete();
                         }
-                        else if (construction.building.status != Building.Status.constructing)
+                        else if (construction.building.status != Building.Status.underConstruction)
                         {
                             construction.Complete();
                         }
@@ -570,7 +571,7 @@ namespace Brinetor
             for(int i = tents.Length - 1; i >= 0; i--)
             {
                 // Tents still under construction are spared, since no refugee lives in them yet.
-                if (tents[i].status != Building.Status.constructing)
+                if (tents[i].status != Building.Status.underConstruction)
                 {
                     bool refugeeFound = false;
                     foreach (Unit unit in SimManager.instance.sim.safeListUnits)

@@ -986,11 +986,11 @@ namespace Brinetor {
                                 if (IsSeatedCrew()) {
                                     if (CurrentAction().type == Action.Type.drive) {
                                         if (giant == null) {
-                                            ((CurrentAction() as ActionDrive).rangedTarget = p);
-                                            ((CurrentAction() as ActionDrive).giantTarget = null);
+                                            (CurrentAction() as ActionDrive).rangedTarget = p;
+                                            (CurrentAction() as ActionDrive).giantTarget = null;
                                         } else {
-                                            ((CurrentAction() as ActionDrive).rangedTarget = null);
-                                            ((CurrentAction() as ActionDrive).giantTarget = giant);
+                                            (CurrentAction() as ActionDrive).rangedTarget = null;
+                                            (CurrentAction() as ActionDrive).giantTarget = giant;
                                         }
                                         return;
                                     }
@@ -1135,7 +1135,7 @@ namespace Brinetor {
             }
 
             if (CurrentAction() != null) {
-                if (CurrentAction().type == Action.Type.earnMoney) {
+                if (CurrentAction().type == Action.Type._available) {
                     return;
                 }
             }
@@ -1207,7 +1207,7 @@ namespace Brinetor {
                 // A person whose workplace is still under construction only builds. It starts when
                 // all mats are delivered, none are needed, or construction mats are in the area;
                 // otherwise it waits, and no other function is tried.
-                if (workplace.status == Building.Status.construct && GetBlueprint().isPerson) {
+                if (workplace.status == Building.Status.underConstruction && GetBlueprint().isPerson) {
                     if (workplace.constructionSite.AllMatsDelivered() || workplace.GetBlueprint().AmountOfConstructionMats(workplace.point) == 0) {
                         actions.Insert(0, new ActionConstruct(this, workplace));
                     } else {
@@ -1481,7 +1481,7 @@ namespace Brinetor {
                         // Unbuilt fields are constructed only while the farm stores water.
                         if (farm.storage.NumOfMats(Mats.Type.water, MatContainer.MatAmountParam.stored) > 0) {
                             for (int i = 0; i < fields.Length; i++) {
-                                if (fields[i].status == Building.Status.construct) {
+                                if (fields[i].status == Building.Status.underConstruction) {
                                     actions.Add(new ActionConstruct(this, fields[i]));
                                     return;
                                 }

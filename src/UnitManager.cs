@@ -223,7 +223,7 @@ namespace Brinetor
             dontClusterLine = 0.75f;
             List<Unit>[] selLine = new List<Unit>[3];
 
-            Vector3 mouseVector = Ground.instance.groundCam.GetMousePoint();
+            Vector3 mouseVector = Ground.instance.groundCam.GetMouseVector();
 
             
             List<Unit> selected = new List<Unit>(Select.instance.selectedUnits);
@@ -264,7 +264,7 @@ namespace Brinetor
                     {
                         RemoveHealReturn(minDistUnit);
 
-                        minDistUnit.MoveTo(line[i][j].x, line[i][j].y, ActionMoveTo.MovePriority.high, null, !Settings.ShiftPressed());
+                        minDistUnit.MoveTo(line[i][j].x, line[i][j].y, ActionMoveTo.MovePriority.high, null, !Settings.ShiftPressed(), minDistUnit.stance == Unit.Stance.defensive);
                         if (!attackMove && simManager.sim.horde.EnemyPresentAround(point))
                             attackMove = true;
                         selLine[i].Remove(minDistUnit);
@@ -285,7 +285,7 @@ namespace Brinetor
                         // Extra units go to filled slots in turn, with a spread of 0.5. For
                         // example, with 3 filled slots and 5 extra units, the slots get 2, 2 and 1
                         // of them.
-                        selLine[i][j].MoveTo(starts[k], ActionMoveTo.MovePriority.high, 0.5f, null, !Settings.ShiftPressed());
+                        selLine[i][j].MoveTo(starts[k], ActionMoveTo.MovePriority.high, 0.5f, null, !Settings.ShiftPressed(), selLine[i][j].stance == Unit.Stance.defensive);
                         if (!attackMove && simManager.sim.horde.EnemyPresentAround(Grid.Vec3ToPoint(line[i][j])))
                             attackMove = true;
 
@@ -545,7 +545,7 @@ namespace Brinetor
                                         // The boat heads to the shore tile, and the passengers
                                         // head to the water tile next to it before their drive
                                         // order.
-                                        allVehicles[0].MoveTo(shore, ActionMoveTo.MovePriority.high, null, true);
+                                        allVehicles[0].MoveTo(shore, ActionMoveTo.MovePriority.high, null, true, allVehicles[0].stance == Unit.Stance.defensive);
                                         while (allVehicles[0].FreeCrewSlots() > 0 && passengers.Count() > 0)
                                         {
                                             if (!passengers[0].CanBoardVehicle(allVehicles[0]))
@@ -1695,7 +1695,7 @@ namespace Brinetor
                 }
 
                 //construction
-                if (building.status == Building.Status.construction || building.Health() < buildingBlueprint.hitpoints)
+                if (building.status == Building.Status.underConstruction || building.Health() < buildingBlueprint.hitpoints)
                 {
                     // Free capacity is the main sort key, most first, and distance only breaks
                     // ties.
@@ -1720,7 +1720,7 @@ namespace Brinetor
                                 // Line-built buildings also take other same-type buildings under
                                 // construction within 30, which are filled after the hovered one.
                                 if (buildingBlueprint.constructInLine)
-                                    build.AddRange(simManager.sim.areas.GetBuildings(building.point, building.type, 30, Building.Status.construction));
+                                    build.AddRange(simManager.sim.areas.GetBuildings(building.point, building.type, 30, Building.Status.underConstruction));
 
                                 for (int i = 0; i < constructionWorkers.Count; i++)
                                 {
@@ -1890,7 +1890,7 @@ namespace Brinetor
             {
                 RemoveHealReturn(units[0]);
                 // A single unit goes straight to the point with no scatter and no speed cap.
-                units[0].MoveTo(x, z, ActionMoveTo.MovePriority.high, null, !Settings.ShiftPressed());
+                units[0].MoveTo(x, z, ActionMoveTo.MovePriority.high, null, !Settings.ShiftPressed(), units[0].stance == Unit.Stance.defensive);
             }
             else
             {
@@ -1927,7 +1927,7 @@ namespace Brinetor
                     if (i == 0)
                     {
                         RemoveHealReturn(units[0]);
-                        units[0].MoveTo(x, z, ActionMoveTo.MovePriority.high, null, !Settings.ShiftPressed());
+                        units[0].MoveTo(x, z, ActionMoveTo.MovePriority.high, null, !Settings.ShiftPressed(), units[0].stance == Unit.Stance.defensive);
                     }
                     else
                     {
@@ -1956,10 +1956,10 @@ namespace Brinetor
                             // axis.
                             if (CanMoveOver(blueprints[(int)unit.type].movementType, pSelected))
                             {
-                                unit.MoveTo(mixed.x, mixed.z, ActionMoveTo.MovePriority.high, null, !Settings.ShiftPressed());
+                                unit.MoveTo(mixed.x, mixed.z, ActionMoveTo.MovePriority.high, null, !Settings.ShiftPressed(), unit.stance == Unit.Stance.defensive);
                             }
                             else
-                                unit.MoveTo(point.x + SimRandom.Value01() * .5f + .25f, point.y + SimRandom.Value01() * .5f + .25f, ActionMoveTo.MovePriority.high, null, !Settings.ShiftPressed());
+                                unit.MoveTo(point.x + SimRandom.Value01() * .5f + .25f, point.y + SimRandom.Value01() * .5f + .25f, ActionMoveTo.MovePriority.high, null, !Settings.ShiftPressed(), unit.stance == Unit.Stance.defensive);
                         }
                     }
                 }
@@ -2309,7 +2309,7 @@ namespace Brinetor
             List<Vector2> rangedWays = new List<Vector2>();
             List<Vector2> vehiclesWays = new List<Vector2>();
 
-            Vector3 mouseVector = Ground.instance.groundCam.GetMousePoint();
+            Vector3 mouseVector = Ground.instance.groundCam.GetMouseVector();
             Unit[] sUnits = Select.instance.selectedUnits.ToArray();
 
             for (int i = 0; i < sUnits.Length; i++)
@@ -2444,7 +2444,7 @@ namespace Brinetor
 
             List<Unit>[] selLine = new List<Unit>[3];
 
-            Vector3 mouseVector = Ground.instance.groundCam.GetMousePoint();
+            Vector3 mouseVector = Ground.instance.groundCam.GetMouseVector();
             List<Unit> selected = new List<Unit>(Select.instance.selectedUnits);
 
             selLine[0] = selected.FindAll(x => x.Filter(Unit.UnitFilter.melee, false));

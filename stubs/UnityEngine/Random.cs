@@ -26,5 +26,16 @@ namespace UnityEngine
         {
             get { return (float)generator.NextDouble(); }
         }
+
+        /// <summary>A point spread evenly over the disc of radius 1.</summary>
+        public static Vector2 insideUnitCircle
+        {
+            get
+            {
+                double r = System.Math.Sqrt(generator.NextDouble());
+                double angle = generator.NextDouble() * 2 * System.Math.PI;
+                return new Vector2((float)(r * System.Math.Cos(angle)), (float)(r * System.Math.Sin(angle)));
+            }
+        }
     }
 }

@@ -1,0 +1,22 @@
+using UnityEngine;
+
+namespace Brinetor
+{
+    /// <summary>
+    /// The hint text beside the cursor. Tools write forceString every frame they want it shown;
+    /// it is used up at the end of the frame.
+    /// </summary>
+    public class CursorInfo : MonoBehaviour
+    {
+        public static string forceString;
+
+        // The text shown this frame.
+        string shown;
+
+        void LateUpdate()
+        {
+            shown = forceString;
+            forceString = null;
+        }
+    }
+}

@@ -1,0 +1,51 @@
+using System;
+
+namespace Brinetor
+{
+    /// <summary>
+    /// A giant monster. Kept in simData.giants; fights and actions hold it by ID, so an ID is never
+    /// reused. A dead giant stays in the list until the horde's cleanup, so callers test Health().
+    /// </summary>
+    [Serializable]
+    public class Giant
+    {
+        public enum Type
+        {
+            basic
+        }
+
+        public int ID;
+        public Point point;
+        public Type type;
+        public float health;
+
+        /// <summary>
+        /// Never below 0, so callers can test for exactly 0.
+        /// </summary>
+        public float Health()
+        {
+            if (health < 0f)
+            {
+                return 0f;
+            }
+            return health;
+        }
+
+        /// <summary>
+        /// The kill is counted once, on the hit that takes health to 0.
+        /// </summary>
+        public void Hurt(float hurt)
+        {
+            if (health <= 0f)
+            {
+                return;
+            }
+            health -= hurt;
+            if (health <= 0f)
+            {
+                health = 0f;
+                SimManager.instance.sim.simData.giantsKilled[(int)type]++;
+            }
+        }
+    }
+}

@@ -1,0 +1,62 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Brinetor
+{
+    /// <summary>
+    /// Debug markers (PathDebugger): a position, a size, how long it stays and a colour. They are
+    /// only kept; nothing draws them here.
+    /// </summary>
+    public class Helpers : MonoBehaviour
+    {
+        struct Helper
+        {
+            public Vector3 position;
+            public float size;
+            public float until;
+            public Color color;
+        }
+
+        static List<Helper> helpers = new List<Helper>();
+
+        static System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+
+        public static void AddHelper(Vector3 position, float size, float time, Color color)
+        {
+            float now = (float)clock.Elapsed.TotalSeconds;
+            helpers.RemoveAll(x => x.until < now);
+            helpers.Add(new Helper { position = position, size = size, until = now + time, color = color });
+        }
+
+        public static void AddHelper(Vector3 position, float size, float time)
+        {
+            AddHelper(position, size, time, Color.white);
+        }
+
+        /// <summary>
+        /// On the centre of the tile.
+        /// </summary>
+        public static void AddHelper(Point point, float size, float time, Color color)
+        {
+            AddHelper(Grid.PointToVec3(point) + Utils.halfVec, size, time, color);
+        }
+
+        public static void AddHelper(Point point, float size, float time)
+        {
+            AddHelper(point, size, time, Color.white);
+        }
+
+        public static void AddHelpers(IEnumerable<Point> points, float size, float time, Color color)
+        {
+            foreach (Point point in points)
+            {
+                AddHelper(point, size, time, color);
+            }
+        }
+
+        public static void DeleteAllHelpers()
+        {
+            helpers.Clear();
+        }
+    }
+}

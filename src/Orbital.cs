@@ -1,0 +1,24 @@
+using UnityEngine;
+
+namespace Brinetor
+{
+    /// <summary>
+    /// The orbital view: the planet seen from space, with SatView's markers on it.
+    /// </summary>
+    public class Orbital : MonoBehaviour
+    {
+        public static Orbital instance;
+
+        /// <summary>
+        /// Shader property of the rally and route lines: how often the dash texture repeats.
+        /// </summary>
+        public static readonly int rallyLineStretch = Shader.PropertyToID("_Stretch");
+
+        public OrbitalCamera orbitalCamera;
+
+        void Awake()
+        {
+            instance = this;
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using UnityEngine;
+
+namespace Brinetor
+{
+    /// <summary>
+    /// The hover text of a menu item. originalText is the untranslated text. It draws nothing here.
+    /// </summary>
+    public class Popup : MonoBehaviour
+    {
+        public string originalText;
+
+        // The text shown.
+        string popupText;
+
+        // Shows the text as given, already translated.
+        public void SetPopupTextDontTranslate(string text)
+        {
+            popupText = text;
+        }
+    }
+}

@@ -1,0 +1,22 @@
+// Stand-in for the Unity engine: Animator, holding its playback speed and parameters; it animates nothing.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Animator : Behaviour
+    {
+        public float speed = 1;
+        readonly Dictionary<string, int> integers = new Dictionary<string, int>();
+
+        public void SetInteger(string name, int value)
+        {
+            integers[name] = value;
+        }
+
+        /// <summary>The value last set for the parameter, or 0.</summary>
+        public int GetInteger(string name)
+        {
+            return integers.TryGetValue(name, out int value) ? value : 0;
+        }
+    }
+}
