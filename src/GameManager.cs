@@ -25,6 +25,12 @@ namespace Brinetor
         public OrbitalCamera orbitalCamera;
 
         public Cheats cheats;
+        public Construction construction;
+
+        // A new game starts here: the refugee camp stands on this tile, its tents around it.
+        public Point startPoint;
+        // The starting group: one refugee living in each tent.
+        public int startingRefugees;
 
         void Awake()
         {
@@ -39,7 +45,45 @@ namespace Brinetor
 
         void NewGame()
         {
-            throw new NotImplementedException();
+            Sim sim = new Sim();
+            SimManager.instance.sim = sim;
+            sim.simData.startPoint = startPoint;
+            gameView = GameView.ground;
+
+            construction.Init();
+            construction.FillConstructionMenu();
+
+            // The starting group are refugees: the camp and their tents stand ready, and each
+            // refugee lives in a tent (Sim's refugee cleanup keeps only such refugees).
+            BuildingManager buildingManager = BuildingManager.instance;
+            AddReady(buildingManager.AddBuilding(startPoint, Building.Type.refugeeCamp));
+            int refugees = 0;
+            for (int ring = 1; ring < Onions.onions.Length && refugees < startingRefugees; ring++)
+            {
+                for (int i = 0; i < Onions.onions[ring].Length && refugees < startingRefugees; i++)
+                {
+                    Point tentPoint = startPoint + Onions.onions[ring][i];
+                    if (!UnitManager.instance.CanMoveOver(UnitBlueprint.MovementType.ground, tentPoint))
+                        continue;
+                    Building tent = buildingManager.AddBuilding(tentPoint, Building.Type.refugeeTent);
+                    if (tent == null)
+                        continue;
+                    AddReady(tent);
+                    Unit refugee = UnitManager.instance.AddUnit(Unit.Type.housekeeper, tentPoint, tentPoint);
+                    refugee.isRefugee = true;
+                    refugees++;
+                }
+            }
+
+            Ground.instance.Prepare(startPoint);
+            groundCamera.camTarget.position = Grid.PointToVec3(startPoint) + Utils.halfVec;
+        }
+
+        // A building of the new game stands finished, with its full hit points.
+        static void AddReady(Building building)
+        {
+            building.Repair(building.GetBlueprint().hitpoints);
+            building.FinishConstruction();
         }
 
         /// <summary>

@@ -1,0 +1,380 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Text.Json;
+using System.Threading;
+using Brinetor;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host
+{
+    /// <summary>
+    /// Builds in code what the game's scene and prefabs held: one GameObject for each scene object
+    /// the game's managers live on, the prefabs the pools instantiate as blank GameObjects with the
+    /// components and child transforms the code looks up, and the inspector fields from src/Data.
+    /// The game's own classes start the game (GameManager) once the player loop runs.
+    /// </summary>
+    public static class GameScene
+    {
+        static GameObject scene;
+        static GameObject prefabs;
+
+        public static void Build()
+        {
+            Unload();
+            EngineLoop.Reset();
+            // Prefabs sit under an inactive holder: they never run, their copies do.
+            prefabs = new GameObject("Prefabs");
+            prefabs.SetActive(false);
+            // Everything is made under an inactive root, filled, then woken at once, as a scene loads.
+            scene = new GameObject("Scene");
+            scene.SetActive(false);
+
+            Add<Settings>("Settings");
+            UI ui = Add<UI>("UI");
+            ui.loadMenu = Child(ui.gameObject, "LoadMenu", false).gameObject;
+            ui.saveMenu = Child(ui.gameObject, "SaveMenu", false).gameObject;
+            ui.mainMenu = Child(ui.gameObject, "MainMenu", false);
+            ui.startGameMenu = Child(ui.gameObject, "StartGameMenu", false);
+            Add<Sound>("Sound");
+            Add<SteamIntegration>("SteamIntegration");
+            Add<GameCursor>("GameCursor");
+            Add<CursorInfo>("CursorInfo");
+            Add<EscResponse>("EscResponse");
+            Add<MouseOverUI>("MouseOverUI");
+            Add<RectTransformRearranger>("RectTransformRearranger");
+            Add<Helpers>("Helpers");
+            Add<ListsMenu>("ListsMenu");
+            Add<Toggle>("InstaBuildToggle");
+            Add<Cheats>("Cheats");
+            Add<NukeExplosion>("NukeExplosion");
+            Add<RawImage>("NukeScreen");
+
+            Fill(Add<EnemyManager>("EnemyManager"));
+
+            Grid grid = Add<Grid>("Grid");
+            grid.biomes = GameData.Load<Biome[]>("biomes.json");
+            grid.tiles = GameData.LoadMap("map.txt", Grid.mapWidth, Grid.mapHeight);
+
+            MatManager matManager = Add<MatManager>("MatManager");
+            matManager.blueprints = GameData.Load<MatBlueprint[]>("mats.json");
+            foreach (MatBlueprint mat in matManager.blueprints)
+                mat.icon = new Sprite();
+            // The carried box: child 1 shows the material's icon.
+            GameObject box = Prefab<PoolableObject>("MatBox");
+            Child(box, "Box", true);
+            Child(box, "Icon", true).gameObject.AddComponent<SpriteRenderer>();
+            matManager.matBoxPool = Pool(matManager.gameObject, "MatBoxPool", box);
+            Fill(matManager);
+
+            Add<EquipmentManager>("EquipmentManager").blueprints = GameData.Load<EquipmentManager.EquipmentBlueprint[]>("equipment.json");
+
+            Tech tech = Add<Tech>("Tech");
+            tech.techs = GameData.Load<Tech.TechBlueprint[]>("techs.json");
+            ObjectiveWait wait = tech.gameObject.AddComponent<ObjectiveWait>();
+            foreach (Tech.TechBlueprint blueprint in tech.techs)
+            {
+                if (blueprint.type == Tech.TechType.introWaitForSecondAttack)
+                    blueprint.objective = wait;
+            }
+
+            BuildingManager buildingManager = Add<BuildingManager>("BuildingManager");
+            buildingManager.blueprints = GameData.Load<BuildingBlueprint[]>("buildings.json");
+            ObjectPool buildingPool = Pool(buildingManager.gameObject, "BuildingPool", BuildingPrefab());
+            foreach (BuildingBlueprint blueprint in buildingManager.blueprints)
+            {
+                blueprint.objectPool = buildingPool;
+                blueprint.satMat = new Material();
+            }
+            Fill(buildingManager);
+
+            UnitManager unitManager = Add<UnitManager>("UnitManager");
+            ObjectPool unitPool = Pool(unitManager.gameObject, "UnitPool", UnitPrefab());
+            List<UnitBlueprint> unitBlueprints = new List<UnitBlueprint>();
+            foreach (JsonElement values in GameData.LoadElement("units.json").EnumerateArray())
+            {
+                UnitBlueprint blueprint = Child(unitManager.gameObject, "UnitBlueprint", true).gameObject.AddComponent<UnitBlueprint>();
+                GameData.Fill(blueprint, values);
+                blueprint.armorPools = new[] { unitPool, unitPool, unitPool };
+                blueprint.armorPoolsLow = blueprint.armorPools;
+                blueprint.icons = new[] { new Sprite(), new Sprite(), new Sprite() };
+                unitBlueprints.Add(blueprint);
+            }
+            unitManager.blueprints = unitBlueprints.ToArray();
+            unitManager.noWorkerIcon = new Sprite();
+            unitManager.blockedWorkerIcon = new Sprite();
+            Fill(unitManager);
+
+            Add<SimManager>("SimManager");
+            Add<Select>("Select");
+            Add<UnitMenu>("UnitMenu");
+
+            Ground ground = Add<Ground>("Ground");
+            Add<Patch>("Patch");
+            Add<BuildingSpawner>("BuildingSpawner").master = Child(ground.gameObject, "Buildings", true);
+            Add<UnitSpawner>("UnitSpawner").master = Child(ground.gameObject, "Units", true);
+            EnemySpawner enemySpawner = Add<EnemySpawner>("EnemySpawner");
+            enemySpawner.master = Child(ground.gameObject, "Enemies", true);
+            enemySpawner.enemyPool = Pool(ground.gameObject, "EnemyPool", Prefab<EnemyObject>("Enemy"));
+            enemySpawner.giantPool = Pool(ground.gameObject, "GiantPool", Prefab<GiantObject>("Giant"));
+            Environs environs = Add<Environs>("Environs");
+            environs.master = Child(ground.gameObject, "Houses", true);
+            GameObject house = Prefab<HouseObject>("House");
+            house.GetComponent<HouseObject>().flagpole = Child(house, "Flagpole", true).gameObject;
+            environs.housePool = Pool(ground.gameObject, "HousePool", house);
+            ground.bulletMaster = Child(ground.gameObject, "Bullets", true);
+            ground.muzzleFlashMaster = Child(ground.gameObject, "MuzzleFlashes", true);
+            ground.arrowMaster = Child(ground.gameObject, "Arrows", true);
+            ground.explosionMaster = Child(ground.gameObject, "Explosions", true);
+            GroundCamera groundCamera = Add<GroundCamera>("GroundCamera");
+            groundCamera.camTarget = groundCamera.transform;
+            groundCamera.cam = DownCamera(groundCamera.gameObject, "Camera");
+            Add<GroundMarks>("GroundMarks").overlayMaster = Child(ground.gameObject, "Overlay", true);
+
+            Add<Orbital>("Orbital");
+            OrbitalCamera orbitalCamera = Add<OrbitalCamera>("OrbitalCamera");
+            orbitalCamera.camTarget = orbitalCamera.transform;
+            orbitalCamera.orbitCamera = DownCamera(orbitalCamera.gameObject, "Camera");
+            BuildSatView();
+
+            SFXManager sfx = Add<SFXManager>("SFXManager");
+            sfx.arrows = Pool(sfx.gameObject, "Arrows", Prefab<Arrow>("Arrow"));
+            sfx.bullets = Pool(sfx.gameObject, "Bullets", Prefab<Bullet>("Bullet"));
+            sfx.explosions = Pool(sfx.gameObject, "Explosions", Prefab<PoolableObject>("Explosion"));
+            sfx.muzzleFlashes = Pool(sfx.gameObject, "MuzzleFlashes", Prefab<PoolableObject>("MuzzleFlash"));
+            sfx.nukeBooms = Pool(sfx.gameObject, "NukeBooms", Prefab<PoolableObject>("NukeBoom"));
+
+            BuildCityPlans();
+            // ConstructionMenu's Start must run before GameManager's, which starts the game.
+            Add<ConstructionMenu>("ConstructionMenu");
+            Add<BuildingInfoPanel>("BuildingInfoPanel");
+            BuildConstruction(ui);
+
+            Fill(Add<GameManager>("GameManager"));
+
+            Wire();
+            scene.SetActive(true);
+        }
+
+        /// <summary>Stops the running game, if any, so a new scene can be built.</summary>
+        public static void Unload()
+        {
+            if (SimManager.instance != null && SimManager.instance.sim != null)
+            {
+                WaitForStep();
+                SimManager.instance.sim.Cleanup();
+                SimManager.instance.sim = null;
+            }
+        }
+
+        /// <summary>One frame of the player loop, then the wait for a step it started, so views and tests
+        /// read the sim between steps.</summary>
+        public static void Frame(float deltaTime)
+        {
+            EngineLoop.RunFrame(deltaTime);
+            WaitForStep();
+        }
+
+        public static void WaitForStep()
+        {
+            SimManager simManager = SimManager.instance;
+            for (int i = 0; i < 10000 && simManager != null && simManager.SimIsRunning(); i++)
+                Thread.Sleep(1);
+        }
+
+        static T Add<T>(string name) where T : Component
+        {
+            return Child(scene, name, true).gameObject.AddComponent<T>();
+        }
+
+        static Transform Child(GameObject parent, string name, bool active)
+        {
+            GameObject go = new GameObject(name);
+            go.SetActive(active);
+            go.transform.SetParent(parent.transform, false);
+            return go.transform;
+        }
+
+        static GameObject Prefab<T>(string name) where T : Component
+        {
+            GameObject go = Child(prefabs, name, true).gameObject;
+            go.AddComponent<T>();
+            return go;
+        }
+
+        static ObjectPool Pool(GameObject parent, string name, GameObject prefab)
+        {
+            ObjectPool pool = Child(parent, name, true).gameObject.AddComponent<ObjectPool>();
+            pool.prefabs = new[] { prefab };
+            return pool;
+        }
+
+        static Camera DownCamera(GameObject parent, string name)
+        {
+            Transform t = Child(parent, name, true);
+            t.localPosition = new Vector3(0, 20, 0);
+            t.localRotation = Quaternion.Euler(90, 0, 0);
+            return t.gameObject.AddComponent<Camera>();
+        }
+
+        /// <summary>The manager's fields from managers.json, under its class name.</summary>
+        static void Fill(Component manager)
+        {
+            if (GameData.LoadElement("managers.json").TryGetProperty(manager.GetType().Name, out JsonElement values))
+                GameData.Fill(manager, values);
+        }
+
+        static GameObject UnitPrefab()
+        {
+            GameObject unit = Prefab<UnitObject>("Unit");
+            UnitObject view = unit.GetComponent<UnitObject>();
+            view.selectorObject = Child(unit, "Selector", true).gameObject;
+            view.underline = Child(unit, "Underline", true).gameObject;
+            view.leftHand = Child(unit, "LeftHand", true);
+            view.rightHand = Child(unit, "RightHand", true);
+            view.backpackMaster = Child(unit, "Backpack", true);
+            view.shoulderMaster = Child(unit, "Shoulder", true);
+            Transform seats = Child(unit, "Seats", true);
+            view.driverSeats = new Transform[8];
+            for (int i = 0; i < view.driverSeats.Length; i++)
+                view.driverSeats[i] = Child(seats.gameObject, "Seat", true);
+            return unit;
+        }
+
+        static GameObject BuildingPrefab()
+        {
+            GameObject building = Prefab<BuildingObject>("Building");
+            BuildingObject view = building.GetComponent<BuildingObject>();
+            // Child 0 holds the hospital's beds.
+            Transform beds = Child(building, "Beds", true);
+            for (int i = 0; i < 8; i++)
+                Child(beds.gameObject, "Bed", true);
+            view.meshRenderer = building.AddComponent<MeshRenderer>();
+            view.workPositions = new Transform[16];
+            for (int i = 0; i < view.workPositions.Length; i++)
+                view.workPositions[i] = Child(building, "WorkPosition", true);
+            view.starObjects = new GameObject[0];
+            return building;
+        }
+
+        static GameObject Marker<T>(string name) where T : Component
+        {
+            GameObject marker = Prefab<T>(name);
+            marker.AddComponent<OrbitResize>();
+            marker.AddComponent<MeshRenderer>();
+            WirePrefab(marker);
+            return marker;
+        }
+
+        static void BuildSatView()
+        {
+            SatView satView = Add<SatView>("SatView");
+            GameObject go = satView.gameObject;
+            satView.buildingMaster = Child(go, "Buildings", true);
+            satView.buildingPool = Pool(go, "BuildingPool", Marker<SatBuilding>("SatBuilding"));
+            satView.unitMaster = Child(go, "Units", true);
+            satView.unitPool = Pool(go, "UnitPool", Marker<SatUnit>("SatUnit"));
+            satView.enemyMaster = Child(go, "Enemies", true);
+            satView.enemyPool = Pool(go, "EnemyPool", Marker<EnemySatObject>("SatEnemy"));
+            satView.bugAttackMaster = Child(go, "BugAttacks", true);
+            satView.bugAttackPool = Pool(go, "BugAttackPool", Prefab<SatBugAttack>("SatBugAttack"));
+            satView.nukeBoomMaster = Child(go, "NukeBooms", true);
+            satView.nestObjects = new List<SatBugAttack>();
+            foreach (FieldInfo field in typeof(SatView).GetFields())
+            {
+                if (field.FieldType == typeof(Material))
+                    field.SetValue(satView, new Material());
+            }
+            Fill(satView);
+        }
+
+        static void BuildCityPlans()
+        {
+            CityPlans cityPlans = Add<CityPlans>("CityPlans");
+            List<CityPlan> plans = new List<CityPlan>();
+            foreach (JsonElement values in GameData.LoadElement("cityplans.json").EnumerateArray())
+            {
+                CityPlan plan = Child(cityPlans.gameObject, "CityPlan", true).gameObject.AddComponent<CityPlan>();
+                GameData.Fill(plan, values);
+                plans.Add(plan);
+            }
+            cityPlans.plans = plans.ToArray();
+            // The plan list's line template stands inactive in the list it is copied into.
+            Transform list = Child(cityPlans.gameObject, "PlanList", true);
+            GameObject line = Child(list.gameObject, "PlanLine", false).gameObject;
+            CityPlanLine planLine = line.AddComponent<CityPlanLine>();
+            planLine.popup = Child(line, "Popup", true);
+            planLine.selectedImg = Child(line, "Selected", false).gameObject;
+            cityPlans.planLinePrefab = line;
+        }
+
+        static void BuildConstruction(UI ui)
+        {
+            Construction construction = Add<Construction>("Construction");
+            GameObject go = construction.gameObject;
+            construction.categories = Child(go, "Categories", true).gameObject;
+            construction.subCategories = new GameObject[Enum.GetValues(typeof(Construction.ConstructionCategory)).Length];
+            for (int i = 0; i < construction.subCategories.Length; i++)
+                construction.subCategories[i] = Child(construction.categories, ((Construction.ConstructionCategory)i).ToString(), false).gameObject;
+            construction.productionFilter = Child(go, "ProductionFilter", true).gameObject;
+            GameObject filterItem = Prefab<ConstrFilterMatItem>("FilterItem");
+            filterItem.AddComponent<Image>();
+            filterItem.AddComponent<Popup>();
+            filterItem.GetComponent<ConstrFilterMatItem>().star = Child(filterItem, "Star", false).gameObject;
+            WirePrefab(filterItem);
+            construction.productionFilterItemPrefab = filterItem;
+            construction.constructItemPrefab = Prefab<ConstructItem>("ConstructItem");
+            construction.cancelButton = Child(go, "CancelButton", false).gameObject;
+            construction.startGame = ui.startGameMenu.gameObject;
+            construction.ghostMaster = Child(go, "Ghosts", true);
+            construction.line = Child(go, "Line", true);
+            construction.greenMat = new Material();
+            construction.redMat = new Material();
+            construction.starObjects = new List<Point>();
+            construction.hideOnDemolishMode = new GameObject[0];
+        }
+
+        /// <summary>
+        /// The inspector's references between scene objects: a field left empty that takes a scene
+        /// component gets the one component of that type in the scene.
+        /// </summary>
+        static void Wire()
+        {
+            WireWithin(scene);
+        }
+
+        /// <summary>The same inside one prefab: its components find each other.</summary>
+        static void WirePrefab(GameObject prefab)
+        {
+            WireWithin(prefab);
+        }
+
+        static void WireWithin(GameObject root)
+        {
+            Component[] all = root.GetComponentsInChildren<Component>(true);
+            foreach (Component component in all)
+            {
+                foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+                {
+                    if (!typeof(Component).IsAssignableFrom(field.FieldType) || field.FieldType == typeof(Transform))
+                        continue;
+                    if (field.GetValue(component) as UnityEngine.Object != null)
+                        continue;
+                    Component found = null;
+                    int count = 0;
+                    foreach (Component candidate in all)
+                    {
+                        if (field.FieldType.IsInstanceOfType(candidate))
+                        {
+                            found = candidate;
+                            count++;
+                        }
+                    }
+                    if (count == 1)
+                        field.SetValue(component, found);
+                }
+            }
+        }
+    }
+}
