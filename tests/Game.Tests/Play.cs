@@ -1,0 +1,55 @@
+using System;
+using Brinetor;
+using Host;
+using UnityEngine;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// Drives a game the way the player does: a new game from the host's scene, frames, and the
+    /// stand-in's input state.
+    /// </summary>
+    public static class Play
+    {
+        public const float FrameTime = 0.05f;
+
+        /// <summary>A new game, stepped until its areas are populated.</summary>
+        public static Sim NewGame()
+        {
+            GameScene.Build();
+            GameScene.Frame(FrameTime);
+            Sim sim = SimManager.instance.sim;
+            if (!RunUntil(() => sim.stepCount > 0 && !Areas.populatingAreas && sim.simData.units.Count > 0))
+                throw new TimeoutException("the new game did not start");
+            return sim;
+        }
+
+        public static void Frames(int count)
+        {
+            for (int i = 0; i < count; i++)
+                GameScene.Frame(FrameTime);
+        }
+
+        /// <summary>Runs frames until the condition holds, at most maxFrames.</summary>
+        public static bool RunUntil(Func<bool> condition, int maxFrames = 2000)
+        {
+            for (int i = 0; i < maxFrames; i++)
+            {
+                if (condition())
+                    return true;
+                GameScene.Frame(FrameTime);
+            }
+            return condition();
+        }
+
+        /// <summary>
+        /// Puts the mouse over the middle of a tile: the ground camera looks straight down, one
+        /// pixel one world unit, the screen centre under the camera.
+        /// </summary>
+        public static void MouseOver(Point tile)
+        {
+            Vector3 cam = GameManager.instance.groundCamera.cam.transform.position;
+            Input.mousePosition = new Vector3(Screen.width / 2f + tile.x + 0.5f - cam.x, Screen.height / 2f + tile.y + 0.5f - cam.z, 0);
+        }
+    }
+}
