@@ -70,14 +70,22 @@ namespace Host
 
             Add<EquipmentManager>("EquipmentManager").blueprints = GameData.Load<EquipmentManager.EquipmentBlueprint[]>("equipment.json");
 
+            // The techs in their unlock order; a tech's "objectiveWait" values make its objective.
             Tech tech = Add<Tech>("Tech");
-            tech.techs = GameData.Load<Tech.TechBlueprint[]>("techs.json");
-            ObjectiveWait wait = tech.gameObject.AddComponent<ObjectiveWait>();
-            foreach (Tech.TechBlueprint blueprint in tech.techs)
+            List<Tech.TechBlueprint> techs = new List<Tech.TechBlueprint>();
+            foreach (JsonElement values in GameData.LoadElement("techs.json").EnumerateArray())
             {
-                if (blueprint.type == Tech.TechType.introWaitForSecondAttack)
+                Tech.TechBlueprint blueprint = new Tech.TechBlueprint();
+                blueprint.type = Enum.Parse<Tech.TechType>(values.GetProperty("type").GetString());
+                if (values.TryGetProperty("objectiveWait", out JsonElement waitValues))
+                {
+                    ObjectiveWait wait = Child(tech.gameObject, "ObjectiveWait", true).gameObject.AddComponent<ObjectiveWait>();
+                    GameData.Fill(wait, waitValues);
                     blueprint.objective = wait;
+                }
+                techs.Add(blueprint);
             }
+            tech.techs = techs.ToArray();
 
             BuildingManager buildingManager = Add<BuildingManager>("BuildingManager");
             buildingManager.blueprints = GameData.Load<BuildingBlueprint[]>("buildings.json");
@@ -91,12 +99,15 @@ namespace Host
 
             UnitManager unitManager = Add<UnitManager>("UnitManager");
             ObjectPool unitPool = Pool(unitManager.gameObject, "UnitPool", UnitPrefab());
+            // The unit in body armour: veteran (1) and elite (2), as Unit.ArmorEquipmentIndex counts.
+            ObjectPool[] armorPools = { unitPool, Pool(unitManager.gameObject, "UnitVeteranArmorPool", UnitPrefab()),
+                Pool(unitManager.gameObject, "UnitEliteArmorPool", UnitPrefab()) };
             List<UnitBlueprint> unitBlueprints = new List<UnitBlueprint>();
             foreach (JsonElement values in GameData.LoadElement("units.json").EnumerateArray())
             {
                 UnitBlueprint blueprint = Child(unitManager.gameObject, "UnitBlueprint", true).gameObject.AddComponent<UnitBlueprint>();
                 GameData.Fill(blueprint, values);
-                blueprint.armorPools = new[] { unitPool, unitPool, unitPool };
+                blueprint.armorPools = armorPools;
                 blueprint.armorPoolsLow = blueprint.armorPools;
                 blueprint.icons = new[] { new Sprite(), new Sprite(), new Sprite() };
                 unitBlueprints.Add(blueprint);
@@ -112,12 +123,18 @@ namespace Host
 
             Ground ground = Add<Ground>("Ground");
             Add<Patch>("Patch");
-            Add<BuildingSpawner>("BuildingSpawner").master = Child(ground.gameObject, "Buildings", true);
-            Add<UnitSpawner>("UnitSpawner").master = Child(ground.gameObject, "Units", true);
+            BuildingSpawner buildingSpawner = Add<BuildingSpawner>("BuildingSpawner");
+            buildingSpawner.master = Child(ground.gameObject, "Buildings", true);
+            buildingSpawner.sitePool = Pool(ground.gameObject, "SitePool", SitePrefab());
+            buildingSpawner.demolishPool = Pool(ground.gameObject, "DemolishPool", DemolishPrefab());
+            UnitSpawner unitSpawner = Add<UnitSpawner>("UnitSpawner");
+            unitSpawner.master = Child(ground.gameObject, "Units", true);
+            unitSpawner.equipmentPools = EquipmentPools(unitSpawner.gameObject);
             EnemySpawner enemySpawner = Add<EnemySpawner>("EnemySpawner");
             enemySpawner.master = Child(ground.gameObject, "Enemies", true);
             enemySpawner.enemyPool = Pool(ground.gameObject, "EnemyPool", Prefab<EnemyObject>("Enemy"));
             enemySpawner.giantPool = Pool(ground.gameObject, "GiantPool", Prefab<GiantObject>("Giant"));
+            enemySpawner.tentaclePool = Pool(ground.gameObject, "TentaclePool", Prefab<EnemyObject>("Tentacle"));
             Environs environs = Add<Environs>("Environs");
             environs.master = Child(ground.gameObject, "Houses", true);
             GameObject house = Prefab<HouseObject>("House");
@@ -148,8 +165,18 @@ namespace Host
             BuildCityPlans();
             // ConstructionMenu's Start must run before GameManager's, which starts the game.
             Add<ConstructionMenu>("ConstructionMenu");
-            Add<BuildingInfoPanel>("BuildingInfoPanel");
+            BuildingInfoPanel infoPanel = Add<BuildingInfoPanel>("BuildingInfoPanel");
+            infoPanel.title = Child(infoPanel.gameObject, "Title", true).gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+            infoPanel.description = Child(infoPanel.gameObject, "Description", true).gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+            infoPanel.gameObject.SetActive(false);
             BuildConstruction(ui);
+            // The building panel's material rows: one copy of the row a material, under content.
+            StorageMenu storageMenu = Add<StorageMenu>("StorageMenu");
+            storageMenu.content = Child(storageMenu.gameObject, "Content", true);
+            GameObject matItem = Prefab<MatItemMenu>("MatItem");
+            matItem.GetComponent<MatItemMenu>().icon = Child(matItem, "Icon", true).gameObject.AddComponent<Image>();
+            matItem.GetComponent<MatItemMenu>().amountText = Child(matItem, "Amount", true).gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+            storageMenu.matItemPrefab = matItem;
 
             Fill(Add<GameManager>("GameManager"));
 
@@ -239,7 +266,30 @@ namespace Host
             view.driverSeats = new Transform[8];
             for (int i = 0; i < view.driverSeats.Length; i++)
                 view.driverSeats[i] = Child(seats.gameObject, "Seat", true);
+            // The view that walks after the unit: the model's animator (persons, mechs), the
+            // lifted part of air units, where the carried box hangs, and the trigger collider.
+            UnitObjectMove move = unit.AddComponent<UnitObjectMove>();
+            move.unitObject = view;
+            view.objectActionMove = move;
+            Transform model = Child(unit, "Model", true);
+            move.animator = model.gameObject.AddComponent<Animator>();
+            move.flyObject = Child(unit, "Fly", true);
+            move.boxHolder = Child(model.gameObject, "BoxHolder", true);
+            move.triggerCollider = unit.AddComponent<Collider>();
+            move.hBarRot = Quaternion.identity;
             return unit;
+        }
+
+        /// <summary>A pool of weapon objects for each weapon of equipment.json, by Mats.Type.</summary>
+        static ObjectPool[] EquipmentPools(GameObject parent)
+        {
+            ObjectPool[] pools = new ObjectPool[MatManager.NumOfMatTypes()];
+            foreach (EquipmentManager.EquipmentBlueprint blueprint in GameData.Load<EquipmentManager.EquipmentBlueprint[]>("equipment.json"))
+            {
+                if (blueprint.meleeDamage > 0f || blueprint.rangedDamage > 0f)
+                    pools[(int)blueprint.type] = Pool(parent, blueprint.type + "Pool", Prefab<PoolableObject>(blueprint.type.ToString()));
+            }
+            return pools;
         }
 
         static GameObject BuildingPrefab()
@@ -251,11 +301,37 @@ namespace Host
             for (int i = 0; i < 8; i++)
                 Child(beds.gameObject, "Bed", true);
             view.meshRenderer = building.AddComponent<MeshRenderer>();
+            building.AddComponent<MeshFilter>();
             view.workPositions = new Transform[16];
             for (int i = 0; i < view.workPositions.Length; i++)
                 view.workPositions[i] = Child(building, "WorkPosition", true);
             view.starObjects = new GameObject[0];
             return building;
+        }
+
+        /// <summary>A site's fence and the building's mesh growing in the construction material.</summary>
+        static GameObject SitePrefab()
+        {
+            GameObject site = Prefab<ConstructionSiteObject>("ConstructionSite");
+            ConstructionSiteObject view = site.GetComponent<ConstructionSiteObject>();
+            view.meshFilter = site.AddComponent<MeshFilter>();
+            view.meshRenderer = site.AddComponent<MeshRenderer>();
+            view.mat = new Material();
+            view.meshRenderer.material = view.mat;
+            view.fence = Child(site, "Fence", true);
+            return site;
+        }
+
+        /// <summary>A demolished building's mesh, sinking in its smoke.</summary>
+        static GameObject DemolishPrefab()
+        {
+            GameObject demolish = Prefab<DemolishObject>("Demolish");
+            DemolishObject view = demolish.GetComponent<DemolishObject>();
+            Transform mesh = Child(demolish, "Mesh", true);
+            view.mesh = mesh.gameObject.AddComponent<MeshFilter>();
+            view.meshRenderer = mesh.gameObject.AddComponent<MeshRenderer>();
+            view.smoke = demolish.AddComponent<UnityEngine.VFX.VisualEffect>();
+            return demolish;
         }
 
         static GameObject Marker<T>(string name) where T : Component
@@ -303,8 +379,17 @@ namespace Host
             // The plan list's line template stands inactive in the list it is copied into.
             Transform list = Child(cityPlans.gameObject, "PlanList", true);
             GameObject line = Child(list.gameObject, "PlanLine", false).gameObject;
+            line.AddComponent<TMPro.TextMeshProUGUI>();
             CityPlanLine planLine = line.AddComponent<CityPlanLine>();
-            planLine.popup = Child(line, "Popup", true);
+            // The popup shown while the pointer is over the line: a header, then a row an entry
+            // (the building's name in child 0, the tick in child 6), made from this first row.
+            planLine.popup = Child(line, "Popup", false);
+            Child(planLine.popup.gameObject, "Header", true);
+            Transform row = Child(planLine.popup.gameObject, "Row", true);
+            Child(row.gameObject, "Name", true).gameObject.AddComponent<TMPro.TextMeshProUGUI>();
+            for (int i = 1; i < 6; i++)
+                Child(row.gameObject, "Cell", true);
+            Child(row.gameObject, "Tick", false);
             planLine.selectedImg = Child(line, "Selected", false).gameObject;
             cityPlans.planLinePrefab = line;
         }
@@ -333,6 +418,18 @@ namespace Host
             construction.redMat = new Material();
             construction.starObjects = new List<Point>();
             construction.hideOnDemolishMode = new GameObject[0];
+            // The category buttons: a panel of items for each category, its icon and "new" star.
+            ConstructionCategories buttons = construction.categories.AddComponent<ConstructionCategories>();
+            buttons.categories = new SwitchActive[construction.subCategories.Length];
+            buttons.categoryIcons = new GameObject[construction.subCategories.Length];
+            buttons.newStars = new GameObject[construction.subCategories.Length];
+            for (int i = 0; i < construction.subCategories.Length; i++)
+            {
+                buttons.categories[i] = construction.subCategories[i].AddComponent<SwitchActive>();
+                buttons.categories[i].category = (Construction.ConstructionCategory)i;
+                buttons.categoryIcons[i] = Child(construction.categories, "Icon", false).gameObject;
+                buttons.newStars[i] = Child(buttons.categoryIcons[i], "NewStar", false).gameObject;
+            }
         }
 
         /// <summary>

@@ -94,7 +94,7 @@ namespace Brinetor
             for (int i = MatManager.NumOfMatTypes() - 1; i >= 0; i--) // equipment first
             {
                 if (storage.storage.enabled[i]
-                    && unit.CanEquip((Mats.Type)i)
+                    && unit.ShouldEquip((Mats.Type)i)
                     && Tech.instance.TechIsUnlocked(MatManager.instance.blueprints[i].dependsOnTech)
                     )
                 {

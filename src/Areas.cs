@@ -346,19 +346,19 @@ namespace Brinetor
                     // Areas around bridges, walls and depots are queued for relinking. RelinkAreas
                     // handles them after populatingAreas is cleared, on top of the links just
                     // loaded or built.
-                    if (SimManager.instance.sim.safeListBuildings != null && SimManager.instance.sim.safeListBuildings.Count > 0)
+                    if (sim.safeListBuildings != null && sim.safeListBuildings.Count > 0)
                     {
-                        for (int z = SimManager.instance.sim.safeListBuildings.Count - 1; z > 0; z--)
+                        for (int z = sim.safeListBuildings.Count - 1; z > 0; z--)
                         {
                             if (token.IsCancellationRequested)
                             {
                                 populatingAreas = false;
                                 token.ThrowIfCancellationRequested();
                             }
-                            if (SimManager.instance.sim.safeListBuildings[z].GetBlueprint().functionBridge || SimManager.instance.sim.safeListBuildings[z].GetBlueprint().functionWall ||
-                                SimManager.instance.sim.safeListBuildings[z].GetBlueprint().functionDepot)
+                            if (sim.safeListBuildings[z].GetBlueprint().functionBridge || sim.safeListBuildings[z].GetBlueprint().functionWall ||
+                                sim.safeListBuildings[z].GetBlueprint().functionDepot)
                             {
-                                AddRelinkArea(SimManager.instance.sim.safeListBuildings[z].point);
+                                AddRelinkArea(sim.safeListBuildings[z].point);
                             }
                         }
                     }

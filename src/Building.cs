@@ -54,6 +54,7 @@ namespace Brinetor
             refugeeTent,
             launchPad,
             spaceShuttleRamp,
+            radar,
         }
 
         /// <summary>
@@ -253,6 +254,23 @@ namespace Brinetor
         public int WorkerIndex(Unit unit)
         {
             return workers.IndexOf(unit);
+        }
+
+        /// <summary>
+        /// Workers on their work action and standing at the move point: those the building's own
+        /// work (production, gathering in place, scanning) advances with.
+        /// </summary>
+        protected int WorkersAtWork()
+        {
+            int working = 0;
+            foreach (Unit worker in workers)
+            {
+                if (worker.CurrentActionType() == Action.Type.work && worker.point == MovePoint(worker.GetBlueprint().movementType))
+                {
+                    working++;
+                }
+            }
+            return working;
         }
 
         /// <summary>

@@ -6,7 +6,8 @@ namespace Brinetor
     /// <summary>
     /// Keeps a BuildingObject, from the pool of its blueprint, for each building in the patch.
     /// Construction spawns and removes at once; the rest (buildings the sim adds or destroys, a
-    /// moved patch) is caught up between sim steps.
+    /// moved patch) is caught up between sim steps. A site also shows a ConstructionSiteObject,
+    /// and a demolished building crumbles as a DemolishObject.
     /// </summary>
     public class BuildingSpawner : MonoBehaviour
     {
@@ -17,6 +18,13 @@ namespace Brinetor
         /// Filled by the sim with the objects of destroyed buildings.
         /// </summary>
         public List<BuildingObject> demolitions = new List<BuildingObject>();
+        /// <summary>
+        /// The fence and growing building of each site shown, by point.
+        /// </summary>
+        public Dictionary<Point, ConstructionSiteObject> sites = new Dictionary<Point, ConstructionSiteObject>();
+
+        public ObjectPool sitePool;
+        public ObjectPool demolishPool;
 
         List<Point> toRemove = new List<Point>();
 
@@ -42,6 +50,16 @@ namespace Brinetor
             {
                 if (bo.building != null && GetBuildingObject(bo.building) == bo)
                 {
+                    // The building crumbles where it stood; the effect sinks along the object's up.
+                    DemolishObject demolish = demolishPool.Request(master).GetComponent<DemolishObject>();
+                    if (Vector3.Dot(bo.transform.up, Vector3.up) > 0.5f)
+                    {
+                        demolish.InitZAxis(MeshOf(bo), bo.transform, bo.meshRenderer.material);
+                    }
+                    else
+                    {
+                        demolish.Init(MeshOf(bo), bo.transform, bo.meshRenderer.material);
+                    }
                     Remove(bo.building.point);
                 }
             }
@@ -75,6 +93,71 @@ namespace Brinetor
             {
                 bo.transform.position = Position(bo.building.point);
             }
+
+            UpdateSites();
+        }
+
+        /// <summary>
+        /// A site shows a fence and its building growing with the delivered share, in place of
+        /// the building itself; once it opens the building shows.
+        /// </summary>
+        void UpdateSites()
+        {
+            toRemove.Clear();
+            foreach (KeyValuePair<Point, ConstructionSiteObject> kvp in sites)
+            {
+                BuildingObject bo = GetBuildingObject(kvp.Key);
+                if (bo == null || bo.building.status != Building.Status.underConstruction)
+                {
+                    toRemove.Add(kvp.Key);
+                }
+            }
+            foreach (Point point in toRemove)
+            {
+                RemoveSite(point);
+            }
+
+            foreach (BuildingObject bo in spawned.Values)
+            {
+                Building building = bo.building;
+                if (building.status != Building.Status.underConstruction || building.constructionSite == null)
+                {
+                    continue;
+                }
+                ConstructionSiteObject site;
+                if (!sites.TryGetValue(building.point, out site))
+                {
+                    site = sitePool.Request(master).GetComponent<ConstructionSiteObject>();
+                    site.meshFilter.mesh = MeshOf(bo);
+                    sites.Add(building.point, site);
+                    bo.meshRenderer.enabled = false;
+                }
+                site.transform.position = bo.transform.position;
+                site.transform.rotation = bo.transform.rotation;
+                // A building needing no mats has everything delivered.
+                site.SetProgress(building.GetBlueprint().AmountOfConstructionMats(building.point) > 0 ? building.constructionSite.DeliveredPercentage() : 1f);
+            }
+        }
+
+        void RemoveSite(Point point)
+        {
+            ConstructionSiteObject site;
+            if (sites.TryGetValue(point, out site))
+            {
+                sites.Remove(point);
+                site.objectPool.Return(site.gameObject);
+            }
+            BuildingObject bo = GetBuildingObject(point);
+            if (bo != null)
+            {
+                bo.meshRenderer.enabled = true;
+            }
+        }
+
+        static Mesh MeshOf(BuildingObject bo)
+        {
+            MeshFilter meshFilter = bo.meshRenderer.GetComponent<MeshFilter>();
+            return meshFilter != null ? meshFilter.mesh : null;
         }
 
         /// <summary>
@@ -123,6 +206,8 @@ namespace Brinetor
                 }
                 spawned.Remove(point);
             }
+            RemoveSite(point);
+            bo.meshRenderer.enabled = true;
             bo.objectPool.Return(bo.gameObject);
             UpdateStars(point);
         }

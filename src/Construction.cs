@@ -455,7 +455,7 @@ namespace Brinetor
 
                 if (available[0] == false)
                 {
-                    CursorInfo.forceString = Localize.Translate("No water!");
+                    CursorInfo.forceString = Localize.Translate("No clay!");
                     _available = false;
                 }
 
@@ -693,9 +693,12 @@ namespace Brinetor
                                 }
 
                                 Building bld = buildingManager.AddBuilding(p, type);
-                                Ground.instance.buildingSpawner.SpawnBuilding(bld);
+                                if (bld != null)
+                                {
+                                    Ground.instance.buildingSpawner.SpawnBuilding(bld);
 
-                                SimManager.instance.sim.simData.buildingsBuilt++;
+                                    SimManager.instance.sim.simData.buildingsBuilt++;
+                                }
                             }
                         }
                         
@@ -865,18 +868,18 @@ namespace Brinetor
                         bool[] avail = CityHallBuilding.AvailableResources(mp);
 
                         string avRes = Localize.Translate("Available resources:");
-                        if (avail[0]) { avRes += "  "+MatManager.instance.blueprints[(int)Mats.Type.food].TranslatedNamePlural(); }
+                        if (avail[0]) { avRes += "  "+MatManager.instance.blueprints[(int)Mats.Type.clay].TranslatedNamePlural(); }
                         if (avail[1]) { avRes += "  "+MatManager.instance.blueprints[(int)Mats.Type.wood].TranslatedNamePlural(); }
-                        if (avail[2]) { avRes += "  "+MatManager.instance.blueprints[(int)Mats.Type.clay].TranslatedNamePlural(); }
-                        if (avail[3]) { avRes += "  "+MatManager.instance.blueprints[(int)Mats.Type.stone].TranslatedNamePlural(); }
+                        if (avail[2]) { avRes += "  "+MatManager.instance.blueprints[(int)Mats.Type.stone].TranslatedNamePlural(); }
+                        if (avail[3]) { avRes += "  "+MatManager.instance.blueprints[(int)Mats.Type.waste].TranslatedNamePlural(); }
 
                         strings.Add(avRes);
 
                         string missRes = Localize.Translate("Missing resources:");
-                        if (!avail[0]) { missRes += "  " + MatManager.instance.blueprints[(int)Mats.Type.food].TranslatedNamePlural(); }
+                        if (!avail[0]) { missRes += "  " + MatManager.instance.blueprints[(int)Mats.Type.clay].TranslatedNamePlural(); }
                         if (!avail[1]) { missRes += "  " + MatManager.instance.blueprints[(int)Mats.Type.wood].TranslatedNamePlural(); }
-                        if (!avail[2]) { missRes += "  " + MatManager.instance.blueprints[(int)Mats.Type.clay].TranslatedNamePlural(); }
-                        if (!avail[3]) { missRes += "  " + MatManager.instance.blueprints[(int)Mats.Type.stone].TranslatedNamePlural(); }
+                        if (!avail[2]) { missRes += "  " + MatManager.instance.blueprints[(int)Mats.Type.stone].TranslatedNamePlural(); }
+                        if (!avail[3]) { missRes += "  " + MatManager.instance.blueprints[(int)Mats.Type.waste].TranslatedNamePlural(); }
 
                         strings.Add(missRes);
 

@@ -10,8 +10,10 @@ namespace Brinetor
     {
         public static string forceString;
 
-        // The text shown this frame.
-        string shown;
+        /// <summary>
+        /// The text shown this frame, null for none.
+        /// </summary>
+        public static string shown;
 
         void LateUpdate()
         {

@@ -15,6 +15,16 @@ namespace Brinetor
         // Per difficulty: scales the bugs' damage to liberated houses
         public float[] houseDamageModifiers;
 
+        // Per enemy type: the hit points of one bug, the damage one bug deals in a second, and
+        // the type's share of the bugs an area breeds
+        public float[] bugHitpoints;
+        public float[] bugDamage;
+        public float[] breedShares;
+
+        // Per Giant.Type: hit points, and the damage a giant deals in a second
+        public float[] giantHitpoints;
+        public float[] giantDamage;
+
         void Awake()
         {
             instance = this;

@@ -4,21 +4,23 @@ using UnityEngine;
 namespace Brinetor
 {
     /// <summary>
-    /// Keeps an EnemyObject for each bug tile and a GiantObject for each living giant in the
-    /// patch. The sim queues the tiles it cleared in toRemove (and hives in toRemoveHive); the
-    /// rest is caught up between sim steps.
+    /// Keeps an EnemyObject for each bug tile and each tentacle, and a GiantObject for each
+    /// living giant in the patch. The sim queues the tiles it cleared in toRemove and the
+    /// tentacles in toRemoveHive; the rest is caught up between sim steps.
     /// </summary>
     public class EnemySpawner : MonoBehaviour
     {
         public Transform master;
         public ObjectPool enemyPool;
         public ObjectPool giantPool;
+        public ObjectPool tentaclePool;
 
         public List<Point> toRemove = new List<Point>();
         public List<Point> toRemoveHive = new List<Point>();
 
         Dictionary<Point, EnemyObject> enemies = new Dictionary<Point, EnemyObject>();
         Dictionary<int, GiantObject> giants = new Dictionary<int, GiantObject>();
+        Dictionary<Point, EnemyObject> tentacles = new Dictionary<Point, EnemyObject>();
         List<Point> pointsToRemove = new List<Point>();
         List<int> giantsToRemove = new List<int>();
 
@@ -51,7 +53,10 @@ namespace Brinetor
                 RemoveEnemy(point);
             }
             toRemove.Clear();
-            // Hives have no object on the ground yet.
+            foreach (Point point in toRemoveHive)
+            {
+                Remove(tentacles, tentaclePool, point);
+            }
             toRemoveHive.Clear();
 
             pointsToRemove.Clear();
@@ -66,6 +71,18 @@ namespace Brinetor
             {
                 RemoveEnemy(point);
             }
+            pointsToRemove.Clear();
+            foreach (Point point in tentacles.Keys)
+            {
+                if (patch.OutOfBounds(point))
+                {
+                    pointsToRemove.Add(point);
+                }
+            }
+            foreach (Point point in pointsToRemove)
+            {
+                Remove(tentacles, tentaclePool, point);
+            }
 
             foreach (Point point in sim.safeListEnemies)
             {
@@ -75,6 +92,18 @@ namespace Brinetor
                 }
             }
             foreach (KeyValuePair<Point, EnemyObject> kvp in enemies)
+            {
+                kvp.Value.transform.position = Grid.PointToVec3(kvp.Key) + Utils.halfVec + patch.EdgeSituationAddVector(kvp.Key.x);
+            }
+
+            foreach (Point point in sim.safeListHive)
+            {
+                if (!tentacles.ContainsKey(point) && !patch.OutOfBounds(point))
+                {
+                    tentacles.Add(point, tentaclePool.Request(master).GetComponent<EnemyObject>());
+                }
+            }
+            foreach (KeyValuePair<Point, EnemyObject> kvp in tentacles)
             {
                 kvp.Value.transform.position = Grid.PointToVec3(kvp.Key) + Utils.halfVec + patch.EdgeSituationAddVector(kvp.Key.x);
             }
@@ -114,10 +143,15 @@ namespace Brinetor
 
         void RemoveEnemy(Point point)
         {
-            if (enemies.TryGetValue(point, out EnemyObject enemyObject))
+            Remove(enemies, enemyPool, point);
+        }
+
+        static void Remove(Dictionary<Point, EnemyObject> objects, ObjectPool pool, Point point)
+        {
+            if (objects.TryGetValue(point, out EnemyObject enemyObject))
             {
-                enemyPool.Return(enemyObject.gameObject);
-                enemies.Remove(point);
+                pool.Return(enemyObject.gameObject);
+                objects.Remove(point);
             }
         }
     }

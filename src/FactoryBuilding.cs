@@ -31,14 +31,7 @@ namespace Brinetor
             {
                 return;
             }
-            int working = 0;
-            foreach (Unit worker in workers)
-            {
-                if (worker.CurrentActionType() == Action.Type.work && worker.point == MovePoint(worker.GetBlueprint().movementType))
-                {
-                    working++;
-                }
-            }
+            int working = WorkersAtWork();
             if (working == 0)
             {
                 return;

@@ -31,8 +31,10 @@ namespace Brinetor
 
         bool forced;
         CursorType forcedType;
-        // The cursor shown this frame.
-        CursorType shown;
+        /// <summary>
+        /// The cursor shown this frame.
+        /// </summary>
+        public CursorType shown;
 
         void Awake()
         {

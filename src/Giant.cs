@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace Brinetor
 {
@@ -18,6 +19,12 @@ namespace Brinetor
         public Point point;
         public Type type;
         public float health;
+
+        // Where it walks (a building of an area it can attack, or the area's meeting point), the
+        // path there from the goal back to the giant, and the walk toward the next tile.
+        public Point goal;
+        public List<Point> path;
+        public float walk;
 
         /// <summary>
         /// Never below 0, so callers can test for exactly 0.

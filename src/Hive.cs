@@ -8,6 +8,19 @@ namespace Brinetor
     /// </summary>
     public class Hive
     {
+        // A new game gets hiveNests nests at the meeting points farthest from the start, at
+        // least hiveNestSeparation apart; the farthest is the mother.
+        static int hiveNests = 3;
+        static float hiveNestSeparation = 48f;
+        // Each nest grows a tentacle every tentacleGrowTime seconds onto the free ground of the
+        // nest's tile and its eight neighbours.
+        static float tentacleGrowTime = 10f;
+        static float tentacleHitpoints = 30f;
+        static float nestHitpoints = 100f;
+        // The bugs a tentacle feeds into the horde in a second, while its area has fewer than
+        // the horde's maxBugsPerArea and no fight
+        static float tentacleBugs = 0.05f;
+
         Sim sim;
 
         public Horde horde;
@@ -44,7 +57,125 @@ namespace Brinetor
                     RemoveDead();
                 }
             }
-            // Growth, and the fighters' damage to tentacles: issue 11.
+            SimData data = sim.simData;
+            // Meeting points and houses are ready only once the areas are populated.
+            if (Areas.populatingAreas)
+                return;
+            // Once a game: the hive has never had a tentacle or lost a nest.
+            if (data.hive.Count == 0 && data.motherPoint == null && data.hivesKilled == 0)
+            {
+                Seed(data);
+            }
+            Fight(data);
+            Grow(stepTime, data);
+            Feed(stepTime, data);
+        }
+
+        void Seed(SimData data)
+        {
+            Point start = data.startPoint != null ? data.startPoint : new Point(0, 0);
+            List<Area> areas = new List<Area>();
+            foreach (Area area in sim.areas.areas)
+            {
+                if (area.groundMeeting != null)
+                    areas.Add(area);
+            }
+            areas.Sort((a, b) => Point.Distance(b.groundMeeting, start).CompareTo(Point.Distance(a.groundMeeting, start)));
+            foreach (Area area in areas)
+            {
+                if (sim.hiveNestPoints.Count >= hiveNests)
+                    break;
+                bool apart = true;
+                foreach (Point nest in sim.hiveNestPoints)
+                {
+                    if (Point.Distance(nest, area.groundMeeting) < hiveNestSeparation)
+                        apart = false;
+                }
+                if (!apart)
+                    continue;
+                sim.hiveNestPoints.Add(area.groundMeeting);
+                AddTentacle(area.groundMeeting, area.groundMeeting);
+            }
+            if (sim.hiveNestPoints.Count > 0)
+            {
+                data.motherPoint = sim.hiveNestPoints[0];
+            }
+        }
+
+        void AddTentacle(Point point, Point nest)
+        {
+            Tentacle tentacle = new Tentacle();
+            tentacle.nest = nest;
+            tentacle.health = point == nest ? nestHitpoints : tentacleHitpoints;
+            sim.simData.hive.Add(point, tentacle);
+            sim.areas.RegisterHive(point);
+        }
+
+        /// <summary>
+        /// Melee on a tentacle's tile strikes the tentacle too: ActionFightMelee only hits the
+        /// bugs around and draws blood, so in a blooded area each unit on a tentacle whose melee
+        /// struck this step (its aim just reset) deals its MeleeDamage to it.
+        /// </summary>
+        void Fight(SimData data)
+        {
+            bool hit = false;
+            foreach (KeyValuePair<Point, Tentacle> kvp in data.hive)
+            {
+                if (!sim.areas.GetAreaFromWorldPoint(kvp.Key).IsBlooded())
+                    continue;
+                foreach (Unit unit in sim.areas.FindUnitsOnPoint(kvp.Key))
+                {
+                    ActionFightMelee fight = unit.CurrentAction() as ActionFightMelee;
+                    if (fight != null && fight.aim == 0f)
+                    {
+                        kvp.Value.health -= unit.MeleeDamage();
+                        hit = true;
+                    }
+                }
+            }
+            if (hit)
+            {
+                RemoveDead();
+            }
+        }
+
+        // Every tentacleGrowTime seconds played, each nest grows a tentacle onto the first free
+        // ground tile of its nine (the nest's own tile first).
+        void Grow(float stepTime, SimData data)
+        {
+            if ((int)(data.timePlayed / tentacleGrowTime) == (int)((data.timePlayed - stepTime) / tentacleGrowTime))
+                return;
+            foreach (Point nest in sim.hiveNestPoints)
+            {
+                for (int i = -1; i < Pathfinder.DIRS.Length; i++)
+                {
+                    Point point = i < 0 ? nest : nest + Pathfinder.DIRS[i];
+                    if (point.y >= Grid.mapHeight || point.x >= Grid.mapWidth || data.hive.ContainsKey(point))
+                        continue;
+                    if (!UnitManager.instance.CanMoveOver(UnitBlueprint.MovementType.ground, point))
+                        continue;
+                    if (BuildingManager.instance.GetBuilding(point) != null || sim.areas.FindUnitsOnPoint(point).Length > 0)
+                        continue;
+                    AddTentacle(point, nest);
+                    break;
+                }
+            }
+        }
+
+        // Living tentacles feed bugs into the horde on their tiles, in the shares an area breeds.
+        void Feed(float stepTime, SimData data)
+        {
+            float[] shares = EnemyManager.instance.breedShares;
+            foreach (Point point in data.hive.Keys)
+            {
+                Area area = sim.areas.GetAreaFromWorldPoint(point);
+                if (area.IsBlooded() || area.EnemyTotalCount() >= Horde.maxBugsPerArea)
+                    continue;
+                for (int i = 0; i < shares.Length && i < EnemyManager.numOfEnemyTypes; i++)
+                {
+                    horde.AddBugs(point, i, tentacleBugs * stepTime * shares[i]);
+                }
+            }
         }
 
         /// <summary>

@@ -4,10 +4,12 @@ namespace Brinetor
 {
     /// <summary>
     /// Heals the patients lying in its beds. patients and patientIDs are parallel; an empty bed
-    /// holds null and -1.
+    /// holds null and -1. A field hospital is also a first aid post: its workers heal the wounded
+    /// in reach with the bandages it stores (Unit.LookForJob reads the workplace as a
+    /// StorageBuilding).
     /// </summary>
     [Serializable]
-    public class HospitalBuilding : Building
+    public class HospitalBuilding : StorageBuilding
     {
         static int beds = 4;
         static float healPerSecond = 10f;

@@ -1,34 +1,35 @@
 using UnityEngine;
+using UnityEngine.UI;
+using TMPro;
 
 namespace Brinetor
 {
     /// <summary>
-    /// One material row of the storage panel. It draws nothing here.
+    /// One material row of the storage panel: the material's icon and its amount. A row with
+    /// nothing to show (none stored, none needed) is hidden.
     /// </summary>
     public class MatItemMenu : MonoBehaviour
     {
-        Mats.Type type;
-        int amount;
-        // How many a construction site needs; -1 for a storage row.
-        int needed = -1;
+        public Image icon;
+        public TextMeshProUGUI amountText;
 
         public void Init(Mats.Type type)
         {
-            this.type = type;
+            icon.sprite = MatManager.instance.blueprints[(int)type].icon;
         }
 
         // Stored amount.
         public void Fill(int amount)
         {
-            this.amount = amount;
-            needed = -1;
+            amountText.text = amount.ToString();
+            gameObject.SetActive(amount > 0);
         }
 
         // Delivered against needed, for a construction site.
         public void Fill(int delivered, int needed)
         {
-            amount = delivered;
-            this.needed = needed;
+            amountText.text = delivered + "/" + needed;
+            gameObject.SetActive(needed > 0);
         }
     }
 }

@@ -291,7 +291,7 @@ namespace Brinetor
             {
                 for (int i = 0; i < path.Count; i++)
                 {
-                    if (path[i].x > Grid.mapWidth) { path[i].x -= Grid.mapWidth; }
+                    if (path[i].x >= Grid.mapWidth) { path[i].x -= Grid.mapWidth; }
                 }
             }
         }

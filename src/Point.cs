@@ -25,13 +25,13 @@ namespace Brinetor
 
         /// <summary>
         /// x wraps around the map, y is clamped. With mapWidth 200, (199,5) + (2,0) gives (1,5).
-        /// Only one lap is corrected, and x equal to mapWidth is kept.
+        /// Only one lap is corrected.
         /// </summary>
         public static Point operator +(Point left, Point right)
         {
             // X train
             int tempX = left.x + right.x;
-            if (tempX > Grid.mapWidth) { tempX = tempX - Grid.mapWidth; }
+            if (tempX >= Grid.mapWidth) { tempX = tempX - Grid.mapWidth; }
             if (tempX < 0) {  tempX = tempX + Grid.mapWidth; }
 
             // Y train
@@ -46,7 +46,7 @@ namespace Brinetor
         {
             // X train
             int tempX = left.x - right.x;
-            if (tempX > Grid.mapWidth) { tempX = tempX - Grid.mapWidth; }
+            if (tempX >= Grid.mapWidth) { tempX = tempX - Grid.mapWidth; }
             if (tempX < 0) { tempX = tempX + Grid.mapWidth; }
 
             // Y train

@@ -3,7 +3,9 @@ using System;
 namespace Brinetor
 {
     /// <summary>
-    /// Its workers work while progress is above 0.
+    /// Scans while staffed. progress is the scan work left, in seconds of one worker's work: a
+    /// new radar has a whole scan (the blueprint productionTime) to make, each worker at work
+    /// takes it down, and its workers work while it is above 0.
     /// </summary>
     [Serializable]
     public class RadarBuilding : Building
@@ -12,6 +14,21 @@ namespace Brinetor
 
         public RadarBuilding(Point point, Building.Type type) : base(point, type)
         {
+            progress = GetBlueprint().productionTime;
+        }
+
+        public override void Advance(float stepTime)
+        {
+            base.Advance(stepTime);
+            if (status != Building.Status.open || progress <= 0f)
+            {
+                return;
+            }
+            progress -= stepTime * WorkersAtWork();
+            if (progress < 0f)
+            {
+                progress = 0f;
+            }
         }
     }
 }

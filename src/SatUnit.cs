@@ -19,7 +19,6 @@ namespace Brinetor
 
         public void OnReturn()
         {
-            point = null;
         }
     }
 }

@@ -360,7 +360,7 @@ namespace Brinetor {
             if (skip == 0) {
                 skip = 1;
             }
-            for (int i = SimManager.instance.sim.safeListEnemies.Count - 1; i > 0; i--) {
+            for (int i = SimManager.instance.sim.safeListEnemies.Count - 1; i >= 0; i--) {
                 if (i < SimManager.instance.sim.safeListEnemies.Count) {
                     var pos = SimManager.instance.sim.safeListEnemies[i];
                     //set up flag for performance sake

@@ -17,12 +17,176 @@ namespace Brinetor
 
         public UnitMenu unitMenu;
 
-        // The frame whose click was already used by another tool (SuspendClick).
-        int suspendedFrame = -1;
+        // Another tool used the click (SuspendClick): the next release does not select.
+        bool clickSuspended;
+
+        // Where the select button went down, on the screen and on the ground; false when the press
+        // does not select (over the UI, or while the construction tool has the mouse).
+        bool pressed;
+        Vector3 screenDown;
+        Vector3 groundDown;
 
         void Awake()
         {
             instance = this;
+        }
+
+        /// <summary>
+        /// The select button (left): a click selects the unit under the mouse, else the building,
+        /// giant or resource tile there, and clears the selection on bare ground; a drag in the
+        /// ground view selects the units in the box between press and release. Shift adds to the
+        /// selected units (a click on a selected unit takes it out). Runs after every tool's
+        /// Update, so a click a tool used up in its Update (SuspendClick) is skipped.
+        /// </summary>
+        void LateUpdate()
+        {
+            if (SimManager.instance.sim == null)
+            {
+                pressed = false;
+                return;
+            }
+            bool ground = GameManager.instance.gameView == GameManager.GameView.ground;
+
+            if (Input.GetMouseButtonDown(0))
+            {
+                pressed = !MouseOverUI.IsMouseOverUI() && !ConstructionToolActive();
+                screenDown = Input.mousePosition;
+                if (ground)
+                {
+                    groundDown = Ground.instance.groundCam.GetMouseVector();
+                }
+            }
+
+            if (!Input.GetMouseButtonUp(0))
+            {
+                return;
+            }
+            bool suspended = clickSuspended;
+            clickSuspended = false;
+            if (!pressed || suspended || ConstructionToolActive())
+            {
+                pressed = false;
+                return;
+            }
+            pressed = false;
+
+            bool add = Settings.ShiftPressed();
+            if (Vector3.Distance(Input.mousePosition, screenDown) < Utils.MinMouseDragPixels())
+            {
+                Click(add);
+            }
+            else if (ground)
+            {
+                Box(groundDown, Ground.instance.groundCam.GetMouseVector(), add);
+            }
+
+            unitMenu.ShowInfo();
+            Ground.instance.unitSpawner.ChangeUnderlineOverlay();
+            if (selectedUnits.Count > 0)
+            {
+                Sound.instance.PlayUnitSelection();
+            }
+        }
+
+        bool ConstructionToolActive()
+        {
+            return Construction.instance != null && (Construction.instance.constructType != Building.Type.none || Construction.instance.demolishing);
+        }
+
+        void Click(bool add)
+        {
+            Unit unit = UnitUnderMouse();
+            if (unit != null)
+            {
+                if (add && selectedUnits.Contains(unit))
+                {
+                    selectedUnits.Remove(unit);
+                    return;
+                }
+                if (!add)
+                {
+                    selectedUnits.Clear();
+                }
+                AddUnitToSelection(unit, false);
+                return;
+            }
+            if (add)
+            {
+                return;
+            }
+
+            selectedUnits.Clear();
+            selectedBuilding = null;
+            selectedEnemy = null;
+            selectedResource = null;
+
+            Point point = GameManager.instance.PointUnderMouse();
+            if (point == null)
+            {
+                return;
+            }
+            selectedBuilding = BuildingManager.instance.GetBuilding(point, false);
+            if (selectedBuilding != null)
+            {
+                return;
+            }
+            selectedEnemy = EnemyUnderMouse();
+            if (selectedEnemy != null)
+            {
+                return;
+            }
+            Biome biome = Grid.instance.GetBiome(point);
+            if (biome != null && biome.resource != Mats.Type.none)
+            {
+                selectedResource = point;
+            }
+        }
+
+        /// <summary>
+        /// The units standing in the ground rectangle between the two corners, x measured round the
+        /// map's seam. Seated crew are selected with their vehicle, not on their own.
+        /// </summary>
+        void Box(Vector3 from, Vector3 to, bool add)
+        {
+            if (!add)
+            {
+                selectedUnits.Clear();
+            }
+            float width = SeamDelta(to.x - from.x);
+            float minX = Mathf.Min(0f, width);
+            float maxX = Mathf.Max(0f, width);
+            float minZ = Mathf.Min(from.z, to.z);
+            float maxZ = Mathf.Max(from.z, to.z);
+
+            // A step may be running: the list is read from its end, as the sat view reads it.
+            List<Unit> units = SimManager.instance.sim.safeListUnits;
+            for (int i = units.Count - 1; i >= 0; i--)
+            {
+                if (i >= units.Count)
+                {
+                    continue;
+                }
+                Unit unit = units[i];
+                float x = SeamDelta(unit.worldX - from.x);
+                if (x >= minX && x <= maxX && unit.worldZ >= minZ && unit.worldZ <= maxZ && unit.Health() > 0f && !unit.IsSeatedCrew())
+                {
+                    AddUnitToSelection(unit, false);
+                }
+            }
+            if (selectedUnits.Count == 0)
+            {
+                selectedBuilding = null;
+                selectedEnemy = null;
+                selectedResource = null;
+            }
+        }
+
+        // An x difference taken the short way round the map.
+        static float SeamDelta(float dx)
+        {
+            float w = Grid.mapWidth;
+            dx = ((dx % w) + w) % w;
+            return dx > w / 2f ? dx - w : dx;
         }
 
         /// <summary>
@@ -51,6 +215,7 @@ namespace Brinetor
             if (selectedUnits.Remove(unit))
             {
                 unitMenu.ShowInfo();
+                Ground.instance.unitSpawner.ChangeUnderlineOverlay();
             }
         }
 
@@ -116,11 +281,12 @@ namespace Brinetor
         }
 
         /// <summary>
-        /// Another tool has used this frame's click, so it does not select or deselect.
+        /// Another tool has used the click (its release this frame or the next one), so it does
+        /// not select or deselect.
         /// </summary>
         public void SuspendClick()
         {
-            suspendedFrame = Time.frameCount;
+            clickSuspended = true;
         }
     }
 }

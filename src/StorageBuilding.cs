@@ -25,6 +25,10 @@ namespace Brinetor
         /// </summary>
         [NonSerialized]
         public List<Connection> inConnections;
+        /// <summary>
+        /// Seconds of work toward the next unit a collector with infinite resources gathers.
+        /// </summary>
+        float gathering;
 
         /// <summary>
         /// Storage capacity and the allowed mats and limits come from the blueprint.
@@ -45,6 +49,32 @@ namespace Brinetor
             }
             connections = new List<Connection>();
             inConnections = new List<Connection>();
+        }
+
+        /// <summary>
+        /// A collector with infinite resources (a well) gathers in place: each worker at work here
+        /// adds one unit of its resource per choppingTime, as a gatherer takes one from a tile,
+        /// while there is room for it. Its workers export when it is full (ActionWork).
+        /// </summary>
+        public override void Advance(float stepTime)
+        {
+            base.Advance(stepTime);
+            BuildingBlueprint blueprint = GetBlueprint();
+            if (status != Building.Status.open || !blueprint.functionResourceCollector || !blueprint.infiniteResources)
+            {
+                return;
+            }
+            gathering += stepTime * WorkersAtWork();
+            while (gathering >= ActionGatherResource.choppingTime)
+            {
+                gathering -= ActionGatherResource.choppingTime;
+                if (storage.NumOfMats(blueprint.gatherResource, MatContainer.MatAmountParam.freeStorage) == 0)
+                {
+                    gathering = 0f;
+                    return;
+                }
+                storage.AddMats(blueprint.gatherResource, 1);
+            }
         }
 
         public override void AfterLoad()

@@ -11,11 +11,13 @@ namespace Brinetor
     {
         /// <summary>
         /// Saved by number (the simData.tech index). SimData unlocks 0 and 1 from the start, so
-        /// none is always unlocked; 1 is left free.
+        /// none is always unlocked, and so is preTech, which the starting buildings depend on (a
+        /// category shows only for buildings with a tech other than none).
         /// </summary>
         public enum TechType
         {
             none = 0,
+            preTech = 1,
             digging = 2,
             liberateHouse,
             rags,
@@ -34,11 +36,76 @@ namespace Brinetor
 
         public static Tech instance;
 
+        /// <summary>
+        /// In the order they unlock: simData.currentObjective is the index of the tech whose
+        /// objective runs now.
+        /// </summary>
         public TechBlueprint[] techs;
 
         void Awake()
         {
             instance = this;
+        }
+
+        void Start()
+        {
+            // An objective runs only while it is the current one.
+            foreach (TechBlueprint tech in techs)
+            {
+                if (tech.objective != null)
+                {
+                    tech.objective.enabled = false;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Walks the objectives in order. The current tech's progress is its objective's; once that
+        /// is met the tech unlocks and the next objective starts. A tech with no objective unlocks
+        /// as soon as its turn comes, and one already unlocked is passed over. With every tech
+        /// unlocked by the game's setting, no objective runs.
+        /// </summary>
+        void Update()
+        {
+            if (SimManager.instance.sim == null)
+            {
+                return;
+            }
+            SimData simData = SimManager.instance.sim.simData;
+            bool unlocked = false;
+            while (!simData.allTechUnlocked && simData.currentObjective < techs.Length)
+            {
+                TechBlueprint tech = techs[simData.currentObjective];
+                if (!simData.tech[(int)tech.type])
+                {
+                    float progress = 1f;
+                    ObjectiveWait wait = tech.objective as ObjectiveWait;
+                    if (wait != null)
+                    {
+                        progress = wait.Progress();
+                    }
+                    simData.techProgress[(int)tech.type] = progress;
+                    if (progress < 1f)
+                    {
+                        break;
+                    }
+                    simData.tech[(int)tech.type] = true;
+                    unlocked = true;
+                }
+                simData.currentObjective++;
+            }
+            for (int i = 0; i < techs.Length; i++)
+            {
+                if (techs[i].objective != null)
+                {
+                    techs[i].objective.enabled = !simData.allTechUnlocked && i == simData.currentObjective;
+                }
+            }
+            // The construction menu shows its items by their techs.
+            if (unlocked)
+            {
+                Construction.instance.FillConstructionMenu();
+            }
         }
 
         public static bool TechUnlocked(TechType type)

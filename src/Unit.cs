@@ -1682,9 +1682,9 @@ namespace Brinetor {
                     if (targetFree == 0) {
                         continue;
                     }
-                    // Targets whose free space is already below what is on its way to them are
+                    // Targets whose free space is no more than what is on its way to them are
                     // skipped, so two carriers do not fill the same gap.
-                    if (targetFree < target.IncomingMats(connection.matType)) {
+                    if (targetFree <= target.IncomingMats(connection.matType)) {
                         continue;
                     }
                     if (amount > targetFree) {
@@ -1749,7 +1749,7 @@ namespace Brinetor {
                         continue;
                     }
                     // Same in-transit check, on the depot's side.
-                    if (free < storage.IncomingMats(connection.matType)) {
+                    if (free <= storage.IncomingMats(connection.matType)) {
                         continue;
                     }
                     if (GetBlueprint().movementType == UnitBlueprint.MovementType.water && connection.building.type != Building.Type.port) {
@@ -2151,7 +2151,9 @@ namespace Brinetor {
             if (clearActions) {
                 ClearActions();
             }
-            actions.Add(new ActionMoveTo(this, destinationX, destinationZ, priority, dependsOnIt, avoidEnemy));
+            // Queued behind other orders, the path is found when the move starts (low), not from
+            // where the unit stands now.
+            actions.Add(new ActionMoveTo(this, destinationX, destinationZ, actions.Count > 0 ? ActionMoveTo.MovePriority.low : priority, dependsOnIt, avoidEnemy));
         }
 
         public void MoveTo(Point point, ActionMoveTo.MovePriority priority, Action dependsOnIt, bool clearActions, bool avoidEnemy) {

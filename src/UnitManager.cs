@@ -2401,6 +2401,7 @@ namespace Brinetor
 
             perLineCounter = 0;
             forwMod = 0;
+            right = false;
             for (int i = 0; i < vehicles.Count; i++)
             {
                 right = !right;

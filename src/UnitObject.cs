@@ -16,8 +16,8 @@ namespace Brinetor
         }
 
         public Unit unit;
-        // The UnitObjectMove on this object; typed MonoBehaviour until UnitObjectMove.cs is in the build.
-        public MonoBehaviour objectActionMove;
+        // The UnitObjectMove on this object.
+        public UnitObjectMove objectActionMove;
 
         /// <summary>
         /// Where the crew sit, by their index in the vehicle's crew list.

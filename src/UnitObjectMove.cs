@@ -414,7 +414,7 @@ namespace Brinetor
                 unitObject.activeBox = false;
             }
 
-            if (unitBlueprint.movementType == UnitBlueprint.MovementType.land)
+            if (unitBlueprint.movementType == UnitBlueprint.MovementType.ground)
             {
                 // Only land units moving or fighting in melee spread apart.
                 if (action != null && (action.type == Action.Type.moveTo || action.type == Action.Type.fightMelee))

@@ -121,6 +121,8 @@ namespace Brinetor
             UnitObject unitObject = go.GetComponent<UnitObject>();
             unitObject.unit = unit;
             spawned.Add(unit.ID, unitObject);
+            // A pooled object comes back with the animation of the unit it showed before.
+            unitObject.objectActionMove.SetUnknownAnimation();
 
             SetWeapons(unitObject);
             SetUnderline(unitObject);

@@ -1,0 +1,143 @@
+using Brinetor;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class CityHallTests
+    {
+        // Beside the start's city block, with trees, forest, clay, a hill and waste in reach.
+        static readonly Point HallPoint = new Point(62, 66);
+
+        // A building placed and made ready as the new game makes its camp ready.
+        static Building Ready(Point point, Building.Type type)
+        {
+            Building building = BuildingManager.instance.AddBuilding(point, type);
+            building.Repair(building.GetBlueprint().hitpoints);
+            building.FinishConstruction();
+            return building;
+        }
+
+        static Unit Worker(Building workplace, Point at)
+        {
+            Unit unit = UnitManager.instance.AddUnit(Unit.Type.housekeeper, at, at);
+            unit.SetWorkplace(workplace);
+            return unit;
+        }
+
+        static string Name(Building.Type type)
+        {
+            return BuildingManager.instance.blueprints[(int)type].TranslatedNameSingular();
+        }
+
+        static Building Standing(Point point)
+        {
+            return BuildingManager.instance.GetBuilding(point);
+        }
+
+        [Fact]
+        public void MayorHandsOutABackpackFoundsAndHelpsConstructAlongThePlan()
+        {
+            Play.NewGame();
+            CityHallBuilding hall = (CityHallBuilding)Ready(HallPoint, Building.Type.cityHall);
+            Unit mayor = Worker(hall, HallPoint);
+            StorageBuilding fittingStation = (StorageBuilding)Ready(new Point(64, 63), Building.Type.fittingStation);
+            fittingStation.storage.AddMats(Mats.Type.backpack, 1);
+
+            // The first decision equips a worker of the hall with the backpack and founds the
+            // plan's first building; the next ones found the buildings after it.
+            Assert.True(Play.RunUntil(() => mayor.HasEquipment(Mats.Type.backpack)));
+            Assert.True(Play.RunUntil(() => hall.decision == 2));
+            Assert.Equal("Mayor is going to found " + Name(hall.decisionBuilding), hall.Decision());
+            Building lumberCamp = null;
+            Assert.True(Play.RunUntil(() => (lumberCamp = BuildingManager.instance.FindBuildingInRange(HallPoint, 10, Building.Type.lumberCamp)) != null));
+            Assert.NotNull(BuildingManager.instance.FindBuildingInRange(HallPoint, 10, Building.Type.smallCamp));
+
+            // A planned site with a worker: the mayor helps construct it.
+            Worker(lumberCamp, HallPoint);
+            Assert.True(Play.RunUntil(() => hall.decision == 1));
+            Assert.True(mayor.ActionTypeScheduled(Action.Type.construct));
+            Assert.Equal("Mayor is helping with construction of lumber camp", hall.Decision());
+        }
+
+        [Fact]
+        public void MayorBranchesNoMayorNothingReachableAndNoIdleWorker()
+        {
+            Play.NewGame();
+            CityHallBuilding noMayor = (CityHallBuilding)Ready(HallPoint, Building.Type.cityHall);
+            // Inside the hill: its mayor can walk to nothing from it.
+            CityHallBuilding enclosed = (CityHallBuilding)Ready(new Point(66, 76), Building.Type.cityHall);
+            Unit enclosedMayor = Worker(enclosed, new Point(63, 76));
+            // Across the river by the west city block: no idle worker can walk there.
+            Point westPoint = new Point(38, 63);
+            CityHallBuilding west = (CityHallBuilding)Ready(westPoint, Building.Type.cityHall);
+            Unit westMayor = Worker(west, westPoint);
+
+            Assert.True(Play.RunUntil(() => west.decision == 6 && enclosed.decision == 6));
+            Assert.Equal(0, noMayor.decision);
+            Assert.Equal("No mayor!", noMayor.Decision());
+            Assert.Equal("Not enough workers!", enclosed.Decision());
+            Assert.Empty(enclosedMayor.actions);
+            Assert.Null(BuildingManager.instance.FindBuildingInRange(enclosed.point, 10, Building.Type.smallCamp));
+
+            // The west mayor repairs a ruined house of the block instead.
+            Assert.True(westMayor.ActionTypeScheduled(Action.Type.liberate));
+            Assert.True(Play.RunUntil(() => west.decision == 3));
+            Assert.Equal("Mayor is repairing a house.", west.Decision());
+        }
+
+        [Fact]
+        public void CityPlansShowTicksAndALineChoosesTheHallsPlan()
+        {
+            Play.NewGame();
+            CityHallBuilding hall = (CityHallBuilding)Ready(HallPoint, Building.Type.cityHall);
+            Worker(hall, HallPoint);
+            Point campPoint = new Point(63, 65);
+            Ready(campPoint, Building.Type.smallCamp);
+            Select.instance.selectedBuilding = hall;
+
+            // Over the village plan's line: a row an entry, the standing small camp ticked.
+            CityPlan village = CityPlans.instance.plans[0];
+            village.planLine.ShowPopup(true);
+            Transform popup = village.planLine.popup;
+            Assert.Equal(village.planOrder.Length + 1, popup.childCount);
+            Assert.True(popup.GetChild(1).GetChild(6).gameObject.activeSelf);
+            Assert.False(popup.GetChild(2).GetChild(6).gameObject.activeSelf);
+
+            // Choosing the depot plan: the hall follows it and its line is highlighted.
+            CityPlan depot = CityPlans.instance.plans[2];
+            depot.planLine.Click();
+            Assert.Equal(2, hall.planIndex);
+            Assert.True(depot.planLine.selectedImg.activeSelf);
+            Assert.False(village.planLine.selectedImg.activeSelf);
+
+            // Its next entry after the small camp is the medium storage, founded on the camp.
+            Assert.True(Play.RunUntil(() => Standing(campPoint) != null && Standing(campPoint).type == Building.Type.mediumStorage));
+        }
+
+        [Fact]
+        public void MayorGivesStorageWorkersVehiclesAndReportsThePlanFinished()
+        {
+            Play.NewGame();
+            CityHallBuilding hall = (CityHallBuilding)Ready(HallPoint, Building.Type.cityHall);
+            Worker(hall, HallPoint);
+            Select.instance.selectedBuilding = hall;
+            CityPlans.instance.plans[2].planLine.Click();
+
+            // Every entry of the depot plan stands open, with its workers.
+            Unit mediumWorker = Worker(Ready(new Point(64, 63), Building.Type.mediumStorage), HallPoint);
+            Unit largeWorker = Worker(Ready(new Point(60, 64), Building.Type.largeStorage), HallPoint);
+            StorageBuilding cartMaker = (StorageBuilding)Ready(new Point(60, 68), Building.Type.cartMaker);
+            Worker(cartMaker, HallPoint);
+            cartMaker.storage.AddMats(Mats.Type.cart, 1);
+            StorageBuilding garage = (StorageBuilding)Ready(new Point(64, 69), Building.Type.garage);
+            Worker(garage, HallPoint);
+            garage.storage.AddMats(Mats.Type.truck, 1);
+
+            Assert.True(Play.RunUntil(() => hall.decision == 7));
+            Assert.Equal("Finished!", hall.Decision());
+            Assert.True(mediumWorker.ActionTypeScheduled(Action.Type.pickupVehicle));
+            Assert.True(largeWorker.ActionTypeScheduled(Action.Type.pickupVehicle));
+        }
+    }
+}
