@@ -48,8 +48,11 @@ namespace Host
             Add<ListsMenu>("ListsMenu");
             Add<Toggle>("InstaBuildToggle");
             Add<Cheats>("Cheats");
-            Add<NukeExplosion>("NukeExplosion");
-            Add<RawImage>("NukeScreen");
+            NukeExplosion nukeExplosion = Add<NukeExplosion>("NukeExplosion");
+            // The full-screen flash, hidden until a blast; the default gradient fades it out.
+            nukeExplosion.screen = Add<RawImage>("NukeScreen");
+            nukeExplosion.screen.gameObject.SetActive(false);
+            nukeExplosion.gradient = new Gradient();
 
             Fill(Add<EnemyManager>("EnemyManager"));
 
@@ -108,7 +111,12 @@ namespace Host
                 UnitBlueprint blueprint = Child(unitManager.gameObject, "UnitBlueprint", true).gameObject.AddComponent<UnitBlueprint>();
                 GameData.Fill(blueprint, values);
                 blueprint.armorPools = armorPools;
+                // Tanks and gunboats have a turret that shows their shells.
+                if (blueprint.type == Unit.Type.tank || blueprint.type == Unit.Type.gunboat)
+                    blueprint.armorPools = new[] { Pool(unitManager.gameObject, blueprint.type + "Pool", TurretPrefab()) };
                 blueprint.armorPoolsLow = blueprint.armorPools;
+                if (blueprint.type == Unit.Type.rocket)
+                    blueprint.armorPools = blueprint.armorPoolsLow = new[] { Pool(unitManager.gameObject, "RocketPool", RocketPrefab()) };
                 blueprint.icons = new[] { new Sprite(), new Sprite(), new Sprite() };
                 unitBlueprints.Add(blueprint);
             }
@@ -148,6 +156,7 @@ namespace Host
             groundCamera.camTarget = groundCamera.transform;
             groundCamera.cam = DownCamera(groundCamera.gameObject, "Camera");
             Add<GroundMarks>("GroundMarks").overlayMaster = Child(ground.gameObject, "Overlay", true);
+            BuildGroundView(ground);
 
             Add<Orbital>("Orbital");
             OrbitalCamera orbitalCamera = Add<OrbitalCamera>("OrbitalCamera");
@@ -158,9 +167,9 @@ namespace Host
             SFXManager sfx = Add<SFXManager>("SFXManager");
             sfx.arrows = Pool(sfx.gameObject, "Arrows", Prefab<Arrow>("Arrow"));
             sfx.bullets = Pool(sfx.gameObject, "Bullets", Prefab<Bullet>("Bullet"));
-            sfx.explosions = Pool(sfx.gameObject, "Explosions", Prefab<PoolableObject>("Explosion"));
-            sfx.muzzleFlashes = Pool(sfx.gameObject, "MuzzleFlashes", Prefab<PoolableObject>("MuzzleFlash"));
-            sfx.nukeBooms = Pool(sfx.gameObject, "NukeBooms", Prefab<PoolableObject>("NukeBoom"));
+            sfx.explosions = Pool(sfx.gameObject, "Explosions", ExplosionPrefab(sfx.gameObject));
+            sfx.muzzleFlashes = Pool(sfx.gameObject, "MuzzleFlashes", TimedPrefab("MuzzleFlash", 0.1f));
+            sfx.nukeBooms = Pool(sfx.gameObject, "NukeBooms", TimedPrefab("NukeBoom", 5f));
 
             BuildCityPlans();
             // ConstructionMenu's Start must run before GameManager's, which starts the game.
@@ -252,11 +261,23 @@ namespace Host
                 GameData.Fill(manager, values);
         }
 
+        /// <summary>The unit view with the rocket's take-off: RocketObjectMove pitches and lifts its mesh.</summary>
+        static GameObject RocketPrefab()
+        {
+            GameObject rocket = UnitPrefab();
+            RocketObjectMove rocketMove = rocket.AddComponent<RocketObjectMove>();
+            rocketMove.UnitObjectMove = rocket.GetComponent<UnitObjectMove>();
+            rocketMove.mesh = Child(rocket, "Mesh", true);
+            rocketMove.altGain = 8f;
+            return rocket;
+        }
+
         static GameObject UnitPrefab()
         {
             GameObject unit = Prefab<UnitObject>("Unit");
             UnitObject view = unit.GetComponent<UnitObject>();
             view.selectorObject = Child(unit, "Selector", true).gameObject;
+            view.selectorObject.AddComponent<SelectorScale>();
             view.underline = Child(unit, "Underline", true).gameObject;
             view.leftHand = Child(unit, "LeftHand", true);
             view.rightHand = Child(unit, "RightHand", true);
@@ -277,6 +298,16 @@ namespace Host
             move.boxHolder = Child(model.gameObject, "BoxHolder", true);
             move.triggerCollider = unit.AddComponent<Collider>();
             move.hBarRot = Quaternion.identity;
+            return unit;
+        }
+
+        /// <summary>A unit with a turret: TankScript fires from its muzzle.</summary>
+        static GameObject TurretPrefab()
+        {
+            GameObject unit = UnitPrefab();
+            TankScript turret = unit.AddComponent<TankScript>();
+            turret.unitObject = unit.GetComponent<UnitObject>();
+            turret.muzzle = Child(unit, "Muzzle", true);
             return unit;
         }
 
@@ -306,6 +337,11 @@ namespace Host
             for (int i = 0; i < view.workPositions.Length; i++)
                 view.workPositions[i] = Child(building, "WorkPosition", true);
             view.starObjects = new GameObject[0];
+            // A torch, lit at night (Torchlight); its light is off until then.
+            Transform torch = Child(building, "Torch", true);
+            Light light = torch.gameObject.AddComponent<Light>();
+            light.enabled = false;
+            torch.gameObject.AddComponent<Torchlight>().torchlight = light;
             return building;
         }
 
@@ -334,6 +370,84 @@ namespace Host
             return demolish;
         }
 
+        /// <summary>
+        /// The rest of the ground view: the rally tool and the buildings' rally lines, the route
+        /// arrows and the ground overlay's arrows, the overlay switches, the path debugger and the
+        /// asset sweeper.
+        /// </summary>
+        static void BuildGroundView(Ground ground)
+        {
+            RallyPoint rally = Add<RallyPoint>("RallyPoint");
+            rally.marker = Child(rally.gameObject, "Marker", false);
+            rally.line = Child(rally.gameObject, "Line", false);
+            rally.line2 = Child(rally.line.gameObject, "Quad", true);
+            rally.lineMat = new Material();
+            rally.rallyMode = RallyPoint.RallyMode.off;
+            Fill(rally);
+
+            RallyPoints rallyPoints = Add<RallyPoints>("RallyPoints");
+            rallyPoints.lines = new List<RallyLine>();
+            rallyPoints.master = Child(rallyPoints.gameObject, "Lines", true);
+            GameObject rallyLine = Prefab<RallyLine>("RallyLine");
+            RallyLine rl = rallyLine.GetComponent<RallyLine>();
+            rl.line = Child(rallyLine, "Line", true);
+            rl.quad = Child(rl.line.gameObject, "Quad", true);
+            rl.mr = rl.quad.gameObject.AddComponent<MeshRenderer>();
+            rallyPoints.pool = Pool(rallyPoints.gameObject, "Pool", rallyLine);
+
+            LongArrows longArrows = Add<LongArrows>("LongArrows");
+            longArrows.master = Child(longArrows.gameObject, "Arrows", true);
+            GameObject arrow = Prefab<LongArrow>("LongArrow");
+            LongArrow la = arrow.GetComponent<LongArrow>();
+            la.line = Child(arrow, "Line", true);
+            la.quad = Child(la.line.gameObject, "Quad", true);
+            la.mr = la.quad.gameObject.AddComponent<MeshRenderer>();
+            la.box = Child(la.line.gameObject, "Box", false).gameObject;
+            longArrows.pool = Pool(longArrows.gameObject, "Pool", arrow);
+
+            // The routes overlay's arrows on the ground, one a connection.
+            GameObject matArrow = Prefab<MatArrow>("MatArrow");
+            matArrow.GetComponent<MatArrow>().meshFilter = matArrow.AddComponent<MeshFilter>();
+            matArrow.GetComponent<MatArrow>().delete = Child(matArrow, "Delete", false).gameObject;
+            scene.transform.Find("GroundMarks").GetComponent<GroundMarks>().matArrowPool = Pool(ground.gameObject, "MatArrowPool", matArrow);
+
+            Overlays overlays = Add<Overlays>("Overlays");
+            overlays.underlineImg = Child(overlays.gameObject, "Underline", true).gameObject.AddComponent<Image>();
+            overlays.underlineSprites = new[] { new Sprite(), new Sprite(), new Sprite(), new Sprite() };
+            overlays.routesImg = Child(overlays.gameObject, "Routes", false).gameObject;
+            Add<RoutesOverlayButton>("RoutesOverlayButton");
+
+            PathDebugger debugger = Add<PathDebugger>("PathDebugger");
+            debugger.debugSphere = Child(debugger.gameObject, "DebugSphere", true);
+            Add<PreventLeak>("PreventLeak").timeToUpdate = 10f;
+        }
+
+        /// <summary>An effect that returns itself to its pool after its time.</summary>
+        static GameObject TimedPrefab(string name, float timer)
+        {
+            GameObject effect = Prefab<PoolableTimedObject>(name);
+            effect.GetComponent<PoolableTimedObject>().timer = timer;
+            return effect;
+        }
+
+        /// <summary>
+        /// An explosion: its flash goes out after a moment, its debris (a composite of pooled
+        /// pieces, scattered) goes back with it.
+        /// </summary>
+        static GameObject ExplosionPrefab(GameObject parent)
+        {
+            GameObject explosion = TimedPrefab("Explosion", 2f);
+            PoolableTimedObject timed = explosion.GetComponent<PoolableTimedObject>();
+            timed.turnOff = Child(explosion, "Flash", true).gameObject;
+            timed.turnOffTimer = 0.2f;
+            GameObject debris = Prefab<PoolableVariationObject>("Debris");
+            debris.GetComponent<PoolableVariationObject>().positionVariation = 0.5f;
+            PoolableComposite composite = Child(explosion, "Debris", true).gameObject.AddComponent<PoolableComposite>();
+            composite.composites = new[] { Pool(parent, "DebrisPool", debris) };
+            composite.members = new GameObject[1];
+            return explosion;
+        }
+
         static GameObject Marker<T>(string name) where T : Component
         {
             GameObject marker = Prefab<T>(name);
@@ -357,6 +471,9 @@ namespace Host
             satView.bugAttackPool = Pool(go, "BugAttackPool", Prefab<SatBugAttack>("SatBugAttack"));
             satView.nukeBoomMaster = Child(go, "NukeBooms", true);
             satView.nestObjects = new List<SatBugAttack>();
+            // The hive markers stand in the scene, one for each of a new game's nests.
+            for (int i = 0; i < 3; i++)
+                satView.nestObjects.Add(Child(go, "Nest", true).gameObject.AddComponent<SatBugAttack>());
             foreach (FieldInfo field in typeof(SatView).GetFields())
             {
                 if (field.FieldType == typeof(Material))

@@ -37,6 +37,12 @@ namespace Brinetor
         override public void Advance(float stepTime)
         {
             base.Advance(stepTime);
+            // The vehicle has left the sim (or a save was loaded without it): the base completed
+            // this action.
+            if (!SimManager.instance.sim.simData.units.ContainsKey(actionUnitID))
+            {
+                return;
+            }
 
             // Boarding is tried on every step. If the unit is still not aboard afterwards, the
             // action ends.

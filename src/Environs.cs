@@ -4,8 +4,9 @@ using UnityEngine;
 namespace Brinetor
 {
     /// <summary>
-    /// The surroundings in the patch: a HouseObject for each house. Tiles whose biome changed
-    /// (DiffChanged, also from the sim) are looked at again between sim steps.
+    /// The surroundings in the patch: a HouseObject for each house, that is each city tile,
+    /// ruined or liberated. Tiles whose biome changed (DiffChanged, also from the sim) are looked
+    /// at again between sim steps.
     /// </summary>
     public class Environs : MonoBehaviour
     {
@@ -57,19 +58,24 @@ namespace Brinetor
                 ShowTile(point);
             }
 
-            foreach (Point point in SimManager.instance.sim.simData.houses.Keys)
+            Patch patch = Ground.instance.patch;
+            for (int x = patch.center.x - patch.size; x <= patch.center.x + patch.size; x++)
             {
-                ShowTile(point);
+                for (int y = patch.center.y - patch.size; y <= patch.center.y + patch.size; y++)
+                {
+                    // x runs round the seam of the map.
+                    ShowTile(new Point((x + Grid.mapWidth) % Grid.mapWidth, y));
+                }
             }
         }
 
         /// <summary>
-        /// The tile gets a house object if the sim has a house there in the patch, and loses it
-        /// otherwise.
+        /// The tile gets a house object if it is a city tile in the patch, and loses it otherwise.
         /// </summary>
         void ShowTile(Point point)
         {
-            bool show = SimManager.instance.sim.simData.houses.ContainsKey(point) && !Ground.instance.patch.OutOfBounds(point);
+            Biome biome = Grid.instance.GetBiome(point);
+            bool show = biome != null && biome.type == Biome.BiomeType.city && !Ground.instance.patch.OutOfBounds(point);
             houses.TryGetValue(point, out HouseObject house);
 
             if (show && house == null)

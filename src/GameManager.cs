@@ -79,6 +79,41 @@ namespace Brinetor
             groundCamera.camTarget.position = Grid.PointToVec3(startPoint) + Utils.halfVec;
         }
 
+        void Update()
+        {
+            if (SimManager.instance.sim == null || UI.instance.AnyMenuWindowOpened())
+            {
+                return;
+            }
+            if (Input.GetKeyDown(Settings.instance.gameSettings.keyOrbital))
+            {
+                SwitchView();
+            }
+        }
+
+        /// <summary>
+        /// To orbit the orbital camera aims at the middle of the ground view and the satellite
+        /// markers are brought in step within the frame. Back on the ground the patch is prepared
+        /// around the tile in the middle of the orbital view before the ground camera is put
+        /// over it.
+        /// </summary>
+        void SwitchView()
+        {
+            if (gameView == GameView.ground)
+            {
+                orbitalCamera.Aim(groundCamera.ScreenCenter());
+                gameView = GameView.orbital;
+                SatView.instance.ShowImmediate();
+            }
+            else
+            {
+                Point point = orbitalCamera.CenterPoint();
+                Ground.instance.Prepare(point);
+                groundCamera.camTarget.position = Grid.PointToVec3(point) + Utils.halfVec;
+                gameView = GameView.ground;
+            }
+        }
+
         // A building of the new game stands finished, with its full hit points.
         static void AddReady(Building building)
         {

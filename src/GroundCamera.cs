@@ -12,6 +12,11 @@ namespace Brinetor
         public Camera cam;
         public Transform camTarget;
         public int zoomLevel;
+        /// <summary>
+        /// The mouse wheel zooms: each level takes the camera zoomStep further out, up to maxZoom.
+        /// </summary>
+        public float zoomStep = 5f;
+        public int maxZoom = 6;
 
         /// <summary>
         /// Keeps the rig over the map: a camera that scrolled over the seam is moved one map
@@ -22,6 +27,15 @@ namespace Brinetor
             if (SimManager.instance.sim == null || Grid.mapWidth <= 0)
             {
                 return;
+            }
+
+            float wheel = Input.mouseScrollDelta.y;
+            if (wheel != 0f && !MouseOverUI.IsMouseOverUI())
+            {
+                // Turned away from the player the wheel zooms in.
+                int zoom = Mathf.Clamp(zoomLevel + (wheel > 0f ? -1 : 1), 0, maxZoom);
+                cam.transform.position -= cam.transform.forward * (zoom - zoomLevel) * zoomStep;
+                zoomLevel = zoom;
             }
 
             float x = GroundPoint(cam.ViewportPointToRay(new Vector3(0.5f, 0.5f, 0f))).x;

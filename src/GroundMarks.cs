@@ -12,6 +12,11 @@ namespace Brinetor
         public static GroundMarks instance;
 
         public Transform overlayMaster;
+        /// <summary>
+        /// The routes overlay's arrows: one for each connection of a depot while the routes
+        /// overlay is on.
+        /// </summary>
+        public ObjectPool matArrowPool;
 
         /// <summary>
         /// Storages in route reach of the tile the construction ghost stands on.
@@ -27,6 +32,32 @@ namespace Brinetor
         void Awake()
         {
             instance = this;
+        }
+
+        /// <summary>
+        /// With the routes overlay on and the overlay empty (just turned on, or cleared by
+        /// Overlays.RefreshRoutesOverlay), lays an arrow along each depot's connections.
+        /// </summary>
+        void LateUpdate()
+        {
+            if (SimManager.instance.sim == null || Overlays.instance == null || !Overlays.instance.routes || overlayMaster.childCount > 0)
+            {
+                return;
+            }
+
+            foreach (Building building in BuildingManager.instance.AllBuildingsDepotFunc())
+            {
+                foreach (Connection connection in ((StorageBuilding)building).connections)
+                {
+                    Vector3 from = Grid.PointToVec3(connection.building.point) + Utils.halfVec;
+                    GameObject go = matArrowPool.Request(overlayMaster, from);
+                    go.transform.LookAt(Grid.PointToVec3(connection.toPoint) + Utils.halfVec);
+                    MatArrow arrow = go.GetComponent<MatArrow>();
+                    arrow.connection = connection;
+                    arrow.matType = connection.matType;
+                    arrow.isOverlay = true;
+                }
+            }
         }
 
         public void Clear()

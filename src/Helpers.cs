@@ -19,11 +19,9 @@ namespace Brinetor
 
         static List<Helper> helpers = new List<Helper>();
 
-        static System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
-
         public static void AddHelper(Vector3 position, float size, float time, Color color)
         {
-            float now = (float)clock.Elapsed.TotalSeconds;
+            float now = Time.time;
             helpers.RemoveAll(x => x.until < now);
             helpers.Add(new Helper { position = position, size = size, until = now + time, color = color });
         }
@@ -52,6 +50,15 @@ namespace Brinetor
             {
                 AddHelper(point, size, time, color);
             }
+        }
+
+        /// <summary>
+        /// Whether a marker of this colour stands on the centre of the tile now.
+        /// </summary>
+        public static bool Shown(Point point, Color color)
+        {
+            Vector3 position = Grid.PointToVec3(point) + Utils.halfVec;
+            return helpers.Exists(x => x.until >= Time.time && x.position == position && x.color == color);
         }
 
         public static void DeleteAllHelpers()

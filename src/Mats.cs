@@ -39,6 +39,7 @@ namespace Brinetor
             granadeLauncher,
             shockBaton,
             explosives,
+            raft,
         }
 
         /// <summary>

@@ -20,5 +20,21 @@ namespace Brinetor
         {
             instance = this;
         }
+
+        /// <summary>
+        /// In the orbital view the rally tool, the buildings' rally lines and the route arrows are
+        /// laid over the planet each frame, after the ground tools' updates.
+        /// </summary>
+        void LateUpdate()
+        {
+            if (SimManager.instance.sim == null || GameManager.instance.gameView != GameManager.GameView.orbital)
+            {
+                return;
+            }
+
+            RallyPoint.instance.ShowOrbital();
+            RallyPoints.instance.ShowOrbital();
+            LongArrows.instance.ShowOrbital();
+        }
     }
 }

@@ -17,6 +17,16 @@ namespace Brinetor
         public float radius = 100f;
         public float layerHeight = 0.5f;
 
+        /// <summary>
+        /// The camera stands zoomHeight above the surface for each zoom level, up to maxZoom;
+        /// the arrow keys turn the planet under it by aimSpeed degrees a second.
+        /// </summary>
+        public float zoomHeight = 50f;
+        public int maxZoom = 8;
+        public float aimSpeed = 60f;
+        // The aim stays off the poles, where the camera's up would be undefined.
+        const float maxLatitude = 80f;
+
         int _zoomLevel;
 
         /// <summary>
@@ -37,6 +47,91 @@ namespace Brinetor
         }
 
         /// <summary>
+        /// In the orbital view the arrow keys aim and the mouse wheel zooms. camTarget is the aimed
+        /// point on the surface (saved with the game); the camera looks at it from above.
+        /// </summary>
+        void Update()
+        {
+            if (SimManager.instance.sim == null || GameManager.instance.gameView != GameManager.GameView.orbital)
+            {
+                return;
+            }
+
+            float longitude = 0f;
+            float latitude = 0f;
+            if (Input.GetKey(KeyCode.LeftArrow))
+            {
+                longitude -= 1f;
+            }
+            if (Input.GetKey(KeyCode.RightArrow))
+            {
+                longitude += 1f;
+            }
+            if (Input.GetKey(KeyCode.DownArrow))
+            {
+                latitude -= 1f;
+            }
+            if (Input.GetKey(KeyCode.UpArrow))
+            {
+                latitude += 1f;
+            }
+            if (longitude != 0f || latitude != 0f)
+            {
+                Vector3 aim = camTarget.position;
+                float lon = Mathf.Atan2(aim.z, aim.x) * Mathf.Rad2Deg + longitude * aimSpeed * Time.deltaTime;
+                float lat = Mathf.Atan2(aim.y, Mathf.Sqrt(aim.x * aim.x + aim.z * aim.z)) * Mathf.Rad2Deg + latitude * aimSpeed * Time.deltaTime;
+                camTarget.position = SurfaceVec(lon * Mathf.Deg2Rad, Mathf.Clamp(lat, -maxLatitude, maxLatitude) * Mathf.Deg2Rad, radius);
+            }
+
+            // Wheel up zooms in.
+            if (Input.mouseScrollDelta.y > 0f)
+            {
+                zoomLevel = Mathf.Max(1, zoomLevel - 1);
+            }
+            else if (Input.mouseScrollDelta.y < 0f)
+            {
+                zoomLevel = Mathf.Min(maxZoom, Mathf.Max(1, zoomLevel) + 1);
+            }
+
+            PlaceCamera();
+        }
+
+        /// <summary>
+        /// Aims the camera at the tile, at zoom level 1 at least.
+        /// </summary>
+        public void Aim(Point point)
+        {
+            Vector3 aim = PointToSurfaceVec(point, 0);
+            float lat = Mathf.Atan2(aim.y, Mathf.Sqrt(aim.x * aim.x + aim.z * aim.z));
+            lat = Mathf.Clamp(lat, -maxLatitude * Mathf.Deg2Rad, maxLatitude * Mathf.Deg2Rad);
+            camTarget.position = SurfaceVec(Mathf.Atan2(aim.z, aim.x), lat, radius);
+            zoomLevel = Mathf.Max(1, zoomLevel);
+            PlaceCamera();
+        }
+
+        /// <summary>
+        /// The tile in the middle of the screen.
+        /// </summary>
+        public Point CenterPoint()
+        {
+            return SurfaceVecToPoint(camTarget.position);
+        }
+
+        void PlaceCamera()
+        {
+            orbitCamera.transform.position = camTarget.position.normalized * (radius + zoomHeight * Mathf.Max(1, zoomLevel));
+            orbitCamera.transform.LookAt(Vector3.zero, Vector3.up);
+        }
+
+        static Vector3 SurfaceVec(float longitude, float latitude, float r)
+        {
+            return new Vector3(
+                r * Mathf.Cos(latitude) * Mathf.Cos(longitude),
+                r * Mathf.Sin(latitude),
+                r * Mathf.Cos(latitude) * Mathf.Sin(longitude));
+        }
+
+        /// <summary>
         /// The tile's centre on the planet, raised by the layer: 0 enemies, 1 buildings, 2 units,
         /// 3 bug attacks and hives, 4 nuke explosions.
         /// </summary>
@@ -44,12 +139,7 @@ namespace Brinetor
         {
             float longitude = (point.x + 0.5f) / Grid.mapWidth * 2f * Mathf.PI;
             float latitude = ((point.y + 0.5f) / Grid.mapHeight - 0.5f) * Mathf.PI;
-            float r = radius + layer * layerHeight;
-
-            return new Vector3(
-                r * Mathf.Cos(latitude) * Mathf.Cos(longitude),
-                r * Mathf.Sin(latitude),
-                r * Mathf.Cos(latitude) * Mathf.Sin(longitude));
+            return SurfaceVec(longitude, latitude, radius + layer * layerHeight);
         }
 
         /// <summary>
@@ -84,8 +174,11 @@ namespace Brinetor
             {
                 return null;
             }
-            Vector3 hit = ray.origin + ray.direction * t;
+            return SurfaceVecToPoint(ray.origin + ray.direction * t);
+        }
 
+        static Point SurfaceVecToPoint(Vector3 hit)
+        {
             float longitude = Mathf.Atan2(hit.z, hit.x);
             float latitude = Mathf.Atan2(hit.y, Mathf.Sqrt(hit.x * hit.x + hit.z * hit.z));
             int x = Mathf.FloorToInt(longitude / (2f * Mathf.PI) * Grid.mapWidth);

@@ -110,7 +110,7 @@ namespace Brinetor
         {
             if (Select.instance.selectedUnits.Count > 0 && Select.instance.selectedUnits[0].CurrentAction() != null)
             {
-                if (Select.instance.selectedUnits[0].CurrentAction().type == ActionType.moveTo)
+                if (Select.instance.selectedUnits[0].CurrentAction().type == Action.Type.moveTo)
                 {
                     ActionMoveTo action = Select.instance.selectedUnits[0].CurrentAction() as ActionMoveTo;
 
@@ -145,7 +145,7 @@ namespace Brinetor
         {
             if (Select.instance.selectedUnits.Count > 0 && Select.instance.selectedUnits[0].CurrentAction() != null)
             {
-                if (Select.instance.selectedUnits[0].CurrentAction().type == ActionType.moveTo)
+                if (Select.instance.selectedUnits[0].CurrentAction().type == Action.Type.moveTo)
                 {
                     ActionMoveTo action = Select.instance.selectedUnits[0].CurrentAction() as ActionMoveTo;
 

@@ -135,7 +135,7 @@ namespace Brinetor
                 {
                     // Only idle people next to the building move to the new point: no workplace
                     // and no queued actions.
-                    foreach (Unit unit in UnitManager.instance.UnitsAroundTile(building.point))
+                    foreach (Unit unit in UnitManager.instance.UnitsAroundTile(building.point, false))
                     {
                         if (unit.GetBlueprint().isPerson && unit.GetWorkplace() == null && unit.actions.Count == 0)
                         {
@@ -175,7 +175,7 @@ namespace Brinetor
 
                 if (possible)
                 {
-                    Pathfinder connectionPathfinder = new Pathfinder(building.point, mousePoint, building.GetBlueprint().rallyPointMove);
+                    Pathfinder connectionPathfinder = new Pathfinder(building.point, mousePoint, building.GetBlueprint().rallyPointMove, false);
                     LongPathfinder longPathfinder = new LongPathfinder(building.point, mousePoint, building.GetBlueprint().rallyPointMove);
                     // Rejected only when neither the short nor the long pathfinder finds a route.
                     if (connectionPathfinder.path.Count == 0 && longPathfinder.longPath.Count == 0)
@@ -194,7 +194,7 @@ namespace Brinetor
                     possible = UnitManager.instance.CanMoveOver(building.GetBlueprint().rallyPointMove, mousePoint);
                     if (possible)
                     {
-                        Pathfinder connectionPathfinder = new Pathfinder(fromMovePoint, mousePoint, building.GetBlueprint().rallyPointMove);
+                        Pathfinder connectionPathfinder = new Pathfinder(fromMovePoint, mousePoint, building.GetBlueprint().rallyPointMove, false);
                         LongPathfinder longPathfinder = new LongPathfinder(fromMovePoint, mousePoint, building.GetBlueprint().rallyPointMove);
                         if (connectionPathfinder.path.Count == 0 && longPathfinder.longPath.Count == 0)
                         {
@@ -225,7 +225,7 @@ namespace Brinetor
                     {
                         possible = true;
 
-                        Pathfinder connectionPathfinder = new Pathfinder(fromMovePoint, toMovePoint, UnitBlueprint.MovementType.water);
+                        Pathfinder connectionPathfinder = new Pathfinder(fromMovePoint, toMovePoint, UnitBlueprint.MovementType.water, false);
                         LongPathfinder longPathfinder = new LongPathfinder(fromMovePoint, toMovePoint, UnitBlueprint.MovementType.water);
                         if (connectionPathfinder.path.Count == 0 && longPathfinder.longPath.Count == 0)
                         {

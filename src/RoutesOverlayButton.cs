@@ -9,5 +9,13 @@ namespace Brinetor
     public class RoutesOverlayButton : MonoBehaviour
     {
         public static int isOn;
+
+        /// <summary>
+        /// The button: routes with boxes, without boxes, off, and round again.
+        /// </summary>
+        public void Click()
+        {
+            isOn = (isOn + 1) % 3;
+        }
     }
 }

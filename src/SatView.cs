@@ -146,6 +146,7 @@ namespace Brinetor {
                 //if we no longer have units on the tile remove from memory
                 if (UnitManager.instance.UnitsOnTile(nukeList[i], false).Length == 0 && units.TryGetValue(nukeList[i], out SatUnit position)) {
                     unitPool.Return(position.gameObject);
+                    units.Remove(nukeList[i]);
                     nukeList.RemoveAt(i);
                 }
             }

@@ -128,6 +128,11 @@ namespace Brinetor
             selectedBuilding = BuildingManager.instance.GetBuilding(point, false);
             if (selectedBuilding != null)
             {
+                // A building that rallies elsewhere shows the line to its rally point.
+                if (selectedBuilding.GetBlueprint().rallyPointAllowed && selectedBuilding.rallyPoint != selectedBuilding.point)
+                {
+                    RallyPoint.instance.ShowRally(selectedBuilding);
+                }
                 return;
             }
             selectedEnemy = EnemyUnderMouse();

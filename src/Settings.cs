@@ -21,6 +21,10 @@ namespace Brinetor
             public int graphicsDetail = 1;
             public KeyCode keyHealthbars = KeyCode.H;
             /// <summary>
+            /// Switches between the ground and the orbital view.
+            /// </summary>
+            public KeyCode keyOrbital = KeyCode.M;
+            /// <summary>
             /// A moving group keeps to its slowest member's speed.
             /// </summary>
             public bool limitGroupSpeed;

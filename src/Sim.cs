@@ -813,14 +813,16 @@ namespace Brinetor
             // damage from an earlier blast is not applied again.
             horde.killNuke.Clear();
             // Samples one world point per area across the radius plus one area of margin on each
-            // side, so every area the blast can reach is visited.
+            // side, so every area the blast can reach is visited, once (near the map's edges
+            // several samples map to the same area).
+            HashSet<Area> seen = new HashSet<Area>();
             for (int x = nukePoint.x - nukeRadius - Area.areaSize; x <= nukePoint.x + nukeRadius + Area.areaSize; x = x + Area.areaSize)
             {
                 for (int y = nukePoint.y - nukeRadius - Area.areaSize; y <= nukePoint.y + nukeRadius + Area.areaSize; y = y + Area.areaSize)
                 {
                     Point areaPoint = new Point(x, y);
                     Area area = areas.GetAreaFromWorldPoint(areaPoint);
-                    if (area != null)
+                    if (area != null && seen.Add(area))
                     {
                         if (area.buildings != null)
                         {

@@ -94,7 +94,9 @@ namespace Brinetor
 
         void SetUnderline(UnitObject unitObject)
         {
-            bool show = Select.instance.selectedUnits.Contains(unitObject.unit);
+            // The overlay style: off shows none, on shows every unit's, else the selected ones'.
+            Overlays.UnderlineStyle style = Overlays.instance == null ? Overlays.UnderlineStyle.health : Overlays.instance.underline;
+            bool show = style == Overlays.UnderlineStyle.on || (style != Overlays.UnderlineStyle.off && Select.instance.selectedUnits.Contains(unitObject.unit));
             if (unitObject.underline.activeSelf != show)
             {
                 unitObject.underline.SetActive(show);

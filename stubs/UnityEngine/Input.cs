@@ -10,6 +10,8 @@ namespace UnityEngine
         static readonly HashSet<KeyCode> down = new HashSet<KeyCode>();
         static readonly HashSet<KeyCode> up = new HashSet<KeyCode>();
         public static Vector3 mousePosition;
+        /// <summary>The mouse wheel's turn this frame (y: positive away from the player); back to zero after the frame.</summary>
+        public static Vector2 mouseScrollDelta;
 
         /// <summary>Presses or releases a key (mouse buttons are KeyCode.Mouse0..2) from this frame on.</summary>
         public static void SetKey(KeyCode key, bool pressed)
@@ -28,6 +30,7 @@ namespace UnityEngine
         {
             down.Clear();
             up.Clear();
+            mouseScrollDelta = Vector2.zero;
         }
 
         public static bool GetKey(KeyCode key) { return held.Contains(key); }

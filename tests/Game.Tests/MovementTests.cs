@@ -7,12 +7,21 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// Selecting units and commanding them with the mouse and keys, and their views walking after
-    /// them (issue 5).
+    /// Selecting units and commanding them with the mouse and keys, their views walking after
+    /// them, and the paths they walk (issue 5). Mouse button 0 selects, 1 commands.
     /// </summary>
     public class MovementTests
     {
         static readonly Point camp = new Point(60, 58);
+
+        public MovementTests()
+        {
+            // A test that failed half way must not leave a key held for the next one.
+            foreach (KeyCode key in new[] { KeyCode.LeftAlt, KeyCode.LeftShift, KeyCode.Tab, KeyCode.Alpha2, KeyCode.Mouse0, KeyCode.Mouse1 })
+                Input.SetKey(key, false);
+        }
+
+        // ---- The player's hands ----
 
         // A press and release of a mouse button over a tile, one frame each.
         static void Click(Point tile, int button)
@@ -24,7 +33,7 @@ namespace Game.Tests
             Play.Frames(1);
         }
 
-        // Press over one tile, move the mouse tile by tile to another, release there.
+        // Press over one tile, the mouse moved tile by tile to another, released there.
         static void Drag(Point from, Point to, int button)
         {
             Play.MouseOver(from);
@@ -54,17 +63,93 @@ namespace Game.Tests
             Play.Frames(1);
         }
 
-        // The new game's housekeepers, selected by a box drawn round the camp.
-        static List<Unit> SelectCamp(Sim sim)
+        // The new game's housekeepers (and whoever else stands there), selected by a box drawn
+        // round the camp.
+        static List<Unit> SelectCamp()
         {
             Drag(new Point(camp.x - 3, camp.y - 3), new Point(camp.x + 3, camp.y + 3), 0);
-            return Select.instance.selectedUnits;
+            return Select.instance.selectedUnits.ToList();
+        }
+
+        // Whether the hover shows this option: its cursor, and its hint (none for null).
+        static bool Shows(string text, GameCursor.CursorType cursor)
+        {
+            return GameCursor.instance.shown == cursor && (text == null ? CursorInfo.shown == null : CursorInfo.shown != null && CursorInfo.shown.StartsWith(text));
+        }
+
+        /// <summary>
+        /// The way to a context command: the units selected, the mouse over the tile, Tab until
+        /// the option shows, then a click of the command button.
+        /// </summary>
+        static void Choose(Point tile, IEnumerable<Unit> units, string text, GameCursor.CursorType cursor)
+        {
+            Select.instance.ClearUnitSelection();
+            foreach (Unit u in units)
+                Select.instance.AddUnitToSelection(u, false);
+            Play.MouseOver(tile);
+            Play.Frames(1);
+            for (int i = 0; i < 30 && !Shows(text, cursor); i++)
+                Tap(KeyCode.Tab);
+            Assert.True(Shows(text, cursor), "over " + tile + " shows " + GameCursor.instance.shown + " '" + CursorInfo.shown + "', not '" + text + "'");
+            Click(tile, 1);
+        }
+
+        // ---- Situations, made through the game's own calls ----
+
+        static Unit New(Unit.Type type, Point at)
+        {
+            return UnitManager.instance.AddUnit(type, at, null);
+        }
+
+        static Unit Crew(Unit.Type type, Unit vehicle)
+        {
+            return UnitManager.instance.AddUnitInVehicle(type, vehicle.point, null, vehicle);
+        }
+
+        // Steps until the queued units are in the sim and their crews seated.
+        static void Arrive(Sim sim, params Unit[] units)
+        {
+            Assert.True(Play.RunUntil(() => units.All(u => sim.simData.units.ContainsKey(u.ID) && (u.inVehicle == null || u.IsSeatedCrew()))));
+        }
+
+        static Building Placed(Sim sim, Building.Type type, Point at)
+        {
+            Building building = BuildingManager.instance.AddBuilding(at, type);
+            Assert.True(Play.RunUntil(() => sim.simData.buildings.ContainsValue(building)));
+            return building;
+        }
+
+        // Placed, built and at full health.
+        static Building Open(Sim sim, Building.Type type, Point at)
+        {
+            Building building = Placed(sim, type, at);
+            building.FinishConstruction();
+            building.Repair(building.GetBlueprint().hitpoints);
+            return building;
+        }
+
+        // The player pauses the game: orders are still given, nothing moves.
+        static void Pause()
+        {
+            SimManager.instance.gameSpeed = SimManager.GameSpeed.pause;
         }
 
         static ActionMoveTo Move(Unit unit)
         {
             return unit.actions.OfType<ActionMoveTo>().FirstOrDefault();
         }
+
+        static Vector2 Goal(Unit unit)
+        {
+            return new Vector2(Move(unit).destinationX, Move(unit).destinationZ);
+        }
+
+        static Action.Type[] Actions(Unit unit)
+        {
+            return unit.actions.Select(a => a.type).ToArray();
+        }
+
+        // ---- Move ----
 
         [Fact]
         public void ClickOnGroundSendsOneUnitThereAndItsViewFollows()
@@ -83,8 +168,7 @@ namespace Game.Tests
             UnitObject view = Ground.instance.unitSpawner.spawned[unit.ID];
             Vector3 start = view.transform.position;
             Play.Frames(20);
-            Vector3 way = view.transform.position - start;
-            Assert.True(way.magnitude > 0.3f);
+            Assert.True((view.transform.position - start).magnitude > 0.3f);
             Assert.True(Vector3.Dot(view.transform.forward, new Vector3(1, 0, -1).normalized) > 0.7f);
 
             Assert.True(Play.RunUntil(() => unit.point == target && unit.CurrentActionType() != Action.Type.moveTo));
@@ -96,37 +180,33 @@ namespace Game.Tests
         public void GroupScattersRoundTheClickedPoint()
         {
             Sim sim = Play.NewGame();
-            List<Unit> group = SelectCamp(sim).ToList();
+            List<Unit> group = SelectCamp();
             Assert.Equal(8, group.Count);
 
-            Point target = new Point(66, 52);
-            Click(target, 1);
+            Click(new Point(66, 52), 1);
             Assert.All(group, u => Assert.Equal(Action.Type.moveTo, u.CurrentActionType()));
-            // The first goes to the point itself, the others to a disc of radius sqrt(8 / 40 / pi).
-            Assert.Equal(66.5f, Move(group[0]).destinationX, 3);
-            Assert.Equal(52.5f, Move(group[0]).destinationZ, 3);
-            Assert.Contains(group, u => Move(u).destinationX != 66.5f);
-            Assert.All(group, u => Assert.True(Vector2.Distance(new Vector2(Move(u).destinationX, Move(u).destinationZ), new Vector2(66.5f, 52.5f)) <= 0.26f));
+            // The first to the point itself, the others over a disc of radius sqrt(8 / 40 / pi).
+            Vector2 point = new Vector2(66.5f, 52.5f);
+            Assert.True(Vector2.Distance(Goal(group[0]), point) < 0.001f);
+            Assert.Contains(group, u => Vector2.Distance(Goal(u), point) > 0.001f);
+            Assert.All(group, u => Assert.True(Vector2.Distance(Goal(u), point) <= 0.26f));
 
             Assert.True(Play.RunUntil(() => group.All(u => u.CurrentActionType() != Action.Type.moveTo)));
-            Assert.All(group, u => Assert.True(Vector2.Distance(new Vector2(u.worldX, u.worldZ), new Vector2(66.5f, 52.5f)) <= 0.26f));
+            Assert.All(group, u => Assert.True(Vector2.Distance(new Vector2(u.worldX, u.worldZ), point) <= 0.26f));
         }
 
         [Fact]
         public void LongTripOfALargeGroupSharesOneLongPath()
         {
             Sim sim = Play.NewGame();
-            for (int i = 0; i < 4; i++)
-                UnitManager.instance.AddUnit(Unit.Type.housekeeper, camp, null);
-            Assert.True(Play.RunUntil(() => sim.simData.units.Count == 12));
-            List<Unit> group = SelectCamp(sim).ToList();
+            Arrive(sim, Enumerable.Range(0, 4).Select(i => New(Unit.Type.housekeeper, camp)).ToArray());
+            List<Unit> group = SelectCamp();
             Assert.Equal(12, group.Count);
 
             Point target = new Point(130, 58);
             Click(target, 1);
             // The units round the first share its path through the areas' meeting points.
             List<Point> shared = Move(group[1]).longPath;
-            Assert.NotNull(shared);
             Assert.True(shared.Count > 2);
             Assert.All(group.Skip(1), u => Assert.Equal(shared.Skip(1), Move(u).longPath.Skip(1)));
             Assert.Contains(shared, p => sim.areas.areas.Any(a => a.groundMeeting == p));
@@ -165,7 +245,7 @@ namespace Game.Tests
         public void EnemyOnTheTargetMakesAnAttackMove()
         {
             Sim sim = Play.NewGame();
-            List<Unit> group = SelectCamp(sim).ToList();
+            List<Unit> group = SelectCamp();
             Point target = new Point(66, 52);
             sim.horde.AddBugs(target, 0, 5f);
 
@@ -177,9 +257,8 @@ namespace Game.Tests
         public void GroupSpeedSettingHoldsTheGroupToItsSlowest()
         {
             Sim sim = Play.NewGame();
-            UnitManager.instance.AddUnit(Unit.Type.elite, camp, null);
-            Assert.True(Play.RunUntil(() => sim.simData.units.Count == 9));
-            List<Unit> group = SelectCamp(sim).ToList();
+            Arrive(sim, New(Unit.Type.elite, camp));
+            List<Unit> group = SelectCamp();
 
             Click(new Point(66, 52), 1);
             Assert.All(group, u => Assert.Equal(0f, Move(u).limitSpeed));
@@ -188,18 +267,20 @@ namespace Game.Tests
             Click(new Point(66, 54), 1);
             Assert.All(group, u => Assert.Equal(1.5f, Move(u).limitSpeed));
         }
-        // The camp's housekeepers (melee: they hit with their bare hands), two recruits with bows
+
+        // ---- Formations ----
+
+        // The camp's housekeepers (melee: they hit with bare hands), two recruits with bows
         // (ranged) and a cart with its driver seated, all selected.
         static List<Unit> MixedGroup(Sim sim, out Unit cart, out Unit driver)
         {
-            Unit[] archers = { UnitManager.instance.AddUnit(Unit.Type.recruit, camp, null), UnitManager.instance.AddUnit(Unit.Type.recruit, camp, null) };
+            Unit[] archers = { New(Unit.Type.recruit, camp), New(Unit.Type.recruit, camp) };
+            cart = New(Unit.Type.cart, camp);
+            driver = Crew(Unit.Type.housekeeper, cart);
+            Arrive(sim, archers.Append(cart).Append(driver).ToArray());
             foreach (Unit archer in archers)
                 archer.AddEquipment(Mats.Type.bow);
-            Unit c = UnitManager.instance.AddUnit(Unit.Type.cart, camp, null);
-            driver = UnitManager.instance.AddUnitInVehicle(Unit.Type.housekeeper, camp, null, c);
-            cart = c;
-            Assert.True(Play.RunUntil(() => c.HasDriver()));
-            return SelectCamp(sim).ToList();
+            return SelectCamp();
         }
 
         // Each kind's units head for that kind's slots, one unit a slot.
@@ -213,9 +294,8 @@ namespace Game.Tests
                 List<Vector2> left = slots[i].ToList();
                 foreach (Unit u in kind)
                 {
-                    Vector2 goal = new Vector2(Move(u).destinationX, Move(u).destinationZ);
-                    int slot = left.FindIndex(v => Vector2.Distance(v, goal) < 0.001f);
-                    Assert.True(slot >= 0, u.type + " goes to " + goal.x + "," + goal.y + ", no slot of its kind");
+                    int slot = left.FindIndex(v => Vector2.Distance(v, Goal(u)) < 0.001f);
+                    Assert.True(slot >= 0, u.type + " goes to " + Goal(u).x + "," + Goal(u).y + ", no slot of its kind");
                     left.RemoveAt(slot);
                 }
             }
@@ -235,8 +315,8 @@ namespace Game.Tests
             Assert.Null(GroundMarks.instance.formation);
             Play.MouseOver(new Point(74, 50));
             Play.Frames(1);
-            // The preview: rows across the drag, centred on its start, melee first, then ranged
-            // half a tile further back, then the vehicles.
+            // The preview: rows across the drag, centred on its start, melee first, then the
+            // ranged half a tile further back, then the vehicles.
             Vector2[][] slots = GroundMarks.instance.formation;
             Assert.Equal(new[] { 8, 2, 1 }, slots.Select(s => s.Length));
             Assert.All(slots[0], v => Assert.Equal(64.5f, v.x, 3));
@@ -274,8 +354,8 @@ namespace Game.Tests
                 Play.MouseOver(new Point(66, y));
                 Play.Frames(1);
             }
-            // Points 0.4 apart along the drawn line; the melee row stands on it from end to end,
-            // the ranged and the vehicles in rows behind it, on the side the units come from.
+            // Points 0.4 apart along the drawn line; the melee row stands on it end to end, the
+            // ranged and the vehicles in rows behind it, on the side the units come from.
             Vector2[][] slots = GroundMarks.instance.formation;
             Assert.Equal(new[] { 8, 2, 1 }, slots.Select(s => s.Length));
             Assert.All(slots[0], v => Assert.Equal(66.5f, v.x, 3));
@@ -290,11 +370,13 @@ namespace Game.Tests
             AssertTakeTheirSlots(group, slots);
         }
 
+        // ---- Group keys ----
+
         [Fact]
         public void AltWithANumberStoresTheSelectionAndTheNumberRecallsIt()
         {
             Sim sim = Play.NewGame();
-            List<Unit> group = SelectCamp(sim).ToList();
+            List<Unit> group = SelectCamp();
             WithKey(KeyCode.LeftAlt, () => Tap(KeyCode.Alpha2));
             Assert.Equal(group.Select(u => u.ID), sim.simData.selectGroups[1]);
 
@@ -307,11 +389,258 @@ namespace Game.Tests
             Assert.Equal("unitSelection", Sound.instance.lastPlayed);
             Assert.All(group, u => Assert.True(UnitManager.instance.GetUnitObject(u).underline.activeSelf));
         }
+
+        // ---- Context commands (numbered as in UnitManager.GroundInteract) ----
+
+        [Fact]
+        public void HoveringAUnitOffersItsCommandsAndTabCyclesThem()
+        {
+            Sim sim = Play.NewGame();
+            Unit wounded = New(Unit.Type.housekeeper, new Point(62, 50));
+            Unit driver = New(Unit.Type.housekeeper, new Point(62, 49));
+            Unit cart = New(Unit.Type.cart, new Point(64, 50));
+            Unit raft = New(Unit.Type.raft, new Point(53, 50));
+            Unit sailor = New(Unit.Type.housekeeper, new Point(56, 50));
+            Unit baloon = New(Unit.Type.baloon, new Point(66, 48));
+            Unit pilot = New(Unit.Type.housekeeper, new Point(66, 50));
+            Unit truck = New(Unit.Type.truck, new Point(68, 50));
+            Unit trucker = Crew(Unit.Type.housekeeper, truck);
+            Unit hitcher = New(Unit.Type.housekeeper, new Point(72, 50));
+            Arrive(sim, wounded, driver, cart, raft, sailor, baloon, pilot, truck, trucker, hitcher);
+            // Bugs enough for an empty area to raise a giant.
+            sim.horde.AddBugs(new Point(72, 38), 0, 1100f);
+            Assert.True(Play.RunUntil(() => sim.simData.giants.Count > 0 && Ground.instance.enemySpawner.GetGiantObject(sim.simData.giants[0].ID) != null));
+            wounded.Hurt(6f);
+            cart.mats.AddMats(Mats.Type.bandage, 2);
+            Pause();
+
+            // Two options over the cart: the first shows, Tab brings the next, then the first.
+            Select.instance.AddUnitToSelection(wounded, false);
+            Select.instance.AddUnitToSelection(driver, false);
+            Play.MouseOver(cart.point);
+            Play.Frames(1);
+            Assert.Equal(2, UnitManager.instance.multiOptions);
+            Assert.Equal("Heal at cart\nTAB-change command", CursorInfo.shown);
+            Assert.Equal(GameCursor.CursorType.heal, GameCursor.instance.shown);
+            Tap(KeyCode.Tab);
+            Assert.Equal("Drive cart\nTAB-change command", CursorInfo.shown);
+            Assert.Equal(GameCursor.CursorType.drive, GameCursor.instance.shown);
+            Tap(KeyCode.Tab);
+            Assert.StartsWith("Heal at cart", CursorInfo.shown);
+
+            // 2 heal at a vehicle
+            Click(cart.point, 1);
+            Assert.Equal(new[] { Action.Type.getHealing }, Actions(wounded));
+            Assert.Equal("unitConfirmation", Sound.instance.lastPlayed);
+            // 3 drive a ground vehicle
+            Choose(cart.point, new[] { driver }, "Drive cart", GameCursor.CursorType.drive);
+            Assert.Same(cart, driver.inVehicle);
+            Assert.Equal(new[] { Action.Type.moveTo }, Actions(driver));
+            Assert.DoesNotContain(driver, Select.instance.selectedUnits);
+            // 4 board a boat: the walk to the shore, then the drive
+            Choose(raft.point, new[] { sailor }, "Board raft", GameCursor.CursorType.enter);
+            Assert.Same(raft, sailor.inVehicle);
+            Assert.Equal(new[] { Action.Type.moveTo, Action.Type.drive }, Actions(sailor));
+            // 5 pilot an air vehicle
+            Choose(baloon.point, new[] { pilot }, "Board balloon", GameCursor.CursorType.drive);
+            Assert.Same(baloon, pilot.inVehicle);
+            // 6 a truck picks a unit up
+            Choose(hitcher.point, new[] { truck }, "Pick up housekeeper", GameCursor.CursorType.pickup);
+            Assert.Equal(new[] { Action.Type.moveTo }, Actions(truck));
+            Assert.Equal(new[] { Action.Type.drive }, Actions(hitcher));
+            // 1 a giant: its fighters follow and fight it
+            Unit[] fighters = { wounded, hitcher };
+            Choose(sim.simData.giants[0].point, fighters, null, GameCursor.CursorType.melee);
+            Assert.All(fighters, u => Assert.Equal(new[] { Action.Type.follow, Action.Type.fightGiant }, Actions(u)));
+        }
+
+        [Fact]
+        public void HoveringTheGroundOffersItsCommands()
+        {
+            Sim sim = Play.NewGame();
+            sim.simData.allTechUnlocked = true;
+            Unit walker = New(Unit.Type.housekeeper, new Point(66, 62));
+            Unit raft = New(Unit.Type.raft, new Point(52, 46));
+            Unit skipper = Crew(Unit.Type.housekeeper, raft);
+            Unit rower = Crew(Unit.Type.housekeeper, raft);
+            Building camp = Open(sim, Building.Type.lumberCamp, new Point(70, 46));
+            Arrive(sim, walker, raft, skipper, rower);
+            sim.horde.AddBugs(camp.point, 0, 3f);
+            Pause();
+
+            // 7 a ruined house of the city: go there ready to fight, and repair it
+            Point house = new Point(68, 61);
+            Assert.True(BuildingManager.instance.Liberation(house) < 100f);
+            Choose(house, new[] { walker }, "Repair house", GameCursor.CursorType.normal);
+            Assert.Equal(new[] { Action.Type.moveTo, Action.Type.liberate }, Actions(walker));
+            Assert.True(Move(walker).attackMove);
+            // 8 a building with enemies on it: a plain move there
+            Choose(camp.point, new[] { walker }, null, GameCursor.CursorType.normal);
+            Assert.Equal(new[] { Action.Type.moveTo }, Actions(walker));
+            Assert.Equal(camp.point, Move(walker).destination);
+            // 30 a crewed boat lands its crew on the shore
+            Choose(new Point(57, 46), new[] { raft }, "Disembark", GameCursor.CursorType.moveTo);
+            Assert.Equal(new[] { Action.Type.moveTo, Action.Type.deploy }, Actions(raft));
+        }
+
+        [Fact]
+        public void HoveringABuildingOffersItsJobs()
+        {
+            Sim sim = Play.NewGame();
+            // No building of the data fires cannons; the marketplace stands in for one here.
+            BuildingManager.instance.blueprints[(int)Building.Type.marketplace].functionCannon = true;
+            Building lumber = Open(sim, Building.Type.lumberCamp, new Point(62, 46));
+            Building mine = Open(sim, Building.Type.mine, new Point(64, 46));
+            Building cannon = Open(sim, Building.Type.marketplace, new Point(66, 46));
+            Building wall = Open(sim, Building.Type.palisade, new Point(68, 46));
+            Building small = Open(sim, Building.Type.smallCamp, new Point(70, 46));
+            Building large = Open(sim, Building.Type.largeStorage, new Point(72, 46));
+            Building port = Open(sim, Building.Type.port, new Point(54, 44));
+            Building site = Placed(sim, Building.Type.mediumStorage, new Point(74, 46));
+
+            Unit[] keepers = Enumerable.Range(0, 6).Select(i => New(Unit.Type.housekeeper, new Point(62 + 2 * i, 48))).ToArray();
+            Unit recruit = New(Unit.Type.recruit, new Point(64, 44));
+            Unit soldier = New(Unit.Type.recruit, new Point(66, 44));
+            Unit archer = New(Unit.Type.recruit, new Point(68, 44));
+            Unit cart = New(Unit.Type.cart, new Point(70, 44));
+            Unit carter = Crew(Unit.Type.housekeeper, cart);
+            Unit truck = New(Unit.Type.truck, new Point(72, 44));
+            Unit trucker = Crew(Unit.Type.housekeeper, truck);
+            Unit raft = New(Unit.Type.raft, new Point(53, 44));
+            Unit barge = New(Unit.Type.barge, new Point(53, 42));
+            Unit bargee = Crew(Unit.Type.housekeeper, barge);
+            Arrive(sim, keepers.Concat(new[] { recruit, soldier, archer, cart, carter, truck, trucker, raft, barge, bargee }).ToArray());
+            archer.AddEquipment(Mats.Type.bow);
+            // The workers in place: a recruit in the mine, housekeepers on the cannon, the wall
+            // and the storages, a raft in the port.
+            recruit.SetWorkplace(mine);
+            keepers[1].SetWorkplace(cannon);
+            keepers[2].SetWorkplace(wall);
+            keepers[3].SetWorkplace(small);
+            keepers[4].SetWorkplace(large);
+            raft.SetWorkplace(port);
+            Pause();
+
+            // 9 a free job
+            Choose(lumber.point, new[] { keepers[0] }, "Assign job in lumber camp", GameCursor.CursorType.enter);
+            Assert.Same(lumber, keepers[0].GetWorkplace());
+            Assert.Equal(new[] { Action.Type.moveTo, Action.Type.gatherResource }, Actions(keepers[0]));
+            // 14 housekeepers for soldiers
+            Choose(mine.point, new[] { keepers[5] }, "Replace soldiers with housekeepers", GameCursor.CursorType.enter);
+            Assert.Same(mine, keepers[5].GetWorkplace());
+            Assert.DoesNotContain(recruit, mine.workers);
+            Assert.Equal(new[] { Action.Type.moveTo, Action.Type.gatherResource }, Actions(keepers[5]));
+            // 15 soldiers for a cannon's workers, 16 ranged soldiers for a wall's
+            Choose(cannon.point, new[] { soldier }, "Replace workers with soldiers", GameCursor.CursorType.enter);
+            Assert.Same(cannon, soldier.GetWorkplace());
+            Assert.Equal(new[] { Action.Type.moveTo }, Actions(soldier));
+            Choose(wall.point, new[] { archer }, "Replace workers with soldiers", GameCursor.CursorType.enter);
+            Assert.Same(wall, archer.GetWorkplace());
+            Assert.DoesNotContain(keepers[2], wall.workers);
+            // 17 carts and 18 trucks for a storage's walkers
+            Choose(small.point, new[] { cart }, "Replace workers with carts", GameCursor.CursorType.enter);
+            Assert.Same(small, cart.GetWorkplace());
+            Assert.Equal(new[] { Action.Type.moveTo }, Actions(cart));
+            Choose(large.point, new[] { truck }, "Replace workers with trucks", GameCursor.CursorType.enter);
+            Assert.Same(large, truck.GetWorkplace());
+            // 19 barges for rafts
+            Choose(port.point, new[] { barge }, "Replace rafts with barges", GameCursor.CursorType.enter);
+            Assert.Same(port, barge.GetWorkplace());
+            Assert.DoesNotContain(raft, port.workers);
+            // 29 a building site
+            Choose(site.point, new[] { keepers[3] }, "Construct medium storage", GameCursor.CursorType.construct);
+            Assert.Equal(new[] { Action.Type.construct }, Actions(keepers[3]));
+        }
+
+        [Fact]
+        public void HoveringABuildingOffersItsServices()
+        {
+            Sim sim = Play.NewGame();
+            sim.simData.allTechUnlocked = true;
+            // No building of the data holds a container; the junkyard stands in for one here.
+            BuildingManager.instance.blueprints[(int)Building.Type.junkyard].functionContainer = true;
+            StorageBuilding fitting = (StorageBuilding)Open(sim, Building.Type.fittingStation, new Point(62, 46));
+            StorageBuilding range = (StorageBuilding)Open(sim, Building.Type.firingRange, new Point(64, 46));
+            Building port = Open(sim, Building.Type.port, new Point(54, 44));
+            Building otherPort = Open(sim, Building.Type.port, new Point(54, 30));
+            Building hospital = Open(sim, Building.Type.fieldHospital, new Point(66, 46));
+            LaunchPadBuilding pad = (LaunchPadBuilding)Open(sim, Building.Type.launchPad, new Point(68, 46));
+            Building ramp = Open(sim, Building.Type.spaceShuttleRamp, new Point(70, 46));
+            StorageBuilding storage = (StorageBuilding)Open(sim, Building.Type.mediumStorage, new Point(72, 46));
+            StorageBuilding cartMaker = (StorageBuilding)Open(sim, Building.Type.cartMaker, new Point(74, 46));
+            Building garage = Open(sim, Building.Type.garage, new Point(76, 46));
+            Building container = Open(sim, Building.Type.junkyard, new Point(78, 46));
+
+            Unit[] keepers = Enumerable.Range(0, 6).Select(i => New(Unit.Type.housekeeper, new Point(62 + 2 * i, 48))).ToArray();
+            Unit archer = New(Unit.Type.recruit, new Point(64, 44));
+            Unit sailor = New(Unit.Type.recruit, new Point(66, 44));
+            Unit cart = New(Unit.Type.cart, new Point(70, 44));
+            Unit carter = Crew(Unit.Type.housekeeper, cart);
+            Unit truck = New(Unit.Type.truck, new Point(72, 44));
+            Unit trucker = Crew(Unit.Type.housekeeper, truck);
+            Unit nukeTruck = New(Unit.Type.truck, new Point(74, 44));
+            Unit nukeDriver = Crew(Unit.Type.housekeeper, nukeTruck);
+            Arrive(sim, keepers.Concat(new[] { archer, sailor, cart, carter, truck, trucker, nukeTruck, nukeDriver }).ToArray());
+            Unit nuke = Crew(Unit.Type.nuke, nukeTruck);
+            Arrive(sim, nuke);
+            archer.AddEquipment(Mats.Type.bow);
+            keepers[1].AddEquipment(Mats.Type.woodenBat);
+            fitting.storage.AddMats(Mats.Type.woodenBat, 2);
+            range.storage.AddMats(Mats.Type.bow, 2);
+            storage.storage.AddMats(Mats.Type.bandage, 5);
+            cartMaker.storage.AddMats(Mats.Type.cart, 1);
+            // The rally point tool sets this when the player points the port at the other port.
+            port.rallyPoint = otherPort.point;
+            keepers[2].Hurt(3f);
+            truck.Hurt(10f);
+            Pause();
+
+            // 10 train and 11 retrain in melee, 12 train and 13 retrain in ranged combat
+            Choose(fitting.point, new[] { keepers[0] }, "Train in melee combat in fitting station", GameCursor.CursorType.pickup);
+            Assert.Equal(new[] { Action.Type.moveTo, Action.Type.equip }, Actions(keepers[0]));
+            Choose(fitting.point, new[] { archer }, "Retrain in melee combat in fitting station", GameCursor.CursorType.pickup);
+            Assert.Equal(new[] { Action.Type.moveTo, Action.Type.equip }, Actions(archer));
+            Choose(range.point, new[] { keepers[3] }, "Train in ranged combat in firing range", GameCursor.CursorType.pickup);
+            Assert.Equal(new[] { Action.Type.moveTo, Action.Type.equip }, Actions(keepers[3]));
+            Choose(range.point, new[] { keepers[1] }, "Retrain in ranged combat in firing range", GameCursor.CursorType.pickup);
+            Assert.Equal(new[] { Action.Type.moveTo, Action.Type.equip }, Actions(keepers[1]));
+            // 20 the ship transfer of a port that rallies to another port
+            Choose(port.point, new[] { sailor }, "Go to ship transfer", GameCursor.CursorType.drive);
+            Assert.Equal(new[] { Action.Type.moveTo, Action.Type.transfer }, Actions(sailor).Take(2));
+            // 21 the hospital
+            Choose(hospital.point, new[] { keepers[2] }, "Get medical treatment in field hospital", GameCursor.CursorType.heal);
+            Assert.Equal(new[] { Action.Type.inHospital }, Actions(keepers[2]));
+            // 22 a nuke brought to the launch pad
+            Choose(pad.point, new[] { nukeTruck }, "Install nuke", GameCursor.CursorType.enter);
+            Assert.Equal(new[] { Action.Type.moveTo }, Actions(nukeTruck));
+            Assert.Same(nuke, pad.nukeOnThaWay);
+            // 23 the space shuttle
+            Choose(ramp.point, new[] { keepers[4] }, "Board space shuttle", GameCursor.CursorType.enter);
+            Assert.Equal(new[] { Action.Type.boardSpaceShuttle }, Actions(keepers[4]));
+            // 24 supplies fetched from a storage, and back
+            Choose(storage.point, new[] { cart }, "Pick up supplies from medium storage", GameCursor.CursorType.pickup);
+            Assert.Equal(new[] { Action.Type.moveTo, Action.Type.deliverMats, Action.Type.moveTo }, Actions(cart));
+            // 25 a vehicle picked up from its factory, 26 given back
+            Choose(cartMaker.point, new[] { keepers[5] }, "Pick up cart from cart maker", GameCursor.CursorType.drive);
+            Assert.Equal(new[] { Action.Type.pickupVehicle }, Actions(keepers[5]));
+            Choose(cartMaker.point, new[] { cart }, "Return vehicle", GameCursor.CursorType.enter);
+            Assert.Equal(new[] { Action.Type.returnVehicle }, Actions(cart));
+            // 27 repairs, then back
+            Choose(garage.point, new[] { truck }, "Send for repairs", GameCursor.CursorType.heal);
+            Assert.Equal(new[] { Action.Type.getRepairs, Action.Type.moveTo }, Actions(truck));
+            // 28 a container loaded
+            Choose(container.point, new[] { truck }, "Pick up junkyard", GameCursor.CursorType.pickup);
+            Assert.Equal(new[] { Action.Type.pickupContainer }, Actions(truck));
+        }
+
+        // ---- The rules the paths rest on ----
+
         static Pathfinder Path(int x1, int y1, int x2, int y2, UnitBlueprint.MovementType movementType)
         {
             return new Pathfinder(new Point(x1, y1), new Point(x2, y2), movementType, false);
         }
 
+        // Each step to a neighbour tile, x counted round the seam.
         static bool Steps(Pathfinder pathfinder)
         {
             for (int i = 1; i < pathfinder.path.Count; i++)
@@ -339,15 +668,14 @@ namespace Game.Tests
             Assert.All(round.path, p => Assert.True(UnitManager.instance.CanMoveOver(ground, p)));
             Assert.True(round.path.Min(p => p.y) <= 30);
             // Further south the tile search gives up; the long one goes round by the areas'
-            // meeting points.
+            // meeting points, each leg a short walk.
             Assert.Empty(Path(56, 90, 49, 90, ground).path);
             LongPathfinder roundLong = new LongPathfinder(new Point(56, 90), new Point(49, 90), ground, 8000);
-            // Waypoints from the goal side back: each leg between them is a short walk.
-            List<Point> legs = new[] { new Point(49, 90) }.Concat(roundLong.longPath).Append(new Point(56, 90)).ToList();
+            List<Point> legs = roundLong.longPath.Prepend(new Point(49, 90)).Append(new Point(56, 90)).ToList();
             Assert.True(legs.Count > 2);
             for (int i = 1; i < legs.Count; i++)
                 Assert.NotEmpty(new Pathfinder(legs[i], legs[i - 1], ground, false).path);
-            // A boat follows the river; it cannot leave it.
+            // A boat follows the river and cannot leave it.
             Pathfinder river = Path(52, 58, 53, 80, water);
             Assert.Equal(new Point(53, 80), river.path[0]);
             Assert.Equal(new Point(52, 58), river.path[river.path.Count - 1]);
@@ -355,7 +683,7 @@ namespace Game.Tests
             Assert.All(river.path, p => Assert.True(UnitManager.instance.CanMoveOver(water, p)));
             Assert.Empty(Path(52, 58, 56, 58, water).path);
 
-            // East over the seam, a tile at a time, and on the map all the way.
+            // East over the seam, a tile at a time, on the map all the way.
             foreach (UnitBlueprint.MovementType movementType in new[] { ground, UnitBlueprint.MovementType.air })
             {
                 Pathfinder seam = Path(250, 56, 6, 56, movementType);
@@ -372,43 +700,32 @@ namespace Game.Tests
         public void WallsAreWalkedRoundAndTheirCornersNotCut()
         {
             Sim sim = Play.NewGame();
-            List<Building> walls = new List<Building>();
             for (int y = 54; y <= 62; y++)
-                walls.Add(BuildingManager.instance.AddBuilding(new Point(64, y), Building.Type.palisade));
-            walls.Add(BuildingManager.instance.AddBuilding(new Point(63, 53), Building.Type.palisade));
-            Play.Frames(3);
-            foreach (Building wall in walls)
-            {
-                wall.FinishConstruction();
-                wall.Repair(100f);
-            }
+                Open(sim, Building.Type.palisade, new Point(64, y));
+            Open(sim, Building.Type.palisade, new Point(63, 53));
 
-            // Through the line costs 20 a wall tile, round its end 8 tiles more.
+            // Through the line costs 20 a wall tile, round its end a few tiles more.
             Pathfinder across = Path(62, 58, 66, 58, UnitBlueprint.MovementType.ground);
             Assert.NotEmpty(across.path);
-            Assert.DoesNotContain(across.path, p => p.x == 64 && p.y >= 54 && p.y <= 62);
             Assert.True(Steps(across));
-
-            // Between two walls meeting at a corner, the step goes through a wall, not diagonally
-            // past both.
-            Pathfinder corner = Path(63, 54, 64, 53, UnitBlueprint.MovementType.ground);
-            Assert.True(corner.path.Count > 2);
+            Assert.DoesNotContain(across.path, p => p.x == 64 && p.y >= 54 && p.y <= 62);
+            // Two walls meeting at a corner: no diagonal step past both.
+            Assert.True(Path(63, 54, 64, 53, UnitBlueprint.MovementType.ground).path.Count > 2);
         }
 
         [Fact]
         public void EachMovementTypeCrossesItsOwnTiles()
         {
             Sim sim = Play.NewGame();
-            Building road = BuildingManager.instance.AddBuilding(new Point(62, 52), Building.Type.road);
-            Building camp = BuildingManager.instance.AddBuilding(new Point(62, 53), Building.Type.smallCamp);
-            Play.Frames(3);
+            Point road = Placed(sim, Building.Type.road, new Point(62, 52)).point;
+            Point storage = Placed(sim, Building.Type.smallCamp, new Point(62, 53)).point;
             Point grass = new Point(66, 52), river = new Point(52, 58), city = new Point(68, 61), tree = new Point(4, 58), offMap = new Point(10, -1);
             (UnitBlueprint.MovementType type, Point[] over, Point[] notOver)[] cases =
             {
-                (UnitBlueprint.MovementType.ground, new[] { grass, city, road.point, camp.point }, new[] { river, tree, offMap, null }),
+                (UnitBlueprint.MovementType.ground, new[] { grass, city, road, storage }, new[] { river, tree, offMap, null }),
                 (UnitBlueprint.MovementType.water, new[] { river }, new[] { grass, city, offMap }),
-                (UnitBlueprint.MovementType.air, new[] { grass, river, tree, camp.point }, new[] { offMap, null }),
-                (UnitBlueprint.MovementType.constructionFlood, new[] { grass, road.point }, new[] { camp.point, river, tree }),
+                (UnitBlueprint.MovementType.air, new[] { grass, river, tree, storage }, new[] { offMap, null }),
+                (UnitBlueprint.MovementType.constructionFlood, new[] { grass, road }, new[] { storage, river, tree }),
             };
             foreach (var c in cases)
             {
@@ -416,299 +733,7 @@ namespace Game.Tests
                 Assert.All(c.notOver, p => Assert.False(UnitManager.instance.CanMoveOver(c.type, p), c.type + " over " + p));
             }
         }
-        // Units queued through the game's AddUnit, crew seated in their vehicles, all in the sim.
-        static Unit New(Unit.Type type, Point at)
-        {
-            return UnitManager.instance.AddUnit(type, at, null);
-        }
 
-        static Unit Crew(Unit.Type type, Unit vehicle)
-        {
-            return UnitManager.instance.AddUnitInVehicle(type, vehicle.point, null, vehicle);
-        }
-
-        static void Arrive(Sim sim, params Unit[] units)
-        {
-            Assert.True(Play.RunUntil(() => units.All(u => sim.simData.units.ContainsKey(u.ID) && (u.inVehicle == null || u.IsSeatedCrew()))));
-        }
-
-        // A building placed through the game and opened, at full health.
-        static Building Open(Sim sim, Building.Type type, Point at)
-        {
-            Building building = BuildingManager.instance.AddBuilding(at, type);
-            Assert.True(Play.RunUntil(() => sim.simData.buildings.ContainsValue(building)));
-            building.FinishConstruction();
-            building.Repair(building.GetBlueprint().hitpoints);
-            return building;
-        }
-
-        // Whether the hover shows this option: its cursor, and its hint (none for null).
-        static bool Shows(string text, GameCursor.CursorType cursor)
-        {
-            return GameCursor.instance.shown == cursor && (text == null ? CursorInfo.shown == null : CursorInfo.shown != null && CursorInfo.shown.StartsWith(text));
-        }
-
-        /// <summary>
-        /// The player's way to a context command: the units selected, the mouse over the tile,
-        /// Tab until the option shows, then the command button.
-        /// </summary>
-        static void Choose(Point tile, IEnumerable<Unit> units, string text, GameCursor.CursorType cursor)
-        {
-            Select.instance.ClearUnitSelection();
-            foreach (Unit u in units)
-                Select.instance.AddUnitToSelection(u, false);
-            Play.MouseOver(tile);
-            Play.Frames(1);
-            for (int i = 0; i < 30 && !Shows(text, cursor); i++)
-                Tap(KeyCode.Tab);
-            Assert.True(Shows(text, cursor), "over " + tile + " shows " + GameCursor.instance.shown + " '" + CursorInfo.shown + "', not '" + text + "'");
-            Click(tile, 1);
-        }
-
-        static Action.Type[] Actions(Unit unit)
-        {
-            return unit.actions.Select(a => a.type).ToArray();
-        }
-
-        [Fact]
-        public void HoveringAUnitOffersItsCommandsAndTabCyclesThem()
-        {
-            Sim sim = Play.NewGame();
-            Unit wounded = New(Unit.Type.housekeeper, new Point(62, 50));
-            Unit driver = New(Unit.Type.housekeeper, new Point(62, 49));
-            Unit cart = New(Unit.Type.cart, new Point(64, 50));
-            Unit raft = New(Unit.Type.raft, new Point(53, 50));
-            Unit baloon = New(Unit.Type.baloon, new Point(66, 48));
-            Unit truck = New(Unit.Type.truck, new Point(68, 50));
-            Unit trucker = Crew(Unit.Type.housekeeper, truck);
-            Unit walker = New(Unit.Type.housekeeper, new Point(70, 50));
-            Arrive(sim, wounded, driver, cart, raft, baloon, truck, trucker, walker);
-            wounded.Hurt(6f);
-            cart.mats.AddMats(Mats.Type.bandage, 2);
-
-            // Two options over the cart: the first shows, Tab brings the next.
-            Select.instance.AddUnitToSelection(wounded, false);
-            Select.instance.AddUnitToSelection(driver, false);
-            Play.MouseOver(cart.point);
-            Play.Frames(1);
-            Assert.Equal(2, UnitManager.instance.multiOptions);
-            Assert.Equal("Heal at cart\nTAB-change command", CursorInfo.shown);
-            Assert.Equal(GameCursor.CursorType.heal, GameCursor.instance.shown);
-            Tap(KeyCode.Tab);
-            Assert.Equal("Drive cart\nTAB-change command", CursorInfo.shown);
-            Assert.Equal(GameCursor.CursorType.drive, GameCursor.instance.shown);
-            Tap(KeyCode.Tab);
-            Assert.StartsWith("Heal at cart", CursorInfo.shown);
-
-            // 2 heal at a vehicle
-            Click(cart.point, 1);
-            Assert.Equal(new[] { Action.Type.getHealing }, Actions(wounded));
-            Assert.Equal("unitConfirmation", Sound.instance.lastPlayed);
-            // 3 drive a ground vehicle
-            Choose(cart.point, new[] { driver }, "Drive cart", GameCursor.CursorType.drive);
-            Assert.Same(cart, driver.inVehicle);
-            Assert.Equal(Action.Type.moveTo, driver.CurrentActionType());
-            Assert.DoesNotContain(driver, Select.instance.selectedUnits);
-            // 5 pilot an air vehicle
-            Choose(baloon.point, new[] { walker }, "Board balloon", GameCursor.CursorType.drive);
-            Assert.Same(baloon, walker.inVehicle);
-            // 4 board a boat: the walk to the shore, then the drive
-            Unit sailor = New(Unit.Type.housekeeper, new Point(56, 50));
-            Arrive(sim, sailor);
-            Choose(raft.point, new[] { sailor }, "Board raft", GameCursor.CursorType.enter);
-            Assert.Same(raft, sailor.inVehicle);
-            Assert.Equal(new[] { Action.Type.moveTo, Action.Type.drive }, Actions(sailor));
-            // 6 a truck picks a unit up
-            Unit hitcher = New(Unit.Type.housekeeper, new Point(72, 50));
-            Arrive(sim, hitcher);
-            Choose(hitcher.point, new[] { truck }, "Pick up housekeeper", GameCursor.CursorType.pickup);
-            Assert.Equal(Action.Type.moveTo, truck.CurrentActionType());
-            Assert.Equal(new[] { Action.Type.drive }, Actions(hitcher));
-
-            // 1 a giant under the mouse: its fighters follow and fight it
-            Giant giant = new Giant { ID = 7, point = new Point(74, 46), health = 100f };
-            sim.simData.giants.Add(giant);
-            Assert.True(Play.RunUntil(() => Ground.instance.enemySpawner.GetGiantObject(7) != null));
-            List<Unit> fighters = new List<Unit> { wounded, hitcher };
-            Choose(giant.point, fighters, null, GameCursor.CursorType.melee);
-            Assert.All(fighters, u => Assert.Equal(new[] { Action.Type.follow, Action.Type.fightGiant }, Actions(u)));
-        }
-        [Fact]
-        public void HoveringTheGroundOffersItsCommands()
-        {
-            Sim sim = Play.NewGame();
-            sim.simData.allTechUnlocked = true;
-            Unit walker = New(Unit.Type.housekeeper, new Point(66, 62));
-            Unit raft = New(Unit.Type.raft, new Point(52, 46));
-            Unit skipper = Crew(Unit.Type.housekeeper, raft);
-            Unit rower = Crew(Unit.Type.housekeeper, raft);
-            Building camp = Open(sim, Building.Type.lumberCamp, new Point(70, 46));
-            Arrive(sim, walker, raft, skipper, rower);
-
-            // 7 a ruined house of the city: go there ready to fight, and repair it
-            Point house = new Point(68, 61);
-            Assert.True(BuildingManager.instance.Liberation(house) < 100f);
-            Choose(house, new[] { walker }, "Repair house", GameCursor.CursorType.normal);
-            Assert.Equal(new[] { Action.Type.moveTo, Action.Type.liberate }, Actions(walker));
-            Assert.True(Move(walker).attackMove);
-            // 8 a building with enemies on it: a plain move there
-            sim.horde.AddBugs(camp.point, 0, 3f);
-            Choose(camp.point, new[] { walker }, null, GameCursor.CursorType.normal);
-            Assert.Equal(new[] { Action.Type.moveTo }, Actions(walker));
-            Assert.Equal(camp.point, Move(walker).destination);
-            // 30 a crewed boat lands its crew on the shore
-            Choose(new Point(57, 46), new[] { raft }, "Disembark", GameCursor.CursorType.moveTo);
-            Assert.Equal(new[] { Action.Type.moveTo, Action.Type.deploy }, Actions(raft));
-        }
-
-        [Fact]
-        public void HoveringABuildingOffersItsJobs()
-        {
-            Sim sim = Play.NewGame();
-            // No building of the data fires cannons; the marketplace stands in for one here.
-            BuildingManager.instance.blueprints[(int)Building.Type.marketplace].functionCannon = true;
-            Building lumber = Open(sim, Building.Type.lumberCamp, new Point(62, 46));
-            Building mine = Open(sim, Building.Type.mine, new Point(64, 46));
-            Building cannon = Open(sim, Building.Type.marketplace, new Point(66, 46));
-            Building wall = Open(sim, Building.Type.palisade, new Point(68, 46));
-            Building small = Open(sim, Building.Type.smallCamp, new Point(70, 46));
-            Building large = Open(sim, Building.Type.largeStorage, new Point(72, 46));
-            Building port = Open(sim, Building.Type.port, new Point(54, 44));
-            Building site = BuildingManager.instance.AddBuilding(new Point(74, 46), Building.Type.mediumStorage);
-
-            Unit[] keepers = Enumerable.Range(0, 6).Select(i => New(Unit.Type.housekeeper, new Point(62 + 2 * i, 48))).ToArray();
-            Unit recruit = New(Unit.Type.recruit, new Point(64, 44));
-            Unit archer = New(Unit.Type.recruit, new Point(68, 44));
-            Unit cart = New(Unit.Type.cart, new Point(70, 44));
-            Unit carter = Crew(Unit.Type.housekeeper, cart);
-            Unit truck = New(Unit.Type.truck, new Point(72, 44));
-            Unit trucker = Crew(Unit.Type.housekeeper, truck);
-            Unit raft = New(Unit.Type.raft, new Point(53, 44));
-            Unit barge = New(Unit.Type.barge, new Point(53, 42));
-            Unit bargee = Crew(Unit.Type.housekeeper, barge);
-            Unit soldier = New(Unit.Type.recruit, new Point(66, 44));
-            Arrive(sim, keepers.Concat(new[] { recruit, archer, cart, carter, truck, trucker, raft, barge, bargee, soldier }).ToArray());
-            Assert.True(Play.RunUntil(() => sim.simData.buildings.ContainsValue(site)));
-            archer.AddEquipment(Mats.Type.bow);
-            // The workers now in place: a recruit, housekeepers on the cannon, the wall and the
-            // storages, a raft in the port.
-            recruit.SetWorkplace(mine);
-            keepers[1].SetWorkplace(cannon);
-            keepers[2].SetWorkplace(wall);
-            keepers[3].SetWorkplace(small);
-            keepers[4].SetWorkplace(large);
-            raft.SetWorkplace(port);
-
-            // 9 a free job
-            Choose(lumber.point, new[] { keepers[0] }, "Assign job in lumber camp", GameCursor.CursorType.enter);
-            Assert.Same(lumber, keepers[0].GetWorkplace());
-            Assert.Equal(new[] { Action.Type.moveTo, Action.Type.gatherResource }, Actions(keepers[0]));
-            // 14 housekeepers for soldiers
-            Choose(mine.point, new[] { keepers[5] }, "Replace soldiers with housekeepers", GameCursor.CursorType.enter);
-            Assert.Same(mine, keepers[5].GetWorkplace());
-            Assert.DoesNotContain(recruit, mine.workers);
-            Assert.Equal(new[] { Action.Type.moveTo, Action.Type.gatherResource }, Actions(keepers[5]));
-            // 15 soldiers for the cannon's workers, 16 ranged soldiers for the wall's
-            Choose(cannon.point, new[] { soldier }, "Replace workers with soldiers", GameCursor.CursorType.enter);
-            Assert.Same(cannon, soldier.GetWorkplace());
-            Assert.Equal(Action.Type.moveTo, soldier.CurrentActionType());
-            Choose(wall.point, new[] { archer }, "Replace workers with soldiers", GameCursor.CursorType.enter);
-            Assert.Same(wall, archer.GetWorkplace());
-            Assert.DoesNotContain(keepers[2], wall.workers);
-            // 17 carts and 18 trucks for a storage's walkers
-            Choose(small.point, new[] { cart }, "Replace workers with carts", GameCursor.CursorType.enter);
-            Assert.Same(small, cart.GetWorkplace());
-            Assert.Equal(Action.Type.moveTo, cart.CurrentActionType());
-            Choose(large.point, new[] { truck }, "Replace workers with trucks", GameCursor.CursorType.enter);
-            Assert.Same(large, truck.GetWorkplace());
-            // 19 barges for rafts
-            Choose(port.point, new[] { barge }, "Replace rafts with barges", GameCursor.CursorType.enter);
-            Assert.Same(port, barge.GetWorkplace());
-            Assert.DoesNotContain(raft, port.workers);
-            // 29 a building site
-            Unit builder = keepers[3];
-            Choose(site.point, new[] { builder }, "Construct medium storage", GameCursor.CursorType.construct);
-            Assert.Equal(Action.Type.construct, builder.actions.Last().type);
-        }
-        [Fact]
-        public void HoveringABuildingOffersItsServices()
-        {
-            Sim sim = Play.NewGame();
-            sim.simData.allTechUnlocked = true;
-            // No building of the data holds a container; the junkyard stands in for one here.
-            BuildingManager.instance.blueprints[(int)Building.Type.junkyard].functionContainer = true;
-            StorageBuilding fitting = (StorageBuilding)Open(sim, Building.Type.fittingStation, new Point(62, 46));
-            StorageBuilding range = (StorageBuilding)Open(sim, Building.Type.firingRange, new Point(64, 46));
-            Building port = Open(sim, Building.Type.port, new Point(54, 44));
-            Building otherPort = Open(sim, Building.Type.port, new Point(54, 30));
-            Building hospital = Open(sim, Building.Type.fieldHospital, new Point(66, 46));
-            LaunchPadBuilding pad = (LaunchPadBuilding)Open(sim, Building.Type.launchPad, new Point(68, 46));
-            Building ramp = Open(sim, Building.Type.spaceShuttleRamp, new Point(70, 46));
-            StorageBuilding storage = (StorageBuilding)Open(sim, Building.Type.mediumStorage, new Point(72, 46));
-            StorageBuilding cartMaker = (StorageBuilding)Open(sim, Building.Type.cartMaker, new Point(74, 46));
-            Building garage = Open(sim, Building.Type.garage, new Point(76, 46));
-            Building container = Open(sim, Building.Type.junkyard, new Point(78, 46));
-
-            Unit[] keepers = Enumerable.Range(0, 5).Select(i => New(Unit.Type.housekeeper, new Point(62 + 2 * i, 48))).ToArray();
-            Unit archer = New(Unit.Type.recruit, new Point(64, 44));
-            Unit sailor = New(Unit.Type.recruit, new Point(66, 44));
-            Unit cart = New(Unit.Type.cart, new Point(70, 44));
-            Unit carter = Crew(Unit.Type.housekeeper, cart);
-            Unit truck = New(Unit.Type.truck, new Point(72, 44));
-            Unit trucker = Crew(Unit.Type.housekeeper, truck);
-            Unit nukeTruck = New(Unit.Type.truck, new Point(74, 44));
-            Unit nukeDriver = Crew(Unit.Type.housekeeper, nukeTruck);
-            Arrive(sim, keepers.Concat(new[] { archer, sailor, cart, carter, truck, trucker, nukeTruck, nukeDriver }).ToArray());
-            Unit nuke = Crew(Unit.Type.nuke, nukeTruck);
-            Arrive(sim, nuke);
-            archer.AddEquipment(Mats.Type.bow);
-            keepers[1].AddEquipment(Mats.Type.woodenBat);
-            fitting.storage.AddMats(Mats.Type.woodenBat, 2);
-            range.storage.AddMats(Mats.Type.bow, 2);
-            storage.storage.AddMats(Mats.Type.bandage, 5);
-            cartMaker.storage.AddMats(Mats.Type.cart, 1);
-            port.rallyPoint = otherPort.point;
-            keepers[2].Hurt(3f);
-            truck.Hurt(10f);
-
-            // 10 train and 11 retrain in melee; 12 train and 13 retrain in ranged combat
-            Choose(fitting.point, new[] { keepers[0] }, "Train in melee combat in fitting station", GameCursor.CursorType.pickup);
-            Assert.Equal(new[] { Action.Type.moveTo, Action.Type.equip }, Actions(keepers[0]));
-            Choose(fitting.point, new[] { archer }, "Retrain in melee combat in fitting station", GameCursor.CursorType.pickup);
-            Assert.Equal(new[] { Action.Type.moveTo, Action.Type.equip }, Actions(archer));
-            Choose(range.point, new[] { keepers[3] }, "Train in ranged combat in firing range", GameCursor.CursorType.pickup);
-            Assert.Equal(new[] { Action.Type.moveTo, Action.Type.equip }, Actions(keepers[3]));
-            Choose(range.point, new[] { keepers[1] }, "Retrain in ranged combat in firing range", GameCursor.CursorType.pickup);
-            Assert.Equal(new[] { Action.Type.moveTo, Action.Type.equip }, Actions(keepers[1]));
-            // 20 the ship transfer of a port rallying to another port
-            Choose(port.point, new[] { sailor }, "Go to ship transfer", GameCursor.CursorType.drive);
-            Assert.Contains(Action.Type.transfer, Actions(sailor));
-            // 21 the hospital
-            Choose(hospital.point, new[] { keepers[2] }, "Get medical treatment in field hospital", GameCursor.CursorType.heal);
-            Assert.Contains(Action.Type.inHospital, Actions(keepers[2]));
-            // 22 a nuke brought to the launch pad
-            Choose(pad.point, new[] { nukeTruck }, "Install nuke", GameCursor.CursorType.enter);
-            Assert.Equal(Action.Type.moveTo, nukeTruck.CurrentActionType());
-            Assert.Same(nuke, pad.nukeOnThaWay);
-            // 23 the space shuttle
-            Choose(ramp.point, new[] { keepers[4] }, "Board space shuttle", GameCursor.CursorType.enter);
-            Assert.Contains(Action.Type.boardSpaceShuttle, Actions(keepers[4]));
-            // 24 supplies fetched from a storage and brought back
-            Choose(storage.point, new[] { cart }, "Pick up supplies from medium storage", GameCursor.CursorType.pickup);
-            Assert.Equal(new[] { Action.Type.moveTo, Action.Type.deliverMats, Action.Type.moveTo }, Actions(cart));
-            // 25 a vehicle picked up from its factory, 26 given back
-            Unit driver = keepers[0];
-            Choose(cartMaker.point, new[] { driver }, "Pick up cart from cart maker", GameCursor.CursorType.drive);
-            Assert.Contains(Action.Type.pickupVehicle, Actions(driver));
-            Choose(cartMaker.point, new[] { cart }, "Return vehicle", GameCursor.CursorType.enter);
-            Assert.Contains(Action.Type.returnVehicle, Actions(cart));
-            // 27 repairs
-            Choose(garage.point, new[] { truck }, "Send for repairs", GameCursor.CursorType.heal);
-            Assert.Equal(new[] { Action.Type.getRepairs, Action.Type.moveTo }, Actions(truck).SkipWhile(a => a == Action.Type.moveTo));
-            // 28 a container loaded
-            Choose(container.point, new[] { truck }, "Pick up junkyard", GameCursor.CursorType.pickup);
-            Assert.Contains(Action.Type.pickupContainer, Actions(truck));
-        }
         static int Distinct(IEnumerable<Vector2> slots)
         {
             return slots.Select(v => (System.Math.Round(v.x, 2), System.Math.Round(v.y, 2))).Distinct().Count();
@@ -720,8 +745,7 @@ namespace Game.Tests
             Sim sim = Play.NewGame();
             Unit[] archers = Enumerable.Range(0, 3).Select(i => New(Unit.Type.recruit, camp)).ToArray();
             Unit[] carts = Enumerable.Range(0, 2).Select(i => New(Unit.Type.cart, camp)).ToArray();
-            Arrive(sim, archers.Concat(carts).ToArray());
-            Arrive(sim, carts.Select(c => Crew(Unit.Type.housekeeper, c)).ToArray());
+            Arrive(sim, archers.Concat(carts).Concat(carts.Select(c => Crew(Unit.Type.housekeeper, c))).ToArray());
             foreach (Unit archer in archers)
                 archer.AddEquipment(Mats.Type.bow);
             foreach (Unit u in archers.Concat(carts))
@@ -732,7 +756,8 @@ namespace Game.Tests
             Assert.Equal(new[] { 0, 3, 2 }, line.Select(l => l.Length));
             Assert.Equal(5, Distinct(line.SelectMany(l => l)));
 
-            // A drawn line shorter than the group: full rows, then the rest centred in a last row.
+            // A drawn line shorter than the group: full rows, the rest in a last row, all on the
+            // side the units come from; fewer than two points draw nothing.
             Select.instance.ClearUnitSelection();
             foreach (Unit u in sim.simData.units.Values.Where(u => u.type == Unit.Type.housekeeper && !u.IsSeatedCrew()))
                 Select.instance.AddUnitToSelection(u, false);
@@ -741,7 +766,7 @@ namespace Game.Tests
             Assert.Equal(8, spray[0].Length);
             Assert.Equal(8, Distinct(spray[0]));
             Assert.Equal(3, spray[0].Count(v => Mathf.Abs(v.y - 50f) < 0.01f));
-            Assert.All(spray[0], v => Assert.True(v.y <= 50.01f, "rows stack toward the units"));
+            Assert.All(spray[0], v => Assert.True(v.y <= 50.01f));
             Assert.Null(UnitManager.instance.SprayOfUnits(drawn.Take(1).ToList(), new Vector2(64f, 40f), out arrow));
         }
 
@@ -751,13 +776,13 @@ namespace Game.Tests
             Sim sim = Play.NewGame();
             Unit unit = sim.simData.units.Values.First();
 
-            // The select button: 7 pixels between press and release is a click where it is let
-            // go; 8.5 pixels a box.
-            List<Unit> all = SelectCamp(sim).ToList();
+            // Selecting: 7 pixels between press and release is a click where it is let go (on
+            // bare ground here), 8.5 pixels a box.
+            List<Unit> all = SelectCamp();
             Assert.Equal(8, all.Count);
             Drag(new Point(camp.x - 2, camp.y - 2), new Point(camp.x + 3, camp.y + 3), 0);
             Assert.Empty(Select.instance.selectedUnits);
-            // A click another tool used is skipped, once.
+            // A click another tool used is skipped, once; Shift adds.
             Select.instance.SuspendClick();
             Click(unit.point, 0);
             Assert.Empty(Select.instance.selectedUnits);
@@ -766,12 +791,12 @@ namespace Game.Tests
             WithKey(KeyCode.LeftShift, () => Click(all.First(u => u != unit).point, 0));
             Assert.Equal(2, Select.instance.selectedUnits.Count);
 
-            // The command button: a 7 pixel drag is a click, so a plain move where it is let go;
-            // a 9 pixel one lines the group up along the drag.
+            // Commanding: a 7 pixel drag is a click, a plain move where it is let go; a 9 pixel
+            // one spreads the group along the drag from its start.
             Drag(new Point(66, 46), new Point(66, 53), 1);
-            Assert.All(Select.instance.selectedUnits, u => Assert.True(Vector2.Distance(new Vector2(Move(u).destinationX, Move(u).destinationZ), new Vector2(66.5f, 53.5f)) < 0.5f));
+            Assert.All(Select.instance.selectedUnits, u => Assert.True(Vector2.Distance(Goal(u), new Vector2(66.5f, 53.5f)) < 0.5f));
             Drag(new Point(66, 46), new Point(66, 55), 1);
-            Assert.Contains(Select.instance.selectedUnits, u => Move(u).destinationZ < 47f);
+            Assert.Contains(Select.instance.selectedUnits, u => Goal(u).y < 47f);
         }
     }
 }

@@ -1,0 +1,247 @@
+using System.Collections.Generic;
+using System.Linq;
+using Brinetor;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The nuke brought to a launch pad, its rocket and blast, and the space shuttle (issue 17).
+    /// </summary>
+    public class NukeTests
+    {
+        public NukeTests()
+        {
+            foreach (KeyCode key in new[] { KeyCode.Tab, KeyCode.M })
+                Input.SetKey(key, false);
+        }
+
+        // ---- The player's hands ----
+
+        static void Press(KeyCode key)
+        {
+            Input.SetKey(key, true);
+            Play.Frames(1);
+            Input.SetKey(key, false);
+            Play.Frames(1);
+        }
+
+        /// <summary>
+        /// The units selected and the mouse over the tile, Tab through the options: true when
+        /// the one starting with text shows.
+        /// </summary>
+        static bool Offers(Point tile, IEnumerable<Unit> units, string text)
+        {
+            Select.instance.ClearUnitSelection();
+            foreach (Unit u in units)
+                Select.instance.AddUnitToSelection(u, false);
+            Play.MouseOver(tile);
+            Play.Frames(1);
+            for (int i = 0; i < 10; i++)
+            {
+                if (CursorInfo.shown != null && CursorInfo.shown.StartsWith(text))
+                    return true;
+                Press(KeyCode.Tab);
+            }
+            return false;
+        }
+
+        // The option chosen with a click of the command button.
+        static void Choose(Point tile, IEnumerable<Unit> units, string text)
+        {
+            Assert.True(Offers(tile, units, text), "no '" + text + "' over " + tile);
+            Input.SetMouseButton(1, true);
+            Play.Frames(1);
+            Input.SetMouseButton(1, false);
+            Play.Frames(1);
+        }
+
+        // ---- Situations, made through the game's own calls ----
+
+        static Building Open(Sim sim, Building.Type type, Point at)
+        {
+            Building building = BuildingManager.instance.AddBuilding(at, type);
+            Assert.True(Play.RunUntil(() => sim.simData.buildings.ContainsValue(building)));
+            building.FinishConstruction();
+            building.Repair(building.GetBlueprint().hitpoints);
+            return building;
+        }
+
+        static Unit New(Sim sim, Unit.Type type, Point at)
+        {
+            Unit unit = UnitManager.instance.AddUnit(type, at, null);
+            Assert.True(Play.RunUntil(() => sim.simData.units.ContainsKey(unit.ID)));
+            return unit;
+        }
+
+        // A truck with a driver and a nuke aboard, all seated.
+        static Unit NukeTruck(Sim sim, Point at)
+        {
+            Unit truck = UnitManager.instance.AddUnit(Unit.Type.truck, at, null);
+            UnitManager.instance.AddUnitInVehicle(Unit.Type.housekeeper, at, null, truck);
+            Assert.True(Play.RunUntil(() => truck.HasDriver()));
+            Unit nuke = UnitManager.instance.AddUnitInVehicle(Unit.Type.nuke, at, null, truck);
+            Assert.True(Play.RunUntil(() => nuke.IsSeatedCrew()));
+            return truck;
+        }
+
+        static Unit FirstOf(Sim sim, Unit.Type type)
+        {
+            return sim.simData.units.Values.FirstOrDefault(u => u.type == type);
+        }
+
+        // ---- The jobs ----
+
+        [Fact]
+        public void ANukeInstalledOnThePadFliesToItsTargetAndDetonates()
+        {
+            Sim sim = Play.NewGame();
+            LaunchPadBuilding pad = (LaunchPadBuilding)Open(sim, Building.Type.launchPad, new Point(66, 48));
+            Building aim = Open(sim, Building.Type.well, new Point(68, 20));
+            Unit truck = NukeTruck(sim, new Point(62, 52));
+            Unit nuke = truck.NukeInCargo();
+
+            // The truck drives the nuke onto the pad, which is then loaded; the nuke unit is gone.
+            Choose(pad.point, new[] { truck }, "Install nuke");
+            Assert.Same(nuke, pad.nukeOnThaWay);
+            Assert.Equal(LaunchPadBuilding.LaunchStatus.nukeOnTheWay, pad.NukeStatus());
+            Assert.True(Play.RunUntil(() => pad.nukeLoaded && !sim.simData.units.ContainsKey(nuke.ID) && Sim.nukes == 1));
+            Assert.Null(truck.NukeInCargo());
+            Assert.Equal(LaunchPadBuilding.LaunchStatus.nukeLoaded, pad.NukeStatus());
+
+            // Without a target it waits; the rally point tool sets one and the rocket takes off.
+            Play.Frames(5);
+            Assert.Null(FirstOf(sim, Unit.Type.rocket));
+            pad.rallyPoint = new Point(66, 20);
+            Unit rocket = null;
+            Assert.True(Play.RunUntil(() => (rocket = FirstOf(sim, Unit.Type.rocket)) != null));
+            Assert.False(pad.nukeLoaded);
+
+            // Its view climbs and levels off, and follows it north.
+            UnitSpawner spawner = Ground.instance.unitSpawner;
+            Assert.True(Play.RunUntil(() => spawner.spawned.ContainsKey(rocket.ID)));
+            UnitObject view = spawner.spawned[rocket.ID];
+            RocketObjectMove flight = view.GetComponent<RocketObjectMove>();
+            Assert.True(Play.RunUntil(() => flight.altitude == 10f && flight.inclination == 0f, 60));
+            Assert.Equal(10f, flight.mesh.localPosition.y);
+            Assert.True(view.transform.position.z < pad.point.y);
+
+            // On arrival it detonates there: the well is flattened, the pad 28 tiles off untouched.
+            Assert.True(Play.RunUntil(() => sim.simData.nukeFired && !sim.simData.units.ContainsKey(rocket.ID)));
+            Assert.Equal(0f, aim.Health());
+            Assert.Equal(pad.GetBlueprint().hitpoints, pad.Health());
+        }
+
+        [Fact]
+        public void TheBlastHurtsAllInItsRadiusQueuesTheBugsAndFlashes()
+        {
+            Sim sim = Play.NewGame();
+            Point meeting = sim.areas.GetAreaFromWorldPoint(new Point(72, 56)).groundMeeting;
+            sim.horde.AddBugs(meeting, 0, 1100f);
+            Assert.True(Play.RunUntil(() => sim.simData.giants.Count > 0));
+            Giant giant = sim.simData.giants[0];
+            Point blast = new Point(66, 50);
+            Unit recruit = New(sim, Unit.Type.recruit, blast + new Point(2, 0));
+            Building ramp = Open(sim, Building.Type.spaceShuttleRamp, blast + new Point(0, -15));
+            float giantHealth = giant.Health();
+
+            sim.DetonateNuke(blast);
+
+            // Units, buildings and giants are hit at once; the bugs' damage is queued for the horde.
+            Assert.Equal(0f, recruit.Health());
+            Assert.Equal(ramp.GetBlueprint().hitpoints - (1f - 15f / 25f) * 1000f, ramp.Health(), 3);
+            Assert.True(giant.Health() < giantHealth);
+            Assert.True(sim.horde.killNuke.ContainsKey(meeting));
+            Assert.True(sim.hive.nukeOff);
+            Assert.True(sim.simData.nukeFired);
+            Assert.Contains("ACH_NUKE", SteamIntegration.instance.unlocked);
+
+            // On the ground near the camera the screen flashes; the next step deals the bugs' share.
+            Play.Frames(1);
+            Assert.True(NukeExplosion.instance.screen.gameObject.activeSelf);
+            Assert.Equal("interface 10", Sound.instance.lastPlayed);
+            Assert.True(Play.RunUntil(() => sim.horde.killNuke.Count == 0 && !sim.hive.nukeOff, 20));
+
+            // In orbit a boom shows over the blast.
+            Press(Settings.instance.gameSettings.keyOrbital);
+            Assert.Equal(GameManager.GameView.orbital, GameManager.instance.gameView);
+            sim.DetonateNuke(blast);
+            Play.Frames(1);
+            Assert.True(SatView.instance.nukeBoomMaster.childCount > 0);
+        }
+
+        [Fact]
+        public void PassengersBoardTheShuttleWhichFliesThemToTheRallyPoint()
+        {
+            Sim sim = Play.NewGame();
+            LaunchPadBuilding ramp = (LaunchPadBuilding)Open(sim, Building.Type.spaceShuttleRamp, new Point(66, 50));
+            // Where the rally point tool sends the shuttle.
+            Point landing = new Point(76, 40);
+            ramp.rallyPoint = landing;
+            List<Unit> keepers = sim.simData.units.Values.Where(u => u.type == Unit.Type.housekeeper).Take(3).ToList();
+
+            Choose(ramp.point, keepers, "Board space shuttle");
+            Unit shuttle = null;
+            Assert.True(Play.RunUntil(() => (shuttle = FirstOf(sim, Unit.Type.spaceShuttle)) != null));
+            Assert.Equal(keepers.Select(k => k.ID).OrderBy(id => id), shuttle.crew.Select(c => c.ID).OrderBy(id => id));
+            Assert.Empty(ramp.passengers);
+
+            // It lands at the rally point, the crew step out there and the shuttle is gone.
+            Assert.True(Play.RunUntil(() => !sim.simData.units.ContainsKey(shuttle.ID)));
+            Assert.All(keepers, k => Assert.Null(k.inVehicle));
+            Assert.True(Play.RunUntil(() => keepers.All(k => k.actions.Count == 0 || k.CurrentActionType() != Action.Type.moveTo)));
+            Assert.All(keepers, k => Assert.True(Point.Distance(k.point, landing) < 2f, k.point.ToString()));
+        }
+
+        // ---- The rules ----
+
+        [Fact]
+        public void DamageFallsOffWithDistanceAndHitsEachTargetOnceEvenAtTheMapsEdge()
+        {
+            Sim sim = Play.NewGame();
+            // Near the top edge several samples of the blast's sweep fall in the same row of areas.
+            Point blast = new Point(80, 3);
+            Building near = Open(sim, Building.Type.launchPad, new Point(95, 3));
+            Building far = Open(sim, Building.Type.launchPad, new Point(100, 3));
+            Building outside = Open(sim, Building.Type.launchPad, new Point(106, 3));
+
+            sim.DetonateNuke(blast);
+
+            Assert.Equal(500f - 0.4f * 1000f, near.Health(), 3);
+            Assert.Equal(500f - 0.2f * 1000f, far.Health(), 3);
+            Assert.Equal(500f, outside.Health());
+        }
+
+        [Fact]
+        public void ALoadedPadTakesNoSecondNukeAndAShuttleTakesNoMoreThanItsRoom()
+        {
+            Sim sim = Play.NewGame();
+            LaunchPadBuilding pad = (LaunchPadBuilding)Open(sim, Building.Type.launchPad, new Point(66, 48));
+            Unit first = NukeTruck(sim, new Point(62, 52));
+            Unit second = NukeTruck(sim, new Point(64, 52));
+            Choose(pad.point, new[] { first }, "Install nuke");
+            Assert.False(Offers(pad.point, new[] { second }, "Install nuke"));
+            Assert.True(Play.RunUntil(() => pad.nukeLoaded));
+            Assert.False(Offers(pad.point, new[] { second }, "Install nuke"));
+            Assert.NotNull(second.NukeInCargo());
+
+            // Eleven for a shuttle of ten: the nearest ten board, the last is not taken.
+            LaunchPadBuilding ramp = (LaunchPadBuilding)Open(sim, Building.Type.spaceShuttleRamp, new Point(58, 50));
+            List<Unit> keepers = sim.simData.units.Values.Where(u => u.type == Unit.Type.housekeeper && u.inVehicle == null).ToList();
+            while (keepers.Count < LaunchPadBuilding.passangerCapacity + 1)
+                keepers.Add(New(sim, Unit.Type.housekeeper, new Point(60, 52 + keepers.Count % 4)));
+            Choose(ramp.point, keepers, "Board space shuttle");
+            Unit left = keepers.Single(k => !k.ActionTypeScheduled(Action.Type.boardSpaceShuttle));
+            Assert.True(Play.RunUntil(() => ramp.OcupiedSpace() == LaunchPadBuilding.passangerCapacity));
+            Assert.False(Offers(ramp.point, new[] { left }, "Board space shuttle"));
+
+            // With no rally point the full shuttle waits; given one, it leaves with the ten.
+            ramp.rallyPoint = new Point(58, 40);
+            Unit shuttle = null;
+            Assert.True(Play.RunUntil(() => (shuttle = FirstOf(sim, Unit.Type.spaceShuttle)) != null));
+            Assert.Equal(LaunchPadBuilding.passangerCapacity, shuttle.crew.Count);
+            Assert.DoesNotContain(left, shuttle.crew);
+        }
+    }
+}

@@ -1,0 +1,226 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization.Formatters.Binary;
+using Brinetor;
+using UnityEngine;
+using Xunit;
+
+#pragma warning disable SYSLIB0011 // BinaryFormatter: the serializer the game's save data is written for
+
+namespace Game.Tests
+{
+    public class SaveLoadTests
+    {
+        static Building Ready(Point point, Building.Type type)
+        {
+            Building building = BuildingManager.instance.AddBuilding(point, type);
+            building.Repair(building.GetBlueprint().hitpoints);
+            building.FinishConstruction();
+            Assert.True(Play.RunUntil(() => BuildingManager.instance.GetBuilding(point) == building));
+            return building;
+        }
+
+        static Unit Added(Unit unit)
+        {
+            Assert.True(Play.RunUntil(() => SimManager.instance.sim.simData.units.ContainsValue(unit)));
+            return unit;
+        }
+
+        static string LinksFile()
+        {
+            return PathsAndDirs.DataPath() + "Links.bytes";
+        }
+
+        static Point[][] Links(Sim sim)
+        {
+            return sim.areas.areas.Select(area => area.groundLinks.Concat(area.waterLinks).Append(area.groundMeeting).ToArray()).ToArray();
+        }
+
+        static SimData WrittenAndRead(SimData data)
+        {
+            using (MemoryStream stream = new MemoryStream())
+            {
+                BinaryFormatter formatter = new BinaryFormatter();
+                formatter.Serialize(stream, data);
+                stream.Position = 0;
+                return (SimData)formatter.Deserialize(stream);
+            }
+        }
+
+        /// <summary>
+        /// Between two steps the game is readied and written, the running sim stopped, and a new
+        /// Sim takes the read data over.
+        /// </summary>
+        static Sim SaveAndLoad(Sim sim, System.Action<SimData> savedBefore = null)
+        {
+            SimManager.instance.gameSpeed = SimManager.GameSpeed.pause;
+            Assert.True(Play.RunUntil(() => !SimManager.instance.SimIsRunning()));
+            sim.PrepareSave();
+            SimData data = WrittenAndRead(sim.simData);
+            savedBefore?.Invoke(data);
+            sim.StopStep();
+            sim.Cleanup();
+            Sim loaded = new Sim();
+            loaded.simData = data;
+            SimManager.instance.sim = loaded;
+            loaded.AfterLoad();
+            return loaded;
+        }
+
+        [Fact]
+        public void ASavedGameLoadsAndGoesOn()
+        {
+            Sim sim = Play.NewGame();
+            StorageBuilding depot = (StorageBuilding)Ready(new Point(66, 52), Building.Type.mediumStorage);
+            depot.storage.AddMats(Mats.Type.wood, 30);
+            Unit hauler = Added(UnitManager.instance.AddUnit(Unit.Type.housekeeper, depot.point, null));
+            hauler.SetWorkplace(depot);
+            Building site = BuildingManager.instance.AddBuilding(new Point(70, 52), Building.Type.smallCamp);
+            Unit truck = Added(UnitManager.instance.AddUnit(Unit.Type.truck, new Point(62, 50), null));
+            Unit driver = UnitManager.instance.AddUnitInVehicle(Unit.Type.housekeeper, truck.point, null, truck);
+            Assert.True(Play.RunUntil(() => driver.IsSeatedCrew()));
+            Point swarm = new Point(100, 40);
+            sim.horde.AddBugs(swarm, 0, 5f);
+            Play.RunUntil(() => sim.stepCount > 20);
+            Assert.NotEmpty(sim.simData.enemies);
+            Assert.Contains(sim.simData.units.Values, unit => unit.actions.Count > 0);
+            GameManager.instance.groundCamera.camTarget.position = new Vector3(64.5f, 0f, 55.5f);
+            GameManager.instance.groundCamera.zoomLevel = 2;
+
+            Sim loaded = SaveAndLoad(sim);
+            SimData data = loaded.simData;
+
+            // The same units in the same places, doing the same, with their workplaces and crews.
+            Assert.Equal(sim.simData.units.Keys.OrderBy(id => id), data.units.Keys.OrderBy(id => id));
+            foreach (Unit unit in sim.simData.units.Values)
+            {
+                Unit copy = data.units[unit.ID];
+                Assert.Equal(unit.point, copy.point);
+                Assert.Equal(unit.actions.Select(a => a.type), copy.actions.Select(a => a.type));
+                Assert.All(copy.actions, a => Assert.Same(copy, a.unit));
+                Assert.Contains(copy, loaded.safeListUnits);
+            }
+            Unit loadedTruck = data.units[truck.ID];
+            Assert.Same(loadedTruck, data.units[driver.ID].inVehicle);
+            Assert.Equal(new[] { data.units[driver.ID] }, loadedTruck.crew);
+            Building loadedDepot = data.buildings[depot.point];
+            Assert.Same(loadedDepot, data.units[hauler.ID].GetWorkplace());
+            Assert.Contains(data.units[hauler.ID], loadedDepot.workers);
+
+            // The same buildings with their stock, the site still under construction.
+            Assert.Equal(30, ((StorageBuilding)loadedDepot).storage.NumOfMats(Mats.Type.wood, MatContainer.MatAmountParam.stored));
+            Assert.Equal(Building.Status.underConstruction, data.buildings[site.point].status);
+            Assert.Same(data.buildings[site.point], data.buildings[site.point].constructionSite.building);
+
+            // The enemies are registered in their areas; view and camera as saved.
+            Assert.Equal(sim.simData.enemies.Keys.OrderBy(p => p.x * 1000 + p.y), data.enemies.Keys.OrderBy(p => p.x * 1000 + p.y));
+            Assert.All(data.enemies.Keys, p => Assert.Contains(p, loaded.areas.GetAreaFromWorldPoint(p).enemies));
+            Assert.Equal(GameManager.GameView.ground, GameManager.instance.gameView);
+            Assert.Equal(new Vector3(64.5f, 0f, 55.5f), GameManager.instance.groundCamera.camTarget.position);
+            Assert.Equal(2, GameManager.instance.groundCamera.zoomLevel);
+
+            // The game goes on from there.
+            System.DateTime saved = data.dateTime;
+            Assert.True(Play.RunUntil(() => loaded.stepCount > 5 && data.dateTime > saved));
+            Assert.Equal(sim.simData.units.Count, data.units.Count);
+        }
+
+        [Fact]
+        public void ALoadLeavesOutAVehicleThatIsGoneAndWorkersPastCapacity()
+        {
+            Sim sim = Play.NewGame();
+            Unit truck = Added(UnitManager.instance.AddUnit(Unit.Type.truck, new Point(62, 50), null));
+            Unit driver = UnitManager.instance.AddUnitInVehicle(Unit.Type.housekeeper, truck.point, null, truck);
+            Assert.True(Play.RunUntil(() => driver.IsSeatedCrew()));
+            Building depot = Ready(new Point(66, 52), Building.Type.mediumStorage);
+            Unit[] haulers = Enumerable.Range(0, 3).Select(i => Added(UnitManager.instance.AddUnit(Unit.Type.housekeeper, depot.point, null))).ToArray();
+            foreach (Unit hauler in haulers)
+                hauler.SetWorkplace(depot);
+            Assert.Equal(3, depot.workers.Count);
+
+            // Saved without the truck, and loaded where the depot now takes one worker: the
+            // driver stays on foot where the truck was, and the workers who no longer fit are let go
+            // (as SetWorkplace lets one join a full workplace, two stay).
+            Sim loaded = SaveAndLoad(sim, data =>
+            {
+                data.units.Remove(truck.ID);
+                BuildingManager.instance.blueprints[(int)Building.Type.mediumStorage].workerCapacity = 1;
+            });
+            Unit walker = loaded.simData.units[driver.ID];
+            Assert.Null(walker.inVehicle);
+            Assert.Equal(truck.point, walker.point);
+            Building loadedDepot = loaded.simData.buildings[depot.point];
+            Assert.Equal(2, loadedDepot.workers.Count);
+            Unit letGo = loaded.simData.units[haulers[2].ID];
+            Assert.Null(letGo.GetWorkplace());
+            Assert.DoesNotContain(letGo, loadedDepot.workers);
+            Assert.True(Play.RunUntil(() => loaded.stepCount > 3));
+            Assert.Contains(walker, loaded.safeListUnits);
+        }
+
+        [Fact]
+        public void DataSavedBeforeATypeWasAddedIsFilledUp()
+        {
+            Sim sim = Play.NewGame();
+            StorageBuilding depot = (StorageBuilding)Ready(new Point(66, 52), Building.Type.mediumStorage);
+            depot.storage.AddMats(Mats.Type.wood, 30);
+            Point swarm = new Point(100, 40);
+            sim.horde.AddBugs(swarm, 0, 5f);
+            Assert.True(Play.RunUntil(() => sim.horde.NumOfEnemies(swarm) > 0f));
+            int mats = MatManager.NumOfMatTypes(), enemies = EnemyManager.numOfEnemyTypes;
+            MatContainer stock = null;
+
+            // The save knew one material kind, enemy type and giant type less.
+            Sim loaded = SaveAndLoad(sim, data =>
+            {
+                stock = ((StorageBuilding)data.buildings[depot.point]).storage;
+                foreach (string field in new[] { "mats", "limits", "enabled" })
+                {
+                    FieldInfo info = typeof(MatContainer).GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                    System.Array array = (System.Array)info.GetValue(stock);
+                    System.Array shorter = System.Array.CreateInstance(array.GetType().GetElementType(), mats - 1);
+                    System.Array.Copy(array, shorter, mats - 1);
+                    info.SetValue(stock, shorter);
+                }
+                data.enemies[swarm] = data.enemies[swarm].Take(enemies - 1).ToArray();
+                data.bugsKilled = new float[enemies - 1];
+                data.giantsKilled = null;
+            });
+
+            // The new kinds come in empty, the stock as it was.
+            Mats.Type added = (Mats.Type)(mats - 1);
+            Assert.Equal(30, stock.NumOfMats(Mats.Type.wood, MatContainer.MatAmountParam.stored));
+            Assert.Equal(0, stock.NumOfMats(added, MatContainer.MatAmountParam.stored));
+            Assert.Equal(stock.capacity, stock.NumOfMats(added, MatContainer.MatAmountParam.limit));
+            Assert.True(stock.enabled[mats - 1]);
+            Assert.Equal(enemies, loaded.simData.enemies[swarm].Length);
+            Assert.Equal(enemies, loaded.simData.bugsKilled.Length);
+            Assert.Equal(System.Enum.GetValues(typeof(Giant.Type)).Length, loaded.simData.giantsKilled.Length);
+            Assert.True(Play.RunUntil(() => loaded.stepCount > 3));
+        }
+
+        [Fact]
+        public void TheLinksCacheIsReadOnTheNextStartAndRebuiltOnARelink()
+        {
+            Sim first = Play.NewGame();
+            System.DateTime written = File.GetLastWriteTimeUtc(LinksFile());
+
+            // A second start reads the cache the first one left: the same links, the file untouched.
+            Sim second = Play.NewGame();
+            Assert.Equal(written, File.GetLastWriteTimeUtc(LinksFile()));
+            Assert.Equal(Links(first), Links(second));
+
+            // A relink over the whole map builds them again and writes the cache anew.
+            Host.GameScene.Build();
+            Grid.instance.relinkType = Grid.RelinkType.partial;
+            Grid.instance.x2 = Grid.mapWidth;
+            Grid.instance.y1 = Grid.mapHeight;
+            Play.Frames(1);
+            Sim relinked = SimManager.instance.sim;
+            Assert.True(Play.RunUntil(() => relinked.stepCount > 0 && !Areas.populatingAreas));
+            Assert.True(File.GetLastWriteTimeUtc(LinksFile()) > written);
+            Assert.Equal(Links(first), Links(relinked));
+        }
+    }
+}
