@@ -21,15 +21,6 @@ namespace Game.Tests
             return unit;
         }
 
-        static Building Ready(Point point, Building.Type type)
-        {
-            Building building = BuildingManager.instance.AddBuilding(point, type);
-            building.Repair(building.GetBlueprint().hitpoints);
-            building.FinishConstruction();
-            Assert.True(Play.RunUntil(() => BuildingManager.instance.GetBuilding(point) == building));
-            return building;
-        }
-
         static Giant RaiseGiant(Sim sim)
         {
             sim.horde.AddBugs(sim.areas.GetAreaFromWorldPoint(new Point(72, 56)).groundMeeting, 0, 1100f);
@@ -128,9 +119,9 @@ namespace Game.Tests
         public void ACannonWallsWorkerLoadsFiresAndHasAmmoBrought()
         {
             Sim sim = Play.NewGame();
-            StorageBuilding wall = (StorageBuilding)Ready(post, Building.Type.concreteWall);
+            StorageBuilding wall = (StorageBuilding)Play.Ready(post, Building.Type.concreteWall);
             wall.storage.AddMats(Mats.Type.explosives, 1);
-            StorageBuilding camp = (StorageBuilding)Ready(post + new Point(-3, 0), Building.Type.smallCamp);
+            StorageBuilding camp = (StorageBuilding)Play.Ready(post + new Point(-3, 0), Building.Type.smallCamp);
             camp.storage.AddMats(Mats.Type.explosives, 5);
             Unit worker = UnitManager.instance.AddUnit(Unit.Type.recruit, post + new Point(-1, 0), null);
             worker.SetWorkplace(wall);
@@ -150,7 +141,7 @@ namespace Game.Tests
         {
             Sim sim = Play.NewGame();
             Unit archer = Archer(post, 0);
-            StorageBuilding camp = (StorageBuilding)Ready(post + new Point(-4, 0), Building.Type.firingRange);
+            StorageBuilding camp = (StorageBuilding)Play.Ready(post + new Point(-4, 0), Building.Type.firingRange);
             camp.storage.AddMats(Mats.Type.quiver, 3);
 
             Assert.True(archer.OutOfAmmo());

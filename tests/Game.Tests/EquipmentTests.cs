@@ -11,16 +11,6 @@ namespace Game.Tests
     /// </summary>
     public class EquipmentTests
     {
-        /// <summary>A building placed through the manager and made ready as the new game does.</summary>
-        static T Ready<T>(Point point, Building.Type type) where T : Building
-        {
-            Building building = BuildingManager.instance.AddBuilding(point, type);
-            building.Repair(building.GetBlueprint().hitpoints);
-            building.FinishConstruction();
-            Assert.True(Play.RunUntil(() => BuildingManager.instance.GetBuilding(point) == building));
-            return (T)building;
-        }
-
         /// <summary>A truck with a housekeeper seated at the wheel.</summary>
         static Unit Truck(Point point)
         {
@@ -65,7 +55,7 @@ namespace Game.Tests
         public void TrainCommandEquipsAUnitAtAFittingStation()
         {
             Sim sim = Play.NewGame();
-            StorageBuilding station = Ready<StorageBuilding>(new Point(65, 56), Building.Type.fittingStation);
+            StorageBuilding station = (StorageBuilding)Play.Ready(new Point(65, 56), Building.Type.fittingStation);
             station.storage.AddMats(Mats.Type.woodenBat, 2);
             station.storage.AddMats(Mats.Type.backpack, 2);
             station.storage.AddMats(Mats.Type.bandage, 2);
@@ -93,14 +83,14 @@ namespace Game.Tests
         public void RetrainingSwapsTheWeaponKindAndTheBestArmourSetsTheView()
         {
             Sim sim = Play.NewGame();
-            StorageBuilding range = Ready<StorageBuilding>(new Point(64, 54), Building.Type.firingRange);
+            StorageBuilding range = (StorageBuilding)Play.Ready(new Point(64, 54), Building.Type.firingRange);
             range.storage.AddMats(Mats.Type.bow, 1);
             range.storage.AddMats(Mats.Type.rifle, 1);
             range.storage.AddMats(Mats.Type.ammoBox, 2);
             range.storage.AddMats(Mats.Type.backpack, 2);
             // Where the rally tool sends those who leave the range.
             range.rallyPoint = new Point(62, 50);
-            StorageBuilding station = Ready<StorageBuilding>(new Point(64, 57), Building.Type.fittingStation);
+            StorageBuilding station = (StorageBuilding)Play.Ready(new Point(64, 57), Building.Type.fittingStation);
             station.storage.AddMats(Mats.Type.veteranArmor, 1);
             station.storage.AddMats(Mats.Type.eliteArmor, 1);
             station.storage.AddMats(Mats.Type.shockBaton, 1);
@@ -141,7 +131,7 @@ namespace Game.Tests
         public void FirstAidWorkerHealsTheWoundedInReachOnlyWithBandages()
         {
             Sim sim = Play.NewGame();
-            StorageBuilding hospital = Ready<StorageBuilding>(new Point(64, 55), Building.Type.fieldHospital);
+            StorageBuilding hospital = (StorageBuilding)Play.Ready(new Point(64, 55), Building.Type.fieldHospital);
             Unit[] refugees = sim.simData.units.Values.ToArray();
             Unit worker = refugees[0];
             Unit patient = refugees[1];
@@ -185,7 +175,7 @@ namespace Game.Tests
         public void HospitalBedsPatientsHealsThemAndTheNextWaitsWhileItIsFull()
         {
             Sim sim = Play.NewGame();
-            HospitalBuilding hospital = Ready<HospitalBuilding>(new Point(64, 55), Building.Type.fieldHospital);
+            HospitalBuilding hospital = (HospitalBuilding)Play.Ready(new Point(64, 55), Building.Type.fieldHospital);
             // One patient more than beds, all at the door.
             Unit[] patients = new Unit[hospital.patients.Length + 1];
             for (int i = 0; i < patients.Length; i++)
@@ -212,7 +202,7 @@ namespace Game.Tests
         public void DamagedVehicleIsRepairedAtTheGarageAndReturns()
         {
             Play.NewGame();
-            Building garage = Ready<Building>(new Point(64, 55), Building.Type.garage);
+            Building garage = Play.Ready(new Point(64, 55), Building.Type.garage);
             Unit truck = Truck(new Point(63, 51));
             Unit driver = truck.crew[0];
             truck.Hurt(30f);

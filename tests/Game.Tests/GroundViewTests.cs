@@ -24,25 +24,6 @@ namespace Game.Tests
                 Input.SetKey(key, false);
         }
 
-        // A building made ready, once the sim has it on its tile.
-        static Building Ready(Point point, Building.Type type)
-        {
-            Building building = BuildingManager.instance.AddBuilding(point, type);
-            building.Repair(building.GetBlueprint().hitpoints);
-            building.FinishConstruction();
-            Assert.True(Play.RunUntil(() => BuildingManager.instance.GetBuilding(point, false) == building, 20));
-            return building;
-        }
-
-        static void Click(Point tile)
-        {
-            Play.MouseOver(tile);
-            Input.SetMouseButton(0, true);
-            Play.Frames(1);
-            Input.SetMouseButton(0, false);
-            Play.Frames(1);
-        }
-
         static Transform RallyLineQuad()
         {
             return RallyPoint.instance.line2;
@@ -68,8 +49,8 @@ namespace Game.Tests
         public void RallyPointSetByClickSendsIdleUnitsThereAndShowsItsLine()
         {
             Play.NewGame();
-            Building market = Ready(MarketPoint, Building.Type.marketplace);
-            Click(MarketPoint);
+            Building market = Play.Ready(MarketPoint, Building.Type.marketplace);
+            Play.Click(MarketPoint, 0);
             Assert.Same(market, Select.instance.selectedBuilding);
             Unit idle = UnitManager.instance.AddUnit(Unit.Type.recruit, MarketPoint + new Point(1, 0), null);
 
@@ -81,7 +62,7 @@ namespace Game.Tests
             Assert.True(RallyPoint.instance.line.gameObject.activeSelf);
             Assert.Equal(7f, RallyLineQuad().localScale.y, 3);
 
-            Click(RallyTarget);
+            Play.Click(RallyTarget, 0);
             Assert.Equal(RallyTarget, market.rallyPoint);
             Assert.Equal(RallyPoint.RallyMode.off, RallyPoint.instance.rallyMode);
             // The click set the rally point and did not select anything else.
@@ -90,8 +71,8 @@ namespace Game.Tests
 
             // Selected again, the building shows the line to its rally point, and its rally line is
             // kept among the rally buildings' lines.
-            Click(new Point(62, 52));
-            Click(MarketPoint);
+            Play.Click(new Point(62, 52), 0);
+            Play.Click(MarketPoint, 0);
             Play.Frames(2);
             Assert.Equal(RallyPoint.RallyMode.showRally, RallyPoint.instance.rallyMode);
             Assert.Equal(Grid.PointToVec3(RallyTarget) + Utils.halfVec, RallyPoint.instance.marker.position);
@@ -109,8 +90,8 @@ namespace Game.Tests
         public void RallyPointIsNotSetWhereUnitsCannotGoAndEscapeCancels()
         {
             Play.NewGame();
-            Building market = Ready(MarketPoint, Building.Type.marketplace);
-            Click(MarketPoint);
+            Building market = Play.Ready(MarketPoint, Building.Type.marketplace);
+            Play.Click(MarketPoint, 0);
             RallyPoint.instance.StartRally(market);
 
             // Over the lake: no line; a click there leaves the rally point where it was and, as it
@@ -119,12 +100,12 @@ namespace Game.Tests
             Play.Frames(1);
             Assert.False(RallyPoint.instance.line.gameObject.activeSelf);
             Assert.NotEqual(GameCursor.CursorType.setRally, GameCursor.instance.shown);
-            Click(Lake);
+            Play.Click(Lake, 0);
             Play.Frames(1);
             Assert.Equal(MarketPoint, market.rallyPoint);
             Assert.Equal(RallyPoint.RallyMode.off, RallyPoint.instance.rallyMode);
 
-            Click(MarketPoint);
+            Play.Click(MarketPoint, 0);
             RallyPoint.instance.StartRally(market);
             Play.MouseOver(RallyTarget);
             Play.Frames(1);
@@ -158,8 +139,8 @@ namespace Game.Tests
         public void RoutesOverlayShowsDepotConnectionsAndPlottedRoutesAsArrows()
         {
             Play.NewGame();
-            StorageBuilding from = (StorageBuilding)Ready(new Point(57, 52), Building.Type.mediumStorage);
-            StorageBuilding to = (StorageBuilding)Ready(new Point(57, 48), Building.Type.mediumStorage);
+            StorageBuilding from = (StorageBuilding)Play.Ready(new Point(57, 52), Building.Type.mediumStorage);
+            StorageBuilding to = (StorageBuilding)Play.Ready(new Point(57, 48), Building.Type.mediumStorage);
             from.connections.Add(new Connection(from, to, Mats.Type.wood));
             from.connections.Add(new Connection(from, to, Mats.Type.stone));
 
@@ -192,8 +173,8 @@ namespace Game.Tests
         public void RoutesOverlayOffShowsNoDepotRoutes()
         {
             Play.NewGame();
-            StorageBuilding from = (StorageBuilding)Ready(new Point(57, 52), Building.Type.mediumStorage);
-            StorageBuilding to = (StorageBuilding)Ready(new Point(57, 48), Building.Type.mediumStorage);
+            StorageBuilding from = (StorageBuilding)Play.Ready(new Point(57, 52), Building.Type.mediumStorage);
+            StorageBuilding to = (StorageBuilding)Play.Ready(new Point(57, 48), Building.Type.mediumStorage);
             from.connections.Add(new Connection(from, to, Mats.Type.wood));
             Overlays.instance.ToggleRoutes();
             Assert.True(Play.RunUntil(() => GroundMarks.instance.overlayMaster.childCount == 1, 20));
@@ -274,7 +255,7 @@ namespace Game.Tests
             Patch.isNight = true;
             try
             {
-                Ready(new Point(57, 52), Building.Type.mediumStorage);
+                Play.Ready(new Point(57, 52), Building.Type.mediumStorage);
                 Play.Frames(2);
                 Assert.Contains(Ground.instance.buildingSpawner.spawned.Values, b => b.GetComponentInChildren<Light>().enabled);
             }

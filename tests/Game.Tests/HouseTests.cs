@@ -20,16 +20,6 @@ namespace Game.Tests
             Input.SetKey(KeyCode.Tab, false);
         }
 
-        /// <summary>Placed, built and at full health.</summary>
-        static T Open<T>(Sim sim, Building.Type type, Point at) where T : Building
-        {
-            Building building = BuildingManager.instance.AddBuilding(at, type);
-            building.Repair(building.GetBlueprint().hitpoints);
-            building.FinishConstruction();
-            Assert.True(Play.RunUntil(() => sim.simData.buildings.ContainsValue(building)));
-            return (T)building;
-        }
-
         static Unit New(Sim sim, Unit.Type type, Point at)
         {
             Unit unit = UnitManager.instance.AddUnit(type, at, null);
@@ -137,8 +127,8 @@ namespace Game.Tests
         {
             Sim sim = Play.NewGame();
             SimManager.instance.gameSpeed = SimManager.GameSpeed.fast;
-            StorageBuilding market = Open<StorageBuilding>(sim, Building.Type.marketplace, new Point(64, 60));
-            StorageBuilding station = Open<StorageBuilding>(sim, Building.Type.fittingStation, new Point(63, 63));
+            StorageBuilding market = (StorageBuilding)Play.Ready(new Point(64, 60), Building.Type.marketplace);
+            StorageBuilding station = (StorageBuilding)Play.Ready(new Point(63, 63), Building.Type.fittingStation);
             int born = sim.simData.unitsBorn;
             int need = House.ResourceNeed();
             Between(() =>
@@ -165,7 +155,7 @@ namespace Game.Tests
         {
             Sim sim = Play.NewGame();
             SimManager.instance.gameSpeed = SimManager.GameSpeed.fast;
-            StorageBuilding market = Open<StorageBuilding>(sim, Building.Type.marketplace, new Point(64, 60));
+            StorageBuilding market = (StorageBuilding)Play.Ready(new Point(64, 60), Building.Type.marketplace);
             Unit worker = New(sim, Unit.Type.housekeeper, new Point(64, 59));
             List<House> houses = Liberated(sim, Town());
             Between(() =>
@@ -182,7 +172,7 @@ namespace Game.Tests
             Assert.True(Stored(market, Mats.Type.water) < 10 && Stored(market, Mats.Type.food) < 10);
 
             // With the stock run down below its limit, the worker fetches from a store.
-            StorageBuilding store = Open<StorageBuilding>(sim, Building.Type.mediumStorage, new Point(62, 62));
+            StorageBuilding store = (StorageBuilding)Play.Ready(new Point(62, 62), Building.Type.mediumStorage);
             Between(() =>
             {
                 market.storage.enabled[(int)Mats.Type.food] = false;
@@ -197,7 +187,7 @@ namespace Game.Tests
         {
             Sim sim = Play.NewGame();
             SimManager.instance.gameSpeed = SimManager.GameSpeed.fast;
-            StorageBuilding market = Open<StorageBuilding>(sim, Building.Type.marketplace, new Point(64, 60));
+            StorageBuilding market = (StorageBuilding)Play.Ready(new Point(64, 60), Building.Type.marketplace);
             Unit collector = New(sim, Unit.Type.housekeeper, new Point(64, 59));
             Unit second = New(sim, Unit.Type.housekeeper, new Point(64, 61));
             Liberated(sim, Town());
@@ -232,8 +222,8 @@ namespace Game.Tests
             Assert.All(refugees, r => Assert.Contains(tents, t => t.point == r.house));
 
             // A tent beyond the camp's reach, and one in reach that nobody lives in, come down.
-            Building far = Open<Building>(sim, Building.Type.refugeeTent, new Point(60, 50));
-            Building empty = Open<Building>(sim, Building.Type.refugeeTent, new Point(62, 54));
+            Building far = Play.Ready(new Point(60, 50), Building.Type.refugeeTent);
+            Building empty = Play.Ready(new Point(62, 54), Building.Type.refugeeTent);
             // A refugee whose tent is gone is let go.
             Unit homeless = refugees[0];
             Between(() => BuildingManager.instance.Demolish(homeless.house));
@@ -247,7 +237,7 @@ namespace Game.Tests
         public void HiringCostsTheHouseNeedInEnabledStock()
         {
             Sim sim = Play.NewGame();
-            StorageBuilding office = Open<StorageBuilding>(sim, Building.Type.mediumStorage, new Point(64, 60));
+            StorageBuilding office = (StorageBuilding)Play.Ready(new Point(64, 60), Building.Type.mediumStorage);
             Assert.Equal(House.ResourceNeed() * UnitManager.baseHirePrice, UnitManager.instance.HireCost());
             Between(() =>
             {

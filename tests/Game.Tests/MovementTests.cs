@@ -23,16 +23,6 @@ namespace Game.Tests
 
         // ---- The player's hands ----
 
-        // A press and release of a mouse button over a tile, one frame each.
-        static void Click(Point tile, int button)
-        {
-            Play.MouseOver(tile);
-            Input.SetMouseButton(button, true);
-            Play.Frames(1);
-            Input.SetMouseButton(button, false);
-            Play.Frames(1);
-        }
-
         // Press over one tile, the mouse moved tile by tile to another, released there.
         static void Drag(Point from, Point to, int button)
         {
@@ -91,7 +81,7 @@ namespace Game.Tests
             for (int i = 0; i < 30 && !Shows(text, cursor); i++)
                 Tap(KeyCode.Tab);
             Assert.True(Shows(text, cursor), "over " + tile + " shows " + GameCursor.instance.shown + " '" + CursorInfo.shown + "', not '" + text + "'");
-            Click(tile, 1);
+            Play.Click(tile, 1);
         }
 
         // ---- Situations, made through the game's own calls ----
@@ -156,11 +146,11 @@ namespace Game.Tests
         {
             Sim sim = Play.NewGame();
             Unit unit = sim.simData.units.Values.First();
-            Click(unit.point, 0);
+            Play.Click(unit.point, 0);
             Assert.Equal(new[] { unit }, Select.instance.selectedUnits);
 
             Point target = new Point(66, 52);
-            Click(target, 1);
+            Play.Click(target, 1);
             Assert.Equal(Action.Type.moveTo, unit.CurrentActionType());
             Assert.Equal("unitMovement", Sound.instance.lastPlayed);
 
@@ -183,7 +173,7 @@ namespace Game.Tests
             List<Unit> group = SelectCamp();
             Assert.Equal(8, group.Count);
 
-            Click(new Point(66, 52), 1);
+            Play.Click(new Point(66, 52), 1);
             Assert.All(group, u => Assert.Equal(Action.Type.moveTo, u.CurrentActionType()));
             // The first to the point itself, the others over a disc of radius sqrt(8 / 40 / pi).
             Vector2 point = new Vector2(66.5f, 52.5f);
@@ -204,7 +194,7 @@ namespace Game.Tests
             Assert.Equal(12, group.Count);
 
             Point target = new Point(130, 58);
-            Click(target, 1);
+            Play.Click(target, 1);
             // The units round the first share its path through the areas' meeting points.
             List<Point> shared = Move(group[1]).longPath;
             Assert.True(shared.Count > 2);
@@ -220,12 +210,12 @@ namespace Game.Tests
         {
             Sim sim = Play.NewGame();
             Unit unit = sim.simData.units.Values.First();
-            Click(unit.point, 0);
+            Play.Click(unit.point, 0);
 
             Point first = new Point(64, 58);
             Point second = new Point(64, 54);
-            Click(first, 1);
-            WithKey(KeyCode.LeftShift, () => Click(second, 1));
+            Play.Click(first, 1);
+            WithKey(KeyCode.LeftShift, () => Play.Click(second, 1));
             Assert.Equal(2, unit.actions.OfType<ActionMoveTo>().Count());
 
             // It walks to the first point, then on from there to the second, a tile at a time.
@@ -249,7 +239,7 @@ namespace Game.Tests
             Point target = new Point(66, 52);
             sim.horde.AddBugs(target, 0, 5f);
 
-            Click(target, 1);
+            Play.Click(target, 1);
             Assert.All(group, u => Assert.True(Move(u).attackMove));
         }
 
@@ -260,11 +250,11 @@ namespace Game.Tests
             Arrive(sim, New(Unit.Type.elite, camp));
             List<Unit> group = SelectCamp();
 
-            Click(new Point(66, 52), 1);
+            Play.Click(new Point(66, 52), 1);
             Assert.All(group, u => Assert.Equal(0f, Move(u).limitSpeed));
 
             Settings.instance.gameSettings.limitGroupSpeed = true;
-            Click(new Point(66, 54), 1);
+            Play.Click(new Point(66, 54), 1);
             Assert.All(group, u => Assert.Equal(1.5f, Move(u).limitSpeed));
         }
 
@@ -380,7 +370,7 @@ namespace Game.Tests
             WithKey(KeyCode.LeftAlt, () => Tap(KeyCode.Alpha2));
             Assert.Equal(group.Select(u => u.ID), sim.simData.selectGroups[1]);
 
-            Click(new Point(66, 52), 0);
+            Play.Click(new Point(66, 52), 0);
             Assert.Empty(Select.instance.selectedUnits);
             Assert.All(group, u => Assert.False(UnitManager.instance.GetUnitObject(u).underline.activeSelf));
 
@@ -429,7 +419,7 @@ namespace Game.Tests
             Assert.StartsWith("Heal at cart", CursorInfo.shown);
 
             // 2 heal at a vehicle
-            Click(cart.point, 1);
+            Play.Click(cart.point, 1);
             Assert.Equal(new[] { Action.Type.getHealing }, Actions(wounded));
             Assert.Equal("unitConfirmation", Sound.instance.lastPlayed);
             // 3 drive a ground vehicle
@@ -784,11 +774,11 @@ namespace Game.Tests
             Assert.Empty(Select.instance.selectedUnits);
             // A click another tool used is skipped, once; Shift adds.
             Select.instance.SuspendClick();
-            Click(unit.point, 0);
+            Play.Click(unit.point, 0);
             Assert.Empty(Select.instance.selectedUnits);
-            Click(unit.point, 0);
+            Play.Click(unit.point, 0);
             Assert.Equal(new[] { unit }, Select.instance.selectedUnits);
-            WithKey(KeyCode.LeftShift, () => Click(all.First(u => u != unit).point, 0));
+            WithKey(KeyCode.LeftShift, () => Play.Click(all.First(u => u != unit).point, 0));
             Assert.Equal(2, Select.instance.selectedUnits.Count);
 
             // Commanding: a 7 pixel drag is a click, a plain move where it is let go; a 9 pixel

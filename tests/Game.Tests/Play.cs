@@ -2,6 +2,7 @@ using System;
 using Brinetor;
 using Host;
 using UnityEngine;
+using Xunit;
 
 namespace Game.Tests
 {
@@ -50,6 +51,29 @@ namespace Game.Tests
         {
             Vector3 cam = GameManager.instance.groundCamera.cam.transform.position;
             Input.mousePosition = new Vector3(Screen.width / 2f + tile.x + 0.5f - cam.x, Screen.height / 2f + tile.y + 0.5f - cam.z, 0);
+        }
+
+        /// <summary>
+        /// A building placed, repaired to full hitpoints and finished the way the new game makes its
+        /// camp ready, once the sim holds it on its tile.
+        /// </summary>
+        public static Building Ready(Point point, Building.Type type)
+        {
+            Building building = BuildingManager.instance.AddBuilding(point, type);
+            building.Repair(building.GetBlueprint().hitpoints);
+            building.FinishConstruction();
+            Assert.True(RunUntil(() => BuildingManager.instance.GetBuilding(point) == building));
+            return building;
+        }
+
+        /// <summary>A click over a tile: the mouse over it, the button pressed for a frame, released for a frame.</summary>
+        public static void Click(Point tile, int button)
+        {
+            MouseOver(tile);
+            Input.SetMouseButton(button, true);
+            Frames(1);
+            Input.SetMouseButton(button, false);
+            Frames(1);
         }
     }
 }

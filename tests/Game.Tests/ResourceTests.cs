@@ -10,17 +10,6 @@ namespace Game.Tests
     /// </summary>
     public class ResourceTests
     {
-        // A building placed the way the player places it, stood up finished the way the new game
-        // stands up its camp.
-        static Building Ready(Sim sim, Point point, Building.Type type)
-        {
-            Building building = BuildingManager.instance.AddBuilding(point, type);
-            building.Repair(building.GetBlueprint().hitpoints);
-            building.FinishConstruction();
-            Assert.True(Play.RunUntil(() => sim.simData.buildings.ContainsKey(point)));
-            return building;
-        }
-
         // One of the starting housekeepers takes the job.
         static Unit Staff(Sim sim, Building building)
         {
@@ -33,7 +22,7 @@ namespace Game.Tests
         public void LumberCampWorkersCutTheNearestTreeAndDeliverFullLoads()
         {
             Sim sim = Play.NewGame();
-            StorageBuilding camp = (StorageBuilding)Ready(sim, new Point(60, 68), Building.Type.lumberCamp);
+            StorageBuilding camp = (StorageBuilding)Play.Ready(new Point(60, 68), Building.Type.lumberCamp);
             Staff(sim, camp);
 
             // A tree gives 5 units, a housekeeper carries 2: the third load finishes the tree, which
@@ -47,8 +36,8 @@ namespace Game.Tests
         public void WellWorkerDrawsWaterInPlaceAndExportsWhenFull()
         {
             Sim sim = Play.NewGame();
-            StorageBuilding well = (StorageBuilding)Ready(sim, new Point(54, 58), Building.Type.well);
-            StorageBuilding camp = (StorageBuilding)Ready(sim, new Point(56, 60), Building.Type.smallCamp);
+            StorageBuilding well = (StorageBuilding)Play.Ready(new Point(54, 58), Building.Type.well);
+            StorageBuilding camp = (StorageBuilding)Play.Ready(new Point(56, 60), Building.Type.smallCamp);
             Unit worker = Staff(sim, well);
 
             Assert.True(Play.RunUntil(() => well.storage.FullCapacity()));
@@ -61,7 +50,7 @@ namespace Game.Tests
         public void FactoryWithItsInputsProducesWhileItsWorkerWorks()
         {
             Sim sim = Play.NewGame();
-            FactoryBuilding range = (FactoryBuilding)Ready(sim, new Point(62, 56), Building.Type.firingRange);
+            FactoryBuilding range = (FactoryBuilding)Play.Ready(new Point(62, 56), Building.Type.firingRange);
             range.storage.AddMats(Mats.Type.wood, 2);
             range.storage.AddMats(Mats.Type.rags, 1);
             Unit worker = Staff(sim, range);
@@ -78,7 +67,7 @@ namespace Game.Tests
         public void FarmerWatersAFieldAndHarvestsItIntoTheFarm()
         {
             Sim sim = Play.NewGame();
-            FarmBuilding farm = (FarmBuilding)Ready(sim, new Point(62, 52), Building.Type.farm);
+            FarmBuilding farm = (FarmBuilding)Play.Ready(new Point(62, 52), Building.Type.farm);
             FieldBuilding field = (FieldBuilding)BuildingManager.instance.AddBuilding(new Point(63, 52), Building.Type.field);
             farm.storage.AddMats(Mats.Type.water, 1);
             Staff(sim, farm);
@@ -96,7 +85,7 @@ namespace Game.Tests
         public void RadarWorkersWorkUntilTheScanIsDone()
         {
             Sim sim = Play.NewGame();
-            RadarBuilding radar = (RadarBuilding)Ready(sim, new Point(62, 56), Building.Type.radar);
+            RadarBuilding radar = (RadarBuilding)Play.Ready(new Point(62, 56), Building.Type.radar);
             Unit worker = Staff(sim, radar);
 
             Assert.True(Play.RunUntil(() => worker.CurrentActionType() == Action.Type.work && radar.progress < radar.GetBlueprint().productionTime));
@@ -108,7 +97,7 @@ namespace Game.Tests
         public void ConstructionOfficeWorkersBuildSitesAndRepairHouses()
         {
             Sim sim = Play.NewGame();
-            StorageBuilding office = (StorageBuilding)Ready(sim, new Point(62, 68), Building.Type.smallCamp);
+            StorageBuilding office = (StorageBuilding)Play.Ready(new Point(62, 68), Building.Type.smallCamp);
             Building site = BuildingManager.instance.AddBuilding(new Point(60, 68), Building.Type.lumberCamp);
             Assert.DoesNotContain(sim.simData.houses.Values, house => house.liberation > 0f);
             Staff(sim, office);
@@ -124,7 +113,7 @@ namespace Game.Tests
         public void AFullCollectorStopsGathering()
         {
             Sim sim = Play.NewGame();
-            StorageBuilding camp = (StorageBuilding)Ready(sim, new Point(60, 68), Building.Type.lumberCamp);
+            StorageBuilding camp = (StorageBuilding)Play.Ready(new Point(60, 68), Building.Type.lumberCamp);
             camp.storage.AddMats(Mats.Type.wood, camp.storage.capacity);
             Unit worker = Staff(sim, camp);
 
@@ -140,12 +129,12 @@ namespace Game.Tests
         {
             Sim sim = Play.NewGame();
             // Wood is cut from the trees nearby.
-            FactoryBuilding range = (FactoryBuilding)Ready(sim, new Point(60, 68), Building.Type.firingRange);
+            FactoryBuilding range = (FactoryBuilding)Play.Ready(new Point(60, 68), Building.Type.firingRange);
             range.storage.AddMats(Mats.Type.rags, 1);
             Unit cutter = Staff(sim, range);
             // Anything else is hauled from a storage.
-            FactoryBuilding plant = (FactoryBuilding)Ready(sim, new Point(62, 56), Building.Type.wastePlant);
-            StorageBuilding camp = (StorageBuilding)Ready(sim, new Point(65, 56), Building.Type.smallCamp);
+            FactoryBuilding plant = (FactoryBuilding)Play.Ready(new Point(62, 56), Building.Type.wastePlant);
+            StorageBuilding camp = (StorageBuilding)Play.Ready(new Point(65, 56), Building.Type.smallCamp);
             camp.storage.AddMats(Mats.Type.waste, 4);
             Staff(sim, plant);
 
@@ -162,8 +151,8 @@ namespace Game.Tests
         public void AFieldWithoutWaterDoesNotGrow()
         {
             Sim sim = Play.NewGame();
-            FarmBuilding farm = (FarmBuilding)Ready(sim, new Point(62, 52), Building.Type.farm);
-            FieldBuilding field = (FieldBuilding)Ready(sim, new Point(63, 52), Building.Type.field);
+            FarmBuilding farm = (FarmBuilding)Play.Ready(new Point(62, 52), Building.Type.farm);
+            FieldBuilding field = (FieldBuilding)Play.Ready(new Point(63, 52), Building.Type.field);
             Unit farmer = Staff(sim, farm);
 
             // The farm has no water: the field is not watered and does not grow.

@@ -12,15 +12,6 @@ namespace Game.Tests
 {
     public class SaveLoadTests
     {
-        static Building Ready(Point point, Building.Type type)
-        {
-            Building building = BuildingManager.instance.AddBuilding(point, type);
-            building.Repair(building.GetBlueprint().hitpoints);
-            building.FinishConstruction();
-            Assert.True(Play.RunUntil(() => BuildingManager.instance.GetBuilding(point) == building));
-            return building;
-        }
-
         static Unit Added(Unit unit)
         {
             Assert.True(Play.RunUntil(() => SimManager.instance.sim.simData.units.ContainsValue(unit)));
@@ -72,7 +63,7 @@ namespace Game.Tests
         public void ASavedGameLoadsAndGoesOn()
         {
             Sim sim = Play.NewGame();
-            StorageBuilding depot = (StorageBuilding)Ready(new Point(66, 52), Building.Type.mediumStorage);
+            StorageBuilding depot = (StorageBuilding)Play.Ready(new Point(66, 52), Building.Type.mediumStorage);
             depot.storage.AddMats(Mats.Type.wood, 30);
             Unit hauler = Added(UnitManager.instance.AddUnit(Unit.Type.housekeeper, depot.point, null));
             hauler.SetWorkplace(depot);
@@ -133,7 +124,7 @@ namespace Game.Tests
             Unit truck = Added(UnitManager.instance.AddUnit(Unit.Type.truck, new Point(62, 50), null));
             Unit driver = UnitManager.instance.AddUnitInVehicle(Unit.Type.housekeeper, truck.point, null, truck);
             Assert.True(Play.RunUntil(() => driver.IsSeatedCrew()));
-            Building depot = Ready(new Point(66, 52), Building.Type.mediumStorage);
+            Building depot = Play.Ready(new Point(66, 52), Building.Type.mediumStorage);
             Unit[] haulers = Enumerable.Range(0, 3).Select(i => Added(UnitManager.instance.AddUnit(Unit.Type.housekeeper, depot.point, null))).ToArray();
             foreach (Unit hauler in haulers)
                 hauler.SetWorkplace(depot);
@@ -163,7 +154,7 @@ namespace Game.Tests
         public void DataSavedBeforeATypeWasAddedIsFilledUp()
         {
             Sim sim = Play.NewGame();
-            StorageBuilding depot = (StorageBuilding)Ready(new Point(66, 52), Building.Type.mediumStorage);
+            StorageBuilding depot = (StorageBuilding)Play.Ready(new Point(66, 52), Building.Type.mediumStorage);
             depot.storage.AddMats(Mats.Type.wood, 30);
             Point swarm = new Point(100, 40);
             sim.horde.AddBugs(swarm, 0, 5f);

@@ -19,15 +19,6 @@ namespace Game.Tests
                 Input.SetKey(key, false);
         }
 
-        static void Click(Point tile, int button)
-        {
-            Play.MouseOver(tile);
-            Input.SetMouseButton(button, true);
-            Play.Frames(1);
-            Input.SetMouseButton(button, false);
-            Play.Frames(1);
-        }
-
         static bool Shows(string text)
         {
             return CursorInfo.shown != null && CursorInfo.shown.StartsWith(text);
@@ -52,7 +43,7 @@ namespace Game.Tests
                 Play.Frames(1);
             }
             Assert.True(Shows(text), "over " + tile + " shows '" + CursorInfo.shown + "', not '" + text + "'");
-            Click(tile, 1);
+            Play.Click(tile, 1);
             Select.instance.ClearUnitSelection();
         }
 
@@ -62,7 +53,7 @@ namespace Game.Tests
             Select.instance.ClearUnitSelection();
             foreach (Unit u in units)
                 Select.instance.AddUnitToSelection(u, false);
-            Click(tile, 1);
+            Play.Click(tile, 1);
             Select.instance.ClearUnitSelection();
         }
 
