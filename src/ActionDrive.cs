@@ -88,9 +88,9 @@ namespace Brinetor
                     {
                         if (unit.HasEquipment(Mats.Type.granadeLauncher) && unit.granades > 0)
                         {
+                            SimManager.instance.sim.horde.InflictDamage(giantTarget.point, unit.RangedDamage(true) * Mathf.Clamp(aim, 1f, 100f));
                             unit.granades--;
                             unit.Relaod();
-                            SimManager.instance.sim.horde.InflictDamage(giantTarget.point, unit.RangedDamage(true) * Mathf.Clamp(aim, 1f, 100f));
                             SimManager.instance.sim.areas.GetAreaFromWorldPoint(unit.point).DrawBlood();
                             unit.GainXP();
                             SimManager.instance.sim.simData.granadesShot++;
@@ -104,11 +104,11 @@ namespace Brinetor
                         }
                         if (unit.HasEquipment(Mats.Type.rifle) && unit.bullets > 0)
                         {
+                            SimManager.instance.sim.horde.InflictDamage(giantTarget.point, unit.RangedDamage(true) * Mathf.Clamp(aim, 1f, 100f));
                             // Each rifle shot spends two bullets, so one remaining bullet leaves
                             // -1. The <= 0 test below covers that.
                             unit.bullets -= 2;
                             unit.Relaod();
-                            SimManager.instance.sim.horde.InflictDamage(giantTarget.point, unit.RangedDamage(true) * Mathf.Clamp(aim, 1f, 100f));
                             SimManager.instance.sim.areas.GetAreaFromWorldPoint(unit.point).DrawBlood();
                             unit.GainXP();
                             SimManager.instance.sim.simData.bulletsShot += 2;
@@ -121,9 +121,9 @@ namespace Brinetor
                         }
                         if (unit.HasEquipment(Mats.Type.bow) && unit.arrows > 0)
                         {
+                            SimManager.instance.sim.horde.InflictDamage(giantTarget.point, unit.RangedDamage(true) * Mathf.Clamp(aim, 1f, 100f));
                             unit.arrows--;
                             unit.Relaod();
-                            SimManager.instance.sim.horde.InflictDamage(giantTarget.point, unit.RangedDamage(true) * Mathf.Clamp(aim, 1f, 100f));
                             SimManager.instance.sim.areas.GetAreaFromWorldPoint(unit.point).DrawBlood();
                             SimManager.instance.sim.simData.arrowsShot++;
                             unit.GainXP();
@@ -157,9 +157,9 @@ namespace Brinetor
                     {
                         if (unit.HasEquipment(Mats.Type.granadeLauncher) && unit.granades > 0)
                         {
+                            SimManager.instance.sim.horde.InflictDamage(rangedTarget, unit.RangedDamage(true) * Mathf.Clamp(aim, 1f, 100f));
                             unit.granades--;
                             unit.Relaod();
-                            SimManager.instance.sim.horde.InflictDamage(rangedTarget, unit.RangedDamage(true) * Mathf.Clamp(aim, 1f, 100f));
                             SimManager.instance.sim.areas.GetAreaFromWorldPoint(unit.point).DrawBlood();
                             unit.GainXP();
                             aim = 0;
@@ -171,9 +171,9 @@ namespace Brinetor
                         }
                         if (unit.HasEquipment(Mats.Type.rifle) && unit.bullets > 0)
                         {
+                            SimManager.instance.sim.horde.InflictDamage(rangedTarget, unit.RangedDamage(true) * Mathf.Clamp(aim, 1f, 100f));
                             unit.bullets -= 2;
                             unit.Relaod();
-                            SimManager.instance.sim.horde.InflictDamage(rangedTarget, unit.RangedDamage(true) * Mathf.Clamp(aim, 1f, 100f));
                             SimManager.instance.sim.areas.GetAreaFromWorldPoint(unit.point).DrawBlood();
                             unit.GainXP();
                             aim = 0;
@@ -185,9 +185,9 @@ namespace Brinetor
                         }
                         if (unit.HasEquipment(Mats.Type.bow) && unit.arrows > 0)
                         {
+                            SimManager.instance.sim.horde.InflictDamage(rangedTarget, unit.RangedDamage(true) * Mathf.Clamp(aim, 1f, 100f));
                             unit.arrows--;
                             unit.Relaod();
-                            SimManager.instance.sim.horde.InflictDamage(rangedTarget, unit.RangedDamage(true) * Mathf.Clamp(aim, 1f, 100f));
                             SimManager.instance.sim.areas.GetAreaFromWorldPoint(unit.point).DrawBlood();
                             unit.GainXP();
                             aim = 0;

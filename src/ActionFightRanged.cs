@@ -103,9 +103,9 @@ namespace Brinetor
 
                 if (unit.HasEquipment(Mats.Type.granadeLauncher) && unit.granades > 0)
                 {
+                    float damage = unit.RangedDamage(true) * Mathf.Clamp(aim, 1f, 100f);
                     unit.granades--;
                     unit.Relaod();
-                    float damage = unit.RangedDamage(true) * Mathf.Clamp(aim, 1f, 100f);
                     SimManager.instance.sim.horde.InflictDamage(target, damage);
                     SimManager.instance.sim.simData.granadesShot++;
                     SimManager.instance.sim.areas.GetAreaFromWorldPoint(unit.point).DrawBlood();
@@ -126,9 +126,9 @@ namespace Brinetor
                     {
                         bullets = 4;
                     }
+                    float damage = unit.RangedDamage(true) * Mathf.Clamp(aim, 1f, 100f);
                     unit.bullets -= bullets;
                     unit.Relaod();
-                    float damage = unit.RangedDamage(true) * Mathf.Clamp(aim, 1f, 100f);
                     SimManager.instance.sim.horde.InflictDamage(target, damage);
                     SimManager.instance.sim.simData.bulletsShot += bullets;
                     SimManager.instance.sim.areas.GetAreaFromWorldPoint(unit.point).DrawBlood();
@@ -142,9 +142,9 @@ namespace Brinetor
                 else
                 if (unit.HasEquipment(Mats.Type.bow) && unit.arrows > 0)
                 {
+                    float damage = unit.RangedDamage(true) * Mathf.Clamp(aim, 1f, 100f);
                     unit.arrows--;
                     unit.Relaod();
-                    float damage = unit.RangedDamage(true) * Mathf.Clamp(aim, 1f, 100f);
                     SimManager.instance.sim.horde.InflictDamage(target, damage);
                     SimManager.instance.sim.simData.arrowsShot++;
                     SimManager.instance.sim.areas.GetAreaFromWorldPoint(unit.point).DrawBlood();

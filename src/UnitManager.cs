@@ -1720,7 +1720,7 @@ namespace Brinetor
                                 // Line-built buildings also take other same-type buildings under
                                 // construction within 30, which are filled after the hovered one.
                                 if (buildingBlueprint.constructInLine)
-                                    build.AddRange(simManager.sim.areas.GetBuildings(building.point, building.type, 30, Building.Status.underConstruction));
+                                    build.AddRange(simManager.sim.areas.GetBuildings(building.point, building.type, 30, Building.Status.underConstruction).Where(x => x != building));
 
                                 for (int i = 0; i < constructionWorkers.Count; i++)
                                 {
@@ -1741,6 +1741,7 @@ namespace Brinetor
                                     // goes to the next building.
                                     if (joinedCapacity >= amount)
                                     {
+                                        joinedCapacity = 0;
                                         if (build.Count > 0)
                                             build.RemoveAt(0);
                                         else

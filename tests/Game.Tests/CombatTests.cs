@@ -65,6 +65,30 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void EveryArrowShotDoesDamageTheLastOneToo()
+        {
+            Sim sim = Play.NewGame();
+            // On a wall, so the bugs that come at it don't end the shooting.
+            Unit archer = Archer(post, 1);
+            archer.SetWorkplace(Play.Ready(post, Building.Type.palisade));
+            sim.horde.AddBugs(post + new Point(3, 0), 0, 100f);
+            int shot = sim.simData.arrowsShot;
+            float killed = sim.simData.bugsKilled[0];
+            int hits = 0;
+
+            // Each arrow shot kills bugs, until the quiver is spent.
+            Assert.True(Play.RunUntil(() =>
+            {
+                if (sim.simData.arrowsShot > shot && sim.simData.bugsKilled[0] > killed)
+                    hits++;
+                shot = sim.simData.arrowsShot;
+                killed = sim.simData.bugsKilled[0];
+                return archer.AmmoLeft() == 0;
+            }));
+            Assert.Equal(MatManager.instance.blueprints[(int)Mats.Type.quiver].ammo, hits);
+        }
+
+        [Fact]
         public void AClickOnAGiantSendsTheSelectedFightersAfterIt()
         {
             Sim sim = Play.NewGame();

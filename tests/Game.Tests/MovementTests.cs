@@ -543,6 +543,22 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AConstructOrderOverLineBuiltSitesFillsEachSiteInTurn()
+        {
+            Sim sim = Play.NewGame();
+            Building[] sites = Enumerable.Range(0, 4).Select(i => Placed(sim, Building.Type.concreteWall, new Point(64 + i, 46))).ToArray();
+            Unit[] keepers = Enumerable.Range(0, 9).Select(i => New(Unit.Type.housekeeper, new Point(60 + i, 48))).ToArray();
+            Arrive(sim, keepers);
+            Pause();
+
+            // 3 stone a site, 2 carried a housekeeper: two for each site, the ninth stays.
+            Choose(sites[0].point, keepers, "Construct concrete wall", GameCursor.CursorType.construct);
+            List<Building> ordered = keepers.SelectMany(u => u.actions.OfType<ActionConstruct>()).Select(a => a.building).ToList();
+            Assert.Equal(8, ordered.Count);
+            Assert.All(sites, site => Assert.Equal(2, ordered.Count(b => b == site)));
+        }
+
+        [Fact]
         public void HoveringABuildingOffersItsServices()
         {
             Sim sim = Play.NewGame();
