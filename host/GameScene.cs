@@ -127,7 +127,8 @@ namespace Host
 
             Add<SimManager>("SimManager");
             Add<Select>("Select");
-            Add<UnitMenu>("UnitMenu");
+            UnitMenu unitMenu = Add<UnitMenu>("UnitMenu");
+            unitMenu.text = Child(unitMenu.gameObject, "Text", true).gameObject.AddComponent<TMPro.TextMeshProUGUI>();
 
             Ground ground = Add<Ground>("Ground");
             Add<Patch>("Patch");

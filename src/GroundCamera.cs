@@ -17,6 +17,11 @@ namespace Brinetor
         /// </summary>
         public float zoomStep = 5f;
         public int maxZoom = 6;
+        /// <summary>
+        /// In the ground view the arrow keys pan the camera by panSpeed tiles a second; the patch
+        /// follows the screen centre (Ground.Update).
+        /// </summary>
+        public float panSpeed = 20f;
 
         /// <summary>
         /// Keeps the rig over the map: a camera that scrolled over the seam is moved one map
@@ -36,6 +41,30 @@ namespace Brinetor
                 int zoom = Mathf.Clamp(zoomLevel + (wheel > 0f ? -1 : 1), 0, maxZoom);
                 cam.transform.position -= cam.transform.forward * (zoom - zoomLevel) * zoomStep;
                 zoomLevel = zoom;
+            }
+
+            if (GameManager.instance.gameView == GameManager.GameView.ground)
+            {
+                Vector3 pan = Vector3.zero;
+                if (Input.GetKey(KeyCode.LeftArrow))
+                {
+                    pan.x -= 1f;
+                }
+                if (Input.GetKey(KeyCode.RightArrow))
+                {
+                    pan.x += 1f;
+                }
+                if (Input.GetKey(KeyCode.DownArrow))
+                {
+                    pan.z -= 1f;
+                }
+                if (Input.GetKey(KeyCode.UpArrow))
+                {
+                    pan.z += 1f;
+                }
+                Vector3 target = camTarget.position + pan * panSpeed * Time.deltaTime;
+                target.z = Mathf.Clamp(target.z, 0f, Grid.mapHeight);
+                camTarget.position = target;
             }
 
             float x = GroundPoint(cam.ViewportPointToRay(new Vector3(0.5f, 0.5f, 0f))).x;

@@ -80,6 +80,12 @@ namespace Brinetor
             }
         }
 
+        // The speed buttons: 0 pause, 1 normal, 2 fast.
+        public void SetGameSpeed(int speed)
+        {
+            gameSpeed = (GameSpeed)speed;
+        }
+
         public bool SimIsLoaded()
         {
             return sim != null;

@@ -146,7 +146,8 @@ namespace Game.Tests
 
             Assert.True(archer.OutOfAmmo());
             Assert.True(archer.Resupplyable());
-            archer.Resupply();
+            Select.instance.AddUnitToSelection(archer, true);
+            Select.instance.unitMenu.Resupply();
             Assert.True(Play.RunUntil(() => archer.AmmoLeft() > 0));
             Assert.True(camp.storage.NumOfMats(Mats.Type.quiver, MatContainer.MatAmountParam.stored) < 3);
         }
@@ -174,7 +175,8 @@ namespace Game.Tests
         {
             Sim sim = Play.NewGame();
             Unit recruit = UnitManager.instance.AddUnit(Unit.Type.recruit, post, null);
-            recruit.SetOffensiveStance();
+            Select.instance.AddUnitToSelection(recruit, true);
+            Select.instance.unitMenu.SetOffensiveStance();
             Point swarm = post + new Point(5, 0);
             sim.horde.AddBugs(swarm, 0, 1f);
             Assert.True(Play.RunUntil(() => recruit.CurrentActionType() == Action.Type.fightMelee));

@@ -115,6 +115,34 @@ namespace Game.Tests
             Assert.False(RallyPoint.instance.marker.gameObject.activeSelf);
         }
 
+        [Fact]
+        public void AClickedUnitsNameAndActivityShowInTheUnitPanel()
+        {
+            Sim sim = Play.NewGame();
+            Unit archer = UnitManager.instance.AddUnit(Unit.Type.recruit, RallyTarget, null);
+            archer.AddEquipment(Mats.Type.bow);
+            Assert.True(Play.RunUntil(() => sim.simData.units.ContainsKey(archer.ID)));
+            Play.Click(archer.point, 0);
+            string text = Select.instance.unitMenu.text.text;
+            Assert.StartsWith(archer.GetBlueprint().TranslatedNameSingular() + "\nActivity: ", text);
+            Assert.Contains("Arrows: 0", text);
+        }
+
+        [Fact]
+        public void TheArrowKeysPanTheGroundViewRoundTheSeamAndThePatchFollows()
+        {
+            Play.NewGame();
+            GroundCamera groundCam = GameManager.instance.groundCamera;
+            Point start = groundCam.ScreenCenter();
+            // Left over the seam the view comes in at the map's right end, and the patch with it.
+            Input.SetKey(KeyCode.LeftArrow, true);
+            bool round = Play.RunUntil(() => Ground.instance.patch.center.x > start.x);
+            Input.SetKey(KeyCode.LeftArrow, false);
+            Assert.True(round);
+            Assert.InRange(groundCam.camTarget.position.x, 0f, Grid.mapWidth);
+            Assert.Equal(start.y, Ground.instance.patch.center.y);
+        }
+
         // ---- Job 2: overlays and routes ----
 
         [Fact]

@@ -23,5 +23,24 @@ namespace Game.Tests
             Assert.All(sim.simData.units.Values, unit => Assert.Same(unit, Ground.instance.unitSpawner.spawned[unit.ID].unit));
             Assert.Contains(sim.simData.buildings.Values, building => building.type == Building.Type.refugeeCamp);
         }
+
+        [Fact]
+        public void TheSpeedButtonsPauseAndSpeedUpTheGame()
+        {
+            Sim sim = Play.NewGame();
+            SimManager.instance.SetGameSpeed((int)SimManager.GameSpeed.pause);
+            Play.Frames(25);
+            System.DateTime paused = sim.simData.dateTime;
+            Play.Frames(25);
+            Assert.Equal(paused, sim.simData.dateTime);
+
+            SimManager.instance.SetGameSpeed((int)SimManager.GameSpeed.normal);
+            Play.Frames(60);
+            System.TimeSpan normal = sim.simData.dateTime - paused;
+            SimManager.instance.SetGameSpeed((int)SimManager.GameSpeed.fast);
+            System.DateTime start = sim.simData.dateTime;
+            Play.Frames(60);
+            Assert.True(sim.simData.dateTime - start > normal * 1.5, normal + " then fast " + (sim.simData.dateTime - start));
+        }
     }
 }

@@ -132,7 +132,8 @@ namespace Game.Tests
             Assert.All(truck.crew, c => Assert.Equal(goal, c.point));
 
             Assert.True(truck.CanDisembark());
-            truck.DisembarkButDriver();
+            Select.instance.AddUnitToSelection(truck, true);
+            Select.instance.unitMenu.DisembarkButDriver();
             Assert.Equal(new[] { driver }, truck.crew);
             Assert.All(riders, r => Assert.Null(r.inVehicle));
         }
