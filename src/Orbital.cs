@@ -22,8 +22,20 @@ namespace Brinetor
         }
 
         /// <summary>
-        /// In the orbital view the rally tool, the buildings' rally lines and the route arrows are
-        /// laid over the planet each frame, after the ground tools' updates.
+        /// In the orbital view the rally tool runs in Update, as it does on the ground, so the click
+        /// that sets a rally point is used up (SuspendClick) before Select's LateUpdate sees it.
+        /// </summary>
+        void Update()
+        {
+            if (SimManager.instance.sim != null && GameManager.instance.gameView == GameManager.GameView.orbital)
+            {
+                RallyPoint.instance.ShowOrbital();
+            }
+        }
+
+        /// <summary>
+        /// The buildings' rally lines and the route arrows are laid over the planet each frame,
+        /// after the tools' and the camera's updates.
         /// </summary>
         void LateUpdate()
         {
@@ -32,7 +44,6 @@ namespace Brinetor
                 return;
             }
 
-            RallyPoint.instance.ShowOrbital();
             RallyPoints.instance.ShowOrbital();
             LongArrows.instance.ShowOrbital();
         }

@@ -265,7 +265,8 @@ namespace Brinetor
 
         /// <summary>
         /// A unit on the tile under the mouse, preferring one that is not selected; null if none.
-        /// Seated crew are not counted.
+        /// Seated crew are not counted, nor passengers waiting on a shuttle ramp, whom their view
+        /// hides: a click there is on the ramp.
         /// </summary>
         public Unit UnitUnderMouse()
         {
@@ -273,7 +274,7 @@ namespace Brinetor
             if (point == null)
                 return null;
 
-            Unit[] units = UnitManager.instance.UnitsOnTile(point, false);
+            Unit[] units = System.Array.FindAll(UnitManager.instance.UnitsOnTile(point, false), u => !(u.CurrentAction() is ActionBoardSpaceShuttle board && board.waitingOnRamp));
             if (units.Length == 0)
                 return null;
 

@@ -86,6 +86,16 @@ namespace Game.Tests
             return truck;
         }
 
+        // The building clicked, its panel's rally point button, and a click on the tile.
+        static void SetRally(Building building, Point tile)
+        {
+            Play.Click(building.point, 0);
+            Assert.Same(building, Select.instance.selectedBuilding);
+            RallyPoint.instance.StartRally(building);
+            Play.Click(tile, 0);
+            Assert.Equal(tile, building.rallyPoint);
+        }
+
         static Unit FirstOf(Sim sim, Unit.Type type)
         {
             return sim.simData.units.Values.FirstOrDefault(u => u.type == type);
@@ -110,10 +120,24 @@ namespace Game.Tests
             Assert.Null(truck.NukeInCargo());
             Assert.Equal(LaunchPadBuilding.LaunchStatus.nukeLoaded, pad.NukeStatus());
 
-            // Without a target it waits; the rally point tool sets one and the rocket takes off.
+            // Without a target it waits. The truck sent off, the pad is selected and its target,
+            // beyond the ground view, set in orbit with the rally point tool: the rocket takes off.
             Play.Frames(5);
             Assert.Null(FirstOf(sim, Unit.Type.rocket));
-            pad.rallyPoint = new Point(66, 20);
+            Play.Click(new Point(62, 52), 1);
+            Assert.True(Play.RunUntil(() => truck.point != pad.point));
+            Play.Click(pad.point, 0);
+            RallyPoint.instance.StartRally(pad);
+            Press(Settings.instance.gameSettings.keyOrbital);
+            Point target = new Point(66, 20);
+            Assert.True(Ground.instance.patch.OutOfBounds(target));
+            OrbitalTests.ClickOrbit(target, 0);
+            Assert.Equal(target, pad.rallyPoint);
+            Assert.Same(pad, Select.instance.selectedBuilding);
+            // The pad's line is among the rally lines, kept on the planet's dark side too.
+            Play.Frames(1);
+            Assert.True(Assert.Single(RallyPoints.instance.lines).neverHide);
+            Press(Settings.instance.gameSettings.keyOrbital);
             Unit rocket = null;
             Assert.True(Play.RunUntil(() => (rocket = FirstOf(sim, Unit.Type.rocket)) != null));
             Assert.False(pad.nukeLoaded);
@@ -176,12 +200,13 @@ namespace Game.Tests
         {
             Sim sim = Play.NewGame();
             LaunchPadBuilding ramp = (LaunchPadBuilding)Open(sim, Building.Type.spaceShuttleRamp, new Point(66, 50));
-            // Where the rally point tool sends the shuttle.
             Point landing = new Point(76, 40);
-            ramp.rallyPoint = landing;
             List<Unit> keepers = sim.simData.units.Values.Where(u => u.type == Unit.Type.housekeeper).Take(3).ToList();
 
+            // They wait on the ramp, hidden, until the ramp is clicked and given its rally point.
             Choose(ramp.point, keepers, "Board space shuttle");
+            Assert.True(Play.RunUntil(() => ramp.OcupiedSpace() == keepers.Count));
+            SetRally(ramp, landing);
             Unit shuttle = null;
             Assert.True(Play.RunUntil(() => (shuttle = FirstOf(sim, Unit.Type.spaceShuttle)) != null));
             Assert.Equal(keepers.Select(k => k.ID).OrderBy(id => id), shuttle.crew.Select(c => c.ID).OrderBy(id => id));
@@ -237,7 +262,7 @@ namespace Game.Tests
             Assert.False(Offers(ramp.point, new[] { left }, "Board space shuttle"));
 
             // With no rally point the full shuttle waits; given one, it leaves with the ten.
-            ramp.rallyPoint = new Point(58, 40);
+            SetRally(ramp, new Point(58, 40));
             Unit shuttle = null;
             Assert.True(Play.RunUntil(() => (shuttle = FirstOf(sim, Unit.Type.spaceShuttle)) != null));
             Assert.Equal(LaunchPadBuilding.passangerCapacity, shuttle.crew.Count);

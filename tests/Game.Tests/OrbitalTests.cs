@@ -47,7 +47,7 @@ namespace Game.Tests
             Input.mousePosition = new Vector3(Screen.width / 2f + Vector3.Dot(d, cam.right), Screen.height / 2f + Vector3.Dot(d, cam.up), 0);
         }
 
-        static void ClickOrbit(Point tile, int button)
+        internal static void ClickOrbit(Point tile, int button)
         {
             MouseOverOrbit(tile);
             Input.SetMouseButton(button, true);
