@@ -29,6 +29,7 @@ namespace Brinetor
         /// </summary>
         [NonSerialized]
         public Unit nukeOnThaWay;
+        int nukeOnThaWayID;
         public bool nukeLoaded;
 
         public LaunchPadBuilding(Point point, Building.Type type) : base(point, type)
@@ -191,6 +192,7 @@ namespace Brinetor
             {
                 passengerIDs.Add(passenger.ID);
             }
+            nukeOnThaWayID = nukeOnThaWay == null ? -1 : nukeOnThaWay.ID;
         }
 
         public override void AfterLoad()
@@ -208,6 +210,7 @@ namespace Brinetor
                     }
                 }
             }
+            nukeOnThaWay = UnitManager.instance.GetUnit(nukeOnThaWayID);
         }
     }
 }

@@ -1,6 +1,10 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading.Tasks;
 using UnityEngine;
+
+#pragma warning disable SYSLIB0011 // BinaryFormatter: the serializer the game's save data is written for
 
 namespace Brinetor
 {
@@ -44,6 +48,14 @@ namespace Brinetor
         float simTimeToStep;
         Task stepTask;
 
+        // Sim seconds between two autosaves, which are written in turn over autosaveFiles files.
+        public float autosaveInterval = 120f;
+        public int autosaveFiles = 3;
+
+        // The games the save and load menus asked for, written or read between two steps.
+        string toSave;
+        string toLoad;
+
         void Awake()
         {
             instance = this;
@@ -59,16 +71,84 @@ namespace Brinetor
             simTimeToStep += DeltaTime;
             sinceLastStep += Time.deltaTime;
 
+            if (SimIsRunning() || (stepTask != null && !stepTask.IsCompleted))
+                return;
+            // Taken first, so a file that fails is not tried again each frame.
+            string saveName = toSave, loadName = toLoad;
+            toSave = null;
+            toLoad = null;
+            if (saveName != null)
+                Save(saveName);
+            if (loadName != null)
+                Load(loadName);
             // Nothing is stepped while paused.
             if (simTimeToStep <= 0f || sinceLastStep < stepInterval)
-                return;
-            if (SimIsRunning() || (stepTask != null && !stepTask.IsCompleted))
                 return;
 
             float stepTime = simTimeToStep;
             simTimeToStep = 0f;
             sinceLastStep = 0f;
+            sim.simData.timeSinceAutoSaved += stepTime;
+            if (sim.simData.timeSinceAutoSaved >= autosaveInterval)
+            {
+                sim.simData.timeSinceAutoSaved = 0f;
+                sim.simData.lastAutosaveIndex = sim.simData.lastAutosaveIndex % autosaveFiles + 1;
+                Save("Autosave" + sim.simData.lastAutosaveIndex);
+            }
             stepTask = sim.Step(stepTime);
+        }
+
+        /// <summary>
+        /// The save menu's button: the running game is written to the named file between two steps.
+        /// </summary>
+        public void SaveGame(string name)
+        {
+            toSave = name;
+        }
+
+        /// <summary>
+        /// The load menu's button: the named game takes the running game's place between two steps.
+        /// </summary>
+        public void LoadGame(string name)
+        {
+            toLoad = name;
+        }
+
+        static string SavePath(string name)
+        {
+            return PathsAndDirs.DataPath() + name + ".sav";
+        }
+
+        void Save(string name)
+        {
+            sim.PrepareSave();
+            using (FileStream stream = File.Create(SavePath(name)))
+            {
+                new BinaryFormatter().Serialize(stream, sim.simData);
+            }
+        }
+
+        /// <summary>
+        /// The old game's views and selection are cleared; the spawners give the loaded game's
+        /// units, buildings and enemies theirs.
+        /// </summary>
+        void Load(string name)
+        {
+            SimData data;
+            using (FileStream stream = File.OpenRead(SavePath(name)))
+            {
+                data = (SimData)new BinaryFormatter().Deserialize(stream);
+            }
+            SatView.instance.Clear();
+            RallyPoints.instance.Clear();
+            LongArrows.instance.Clear();
+            Ground.instance.unitSpawner.Clear();
+            Select.instance.ClearUnitSelection();
+            Select.instance.selectedBuilding = null;
+            sim.Cleanup();
+            sim = new Sim();
+            sim.simData = data;
+            sim.AfterLoad();
         }
 
         void OnDestroy()

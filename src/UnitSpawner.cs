@@ -82,6 +82,20 @@ namespace Brinetor
         }
 
         /// <summary>
+        /// On a load every view goes back to its pool; the loaded game's units get theirs anew.
+        /// </summary>
+        public void Clear()
+        {
+            foreach (UnitObject unitObject in new List<UnitObject>(spawned.Values))
+            {
+                Despawn(unitObject.unit);
+            }
+            newBorns.Clear();
+            toRemove.Clear();
+            equipmentChanged.Clear();
+        }
+
+        /// <summary>
         /// The underline shows under the selected units.
         /// </summary>
         public void ChangeUnderlineOverlay()

@@ -134,6 +134,25 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ANukeOnItsWayIsLoadedOnThePadAfterASaveAndLoad()
+        {
+            Sim sim = Play.NewGame();
+            Point at = new Point(66, 48);
+            Open(sim, Building.Type.launchPad, at);
+            Unit truck = NukeTruck(sim, new Point(62, 52));
+            Choose(at, new[] { truck }, "Install nuke");
+
+            // Saved and loaded while the truck drives: the loaded pad still waits for the nuke.
+            SimManager.instance.SaveGame("nuke");
+            SimManager.instance.LoadGame("nuke");
+            Assert.True(Play.RunUntil(() => SimManager.instance.sim != sim));
+            sim = SimManager.instance.sim;
+            LaunchPadBuilding pad = (LaunchPadBuilding)sim.simData.buildings[at];
+            Assert.Same(sim.simData.units[truck.ID].NukeInCargo(), pad.nukeOnThaWay);
+            Assert.True(Play.RunUntil(() => pad.nukeLoaded));
+        }
+
+        [Fact]
         public void TheBlastHurtsAllInItsRadiusQueuesTheBugsAndFlashes()
         {
             Sim sim = Play.NewGame();

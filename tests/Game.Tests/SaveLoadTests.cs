@@ -1,12 +1,9 @@
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.Serialization.Formatters.Binary;
 using Brinetor;
 using UnityEngine;
 using Xunit;
-
-#pragma warning disable SYSLIB0011 // BinaryFormatter: the serializer the game's save data is written for
 
 namespace Game.Tests
 {
@@ -28,35 +25,17 @@ namespace Game.Tests
             return sim.areas.areas.Select(area => area.groundLinks.Concat(area.waterLinks).Append(area.groundMeeting).ToArray()).ToArray();
         }
 
-        static SimData WrittenAndRead(SimData data)
-        {
-            using (MemoryStream stream = new MemoryStream())
-            {
-                BinaryFormatter formatter = new BinaryFormatter();
-                formatter.Serialize(stream, data);
-                stream.Position = 0;
-                return (SimData)formatter.Deserialize(stream);
-            }
-        }
-
         /// <summary>
-        /// Between two steps the game is readied and written, the running sim stopped, and a new
-        /// Sim takes the read data over.
+        /// Between two steps the game is written through the save menu's handler and read back in
+        /// its place through the load menu's; before changes the data first, as an older save.
         /// </summary>
-        static Sim SaveAndLoad(Sim sim, System.Action<SimData> savedBefore = null)
+        static Sim SaveAndLoad(Sim sim, System.Action<SimData> before = null)
         {
-            SimManager.instance.gameSpeed = SimManager.GameSpeed.pause;
-            Assert.True(Play.RunUntil(() => !SimManager.instance.SimIsRunning()));
-            sim.PrepareSave();
-            SimData data = WrittenAndRead(sim.simData);
-            savedBefore?.Invoke(data);
-            sim.StopStep();
-            sim.Cleanup();
-            Sim loaded = new Sim();
-            loaded.simData = data;
-            SimManager.instance.sim = loaded;
-            loaded.AfterLoad();
-            return loaded;
+            before?.Invoke(sim.simData);
+            SimManager.instance.SaveGame("test");
+            SimManager.instance.LoadGame("test");
+            Assert.True(Play.RunUntil(() => SimManager.instance.sim != sim));
+            return SimManager.instance.sim;
         }
 
         [Fact]
@@ -111,10 +90,11 @@ namespace Game.Tests
             Assert.Equal(new Vector3(64.5f, 0f, 55.5f), GameManager.instance.groundCamera.camTarget.position);
             Assert.Equal(2, GameManager.instance.groundCamera.zoomLevel);
 
-            // The game goes on from there.
+            // The game goes on from there, each view following its loaded unit.
             System.DateTime saved = data.dateTime;
             Assert.True(Play.RunUntil(() => loaded.stepCount > 5 && data.dateTime > saved));
             Assert.Equal(sim.simData.units.Count, data.units.Count);
+            Assert.All(data.units.Values, unit => Assert.Same(unit, Ground.instance.unitSpawner.spawned[unit.ID].unit));
         }
 
         [Fact]
@@ -148,6 +128,7 @@ namespace Game.Tests
             Assert.DoesNotContain(letGo, loadedDepot.workers);
             Assert.True(Play.RunUntil(() => loaded.stepCount > 3));
             Assert.Contains(walker, loaded.safeListUnits);
+            Assert.False(Ground.instance.unitSpawner.spawned.ContainsKey(truck.ID));
         }
 
         [Fact]
@@ -160,12 +141,11 @@ namespace Game.Tests
             sim.horde.AddBugs(swarm, 0, 5f);
             Assert.True(Play.RunUntil(() => sim.horde.NumOfEnemies(swarm) > 0f));
             int mats = MatManager.NumOfMatTypes(), enemies = EnemyManager.numOfEnemyTypes;
-            MatContainer stock = null;
 
             // The save knew one material kind, enemy type and giant type less.
             Sim loaded = SaveAndLoad(sim, data =>
             {
-                stock = ((StorageBuilding)data.buildings[depot.point]).storage;
+                MatContainer stock = depot.storage;
                 foreach (string field in new[] { "mats", "limits", "enabled" })
                 {
                     FieldInfo info = typeof(MatContainer).GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
@@ -180,6 +160,7 @@ namespace Game.Tests
             });
 
             // The new kinds come in empty, the stock as it was.
+            MatContainer stock = ((StorageBuilding)loaded.simData.buildings[depot.point]).storage;
             Mats.Type added = (Mats.Type)(mats - 1);
             Assert.Equal(30, stock.NumOfMats(Mats.Type.wood, MatContainer.MatAmountParam.stored));
             Assert.Equal(0, stock.NumOfMats(added, MatContainer.MatAmountParam.stored));
@@ -189,6 +170,18 @@ namespace Game.Tests
             Assert.Equal(enemies, loaded.simData.bugsKilled.Length);
             Assert.Equal(System.Enum.GetValues(typeof(Giant.Type)).Length, loaded.simData.giantsKilled.Length);
             Assert.True(Play.RunUntil(() => loaded.stepCount > 3));
+        }
+
+        [Fact]
+        public void TheGameIsAutosavedAndTheTimerStartsAgain()
+        {
+            Sim sim = Play.NewGame();
+            string autosave = PathsAndDirs.DataPath() + "Autosave1.sav";
+            File.Delete(autosave);
+            SimManager.instance.gameSpeed = SimManager.GameSpeed.fast;
+            Assert.True(Play.RunUntil(() => File.Exists(autosave)));
+            Assert.Equal(1, sim.simData.lastAutosaveIndex);
+            Assert.True(sim.simData.timeSinceAutoSaved < SimManager.instance.autosaveInterval / 2);
         }
 
         [Fact]
