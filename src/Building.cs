@@ -191,8 +191,7 @@ namespace Brinetor
         }
 
         /// <summary>
-        /// The unit type must be allowed. A depot takes vehicles with a driver, and persons only
-        /// while it is under construction.
+        /// The unit type must be allowed, and a vehicle applying to a depot must have a driver.
         /// </summary>
         public bool AcceptsWorker(Unit unit)
         {
@@ -201,13 +200,9 @@ namespace Brinetor
             {
                 return false;
             }
-            if (blueprint.functionDepot)
+            if (blueprint.functionDepot && unit.GetBlueprint().isVehicle)
             {
-                if (unit.GetBlueprint().isVehicle)
-                {
-                    return unit.HasDriver();
-                }
-                return status == Status.underConstruction;
+                return unit.HasDriver();
             }
             return true;
         }

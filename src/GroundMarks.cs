@@ -13,8 +13,8 @@ namespace Brinetor
 
         public Transform overlayMaster;
         /// <summary>
-        /// The routes overlay's arrows: one for each connection of a depot while the routes
-        /// overlay is on.
+        /// The routes overlay's arrows: one for each connection of a storage in the patch while
+        /// the routes overlay is on.
         /// </summary>
         public ObjectPool matArrowPool;
 
@@ -36,7 +36,8 @@ namespace Brinetor
 
         /// <summary>
         /// With the routes overlay on and the overlay empty (just turned on, or cleared by
-        /// Overlays.RefreshRoutesOverlay), lays an arrow along each depot's connections.
+        /// Overlays.RefreshRoutesOverlay), lays an arrow with its delete mark along each
+        /// connection the overlay gathered.
         /// </summary>
         void LateUpdate()
         {
@@ -45,18 +46,16 @@ namespace Brinetor
                 return;
             }
 
-            foreach (Building building in BuildingManager.instance.AllBuildingsDepotFunc())
+            foreach (Connection connection in Overlays.instance.lines)
             {
-                foreach (Connection connection in ((StorageBuilding)building).connections)
-                {
-                    Vector3 from = Grid.PointToVec3(connection.building.point) + Utils.halfVec;
-                    GameObject go = matArrowPool.Request(overlayMaster, from);
-                    go.transform.LookAt(Grid.PointToVec3(connection.toPoint) + Utils.halfVec);
-                    MatArrow arrow = go.GetComponent<MatArrow>();
-                    arrow.connection = connection;
-                    arrow.matType = connection.matType;
-                    arrow.isOverlay = true;
-                }
+                Vector3 from = Grid.PointToVec3(connection.building.point) + Utils.halfVec;
+                GameObject go = matArrowPool.Request(overlayMaster, from);
+                go.transform.LookAt(Grid.PointToVec3(connection.toPoint) + Utils.halfVec);
+                MatArrow arrow = go.GetComponent<MatArrow>();
+                arrow.connection = connection;
+                arrow.matType = connection.matType;
+                arrow.isOverlay = true;
+                arrow.delete.SetActive(true);
             }
         }
 

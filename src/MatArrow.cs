@@ -12,6 +12,20 @@ namespace Brinetor
 
         public ObjectPool objectPool { get; set; }
 
+        /// <summary>
+        /// The delete mark's button: the route is taken off its storage and the overlay redrawn.
+        /// </summary>
+        public void Delete()
+        {
+            connection.building.connections.Remove(connection);
+            // The target is resolved by the sim's refresh (not yet after a load).
+            if (connection.to != null)
+            {
+                connection.to.inConnections.Remove(connection);
+            }
+            Overlays.instance.RefreshRoutesOverlay();
+        }
+
         public void OnRequest()
         {
 

@@ -16,7 +16,7 @@ namespace Brinetor
         [Header("Routes")]
         public GameObject routesImg;
         bool _routes;
-        List<Connection> lines = new List<Connection>();
+        public List<Connection> lines = new List<Connection>();
 
         void Start()
         {

@@ -16,6 +16,7 @@ namespace Brinetor
         public Point selectedResource;
 
         public UnitMenu unitMenu;
+        public StorageMenu storageMenu;
 
         // Another tool used the click (SuspendClick): the next release does not select.
         bool clickSuspended;
@@ -45,6 +46,7 @@ namespace Brinetor
                 pressed = false;
                 return;
             }
+            ShowStorageMenu();
             bool ground = GameManager.instance.gameView == GameManager.GameView.ground;
 
             if (Input.GetMouseButtonDown(0))
@@ -85,6 +87,25 @@ namespace Brinetor
             if (selectedUnits.Count > 0)
             {
                 Sound.instance.PlayUnitSelection();
+            }
+        }
+
+        /// <summary>
+        /// The building panel: a selected site shows what was delivered of what it needs, a
+        /// selected storage its stock; with neither the panel is hidden.
+        /// </summary>
+        void ShowStorageMenu()
+        {
+            ConstructionSite site = selectedBuilding == null ? null : selectedBuilding.constructionSite;
+            StorageBuilding storage = selectedBuilding as StorageBuilding;
+            storageMenu.gameObject.SetActive(site != null || storage != null);
+            if (site != null)
+            {
+                storageMenu.Fill(site);
+            }
+            else if (storage != null)
+            {
+                storageMenu.Fill(storage.storage);
             }
         }
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
@@ -14,6 +15,9 @@ namespace Brinetor
         public MatItemMenu[] mats;
         public Transform content;
 
+        // The mat of the route being chosen from the selected storage; none while not choosing.
+        Mats.Type routeMat;
+
         // Start is called before the first frame update
         void Start()
         {
@@ -27,6 +31,64 @@ namespace Brinetor
                 mim.Init((Mats.Type)i);
                 mats[i] = mim;
             }   
+        }
+
+        /// <summary>
+        /// A row's route button: the target storage of a route for this mat is chosen next.
+        /// </summary>
+        public void StartRoute(Mats.Type mat)
+        {
+            routeMat = mat;
+        }
+
+        /// <summary>
+        /// While a route is chosen, it is plotted from the selected storage to the tile under the
+        /// mouse, and a click on another storage adds it. Esc or the right button cancels.
+        /// </summary>
+        void Update()
+        {
+            if (routeMat == Mats.Type.none)
+            {
+                return;
+            }
+            if (Input.GetKeyDown(KeyCode.Escape) || Input.GetMouseButtonUp(1))
+            {
+                CancelRoute();
+                return;
+            }
+            StorageBuilding from = Select.instance.selectedBuilding as StorageBuilding;
+            Point point = GameManager.instance.PointUnderMouse();
+            if (from == null || point == null || MouseOverUI.IsMouseOverUI())
+            {
+                return;
+            }
+            LongArrows.instance.PlotLongRoute(from.point, point, new List<Mats.Type> { routeMat }, from);
+            StorageBuilding to = BuildingManager.instance.GetBuilding(point) as StorageBuilding;
+            if (Input.GetMouseButtonUp(0) && to != null && to != from)
+            {
+                // Both ends know the route at once; the sim's cleanup refreshes them later.
+                Connection connection = new Connection(from, to, routeMat);
+                from.connections.Add(connection);
+                to.inConnections.Add(connection);
+                Overlays.instance.RefreshRoutesOverlay();
+                Select.instance.SuspendClick();
+                CancelRoute();
+            }
+        }
+
+        // The panel hidden (no storage or site selected): the choice ends.
+        void OnDisable()
+        {
+            if (routeMat != Mats.Type.none)
+            {
+                CancelRoute();
+            }
+        }
+
+        void CancelRoute()
+        {
+            routeMat = Mats.Type.none;
+            LongArrows.instance.HideLongPlot();
         }
 
         public void Fill(MatContainer matContainer)

@@ -208,8 +208,11 @@ namespace Game.Tests
         {
             Sim sim = Play.NewGame();
             StorageBuilding camp = (StorageBuilding)AddOpen(new Point(56, 60), Building.Type.smallCamp);
-            camp.storage.enabled[(int)Mats.Type.stone] = false;
-            camp.storage.ForceLimit((int)Mats.Type.wood, 20);
+            // Its panel's rows: stone forbidden, wood limited to 20; then a click on bare ground.
+            StorageMenu panel = Play.Panel(camp);
+            panel.mats[(int)Mats.Type.stone].ToggleAllowed();
+            panel.mats[(int)Mats.Type.wood].ChangeLimit(-40);
+            Play.Click(new Point(56, 64), 0);
 
             Item(Building.Type.road).Click();
             Input.SetKey(KeyCode.LeftControl, true);

@@ -158,13 +158,14 @@ namespace Game.Tests
             StorageBuilding market = (StorageBuilding)Play.Ready(new Point(64, 60), Building.Type.marketplace);
             Unit worker = New(sim, Unit.Type.housekeeper, new Point(64, 59));
             List<House> houses = Liberated(sim, Town());
+            StorageMenu panel = Play.Panel(market);
             Between(() =>
             {
                 worker.SetWorkplace(market);
                 // Stock at its limits: nothing to fetch; no rags wanted.
                 market.storage.AddMats(Mats.Type.water, 10);
                 market.storage.AddMats(Mats.Type.food, 10);
-                market.storage.enabled[(int)Mats.Type.rags] = false;
+                panel.mats[(int)Mats.Type.rags].ToggleAllowed();
             });
 
             // Water makes a recruit, food then a second one.
@@ -175,7 +176,7 @@ namespace Game.Tests
             StorageBuilding store = (StorageBuilding)Play.Ready(new Point(62, 62), Building.Type.mediumStorage);
             Between(() =>
             {
-                market.storage.enabled[(int)Mats.Type.food] = false;
+                panel.mats[(int)Mats.Type.food].ToggleAllowed();
                 market.storage.RemoveMats(Mats.Type.water, 10);
                 store.storage.AddMats(Mats.Type.water, 10);
             });
@@ -191,11 +192,12 @@ namespace Game.Tests
             Unit collector = New(sim, Unit.Type.housekeeper, new Point(64, 59));
             Unit second = New(sim, Unit.Type.housekeeper, new Point(64, 61));
             Liberated(sim, Town());
+            StorageMenu panel = Play.Panel(market);
             Between(() =>
             {
                 collector.SetWorkplace(market);
-                market.storage.enabled[(int)Mats.Type.water] = false;
-                market.storage.enabled[(int)Mats.Type.food] = false;
+                panel.mats[(int)Mats.Type.water].ToggleAllowed();
+                panel.mats[(int)Mats.Type.food].ToggleAllowed();
             });
 
             Assert.True(Play.RunUntil(() => collector.CurrentActionType() == Action.Type.collectRag && BuildingManager.instance.GetHouse(collector.point) != null, 600));
@@ -246,7 +248,7 @@ namespace Game.Tests
             });
             // A need of 5 prices a worker at 50: 30 water and 20 food pay it, water alone does not.
             Assert.True(UnitManager.instance.HireReady(office));
-            office.storage.enabled[(int)Mats.Type.food] = false;
+            Play.Panel(office).mats[(int)Mats.Type.food].ToggleAllowed();
             Assert.False(UnitManager.instance.HireReady(office));
         }
 

@@ -40,34 +40,68 @@ namespace Game.Tests
             return building.storage.NumOfMats(mat, stored);
         }
 
+        /// <summary>A route made with the panel's route tool: the mat's row, then a click on the target.</summary>
+        static void Route(StorageBuilding from, StorageBuilding to, Mats.Type mat)
+        {
+            Play.Panel(from).mats[(int)mat].StartRoute();
+            Play.Click(to.point, 0);
+        }
+
         [Fact]
-        public void StorageStockAndSettingsShowInThePanel()
+        public void StoragePanelShowsStockChangesSettingsAndMakesRoutes()
         {
             Play.NewGame();
             StorageBuilding depot = Ready<StorageBuilding>(66, 52, Building.Type.mediumStorage);
+            StorageBuilding other = Ready<StorageBuilding>(66, 46, Building.Type.mediumStorage);
             Building site = BuildingManager.instance.AddBuilding(new Point(70, 52), Building.Type.smallCamp);
+            Placed(other);
+            Placed(site);
             MatContainer stock = depot.storage;
             stock.AddMats(wood, 30);
-            stock.ForceLimit((int)stone, 20);
             stock.AddMats(stone, 15);
-            stock.enabled[(int)water] = false;
 
+            // Selected, the depot shows its stock, and a row for each mat it may hold.
+            StorageMenu panel = Play.Panel(depot);
+            Assert.Equal("30", panel.mats[(int)wood].amountText.text);
+            Assert.Equal("15", panel.mats[(int)stone].amountText.text);
+            Assert.True(panel.mats[(int)water].gameObject.activeSelf);
+            // What the blueprint does not allow here (a vehicle) starts disabled, with no row.
+            Assert.False(stock.enabled[(int)Mats.Type.cart]);
+            Assert.False(panel.mats[(int)Mats.Type.cart].gameObject.activeSelf);
+
+            // The rows' buttons: stone's limit lowered to 20, water forbidden.
+            panel.mats[(int)stone].ChangeLimit(-130);
+            panel.mats[(int)water].ToggleAllowed();
             Assert.Equal(150, stock.capacity);
             Assert.Equal(new[] { 30, 30, 105, 150 }, new[] { stored, available, free, limit }.Select(p => stock.NumOfMats(wood, p)));
             Assert.Equal(new[] { 15, 15, 5, 20 }, new[] { stored, available, free, limit }.Select(p => stock.NumOfMats(stone, p)));
             Assert.Equal(0, stock.NumOfMats(water, free));
-            // What the blueprint does not allow here (a vehicle) starts disabled.
-            Assert.False(stock.enabled[(int)Mats.Type.cart]);
 
-            StorageMenu panel = GameManager.instance.transform.parent.GetComponentInChildren<StorageMenu>();
-            panel.Fill(stock);
-            Assert.Equal("30", panel.mats[(int)wood].amountText.text);
-            Assert.Equal("15", panel.mats[(int)stone].amountText.text);
-            Assert.False(panel.mats[(int)water].gameObject.activeSelf);
+            // A wood route: plotted to the tile under the mouse while its target is chosen, added
+            // by a click on the other storage, which stays unselected.
+            panel.mats[(int)wood].StartRoute();
+            Play.MouseOver(other.point);
+            Play.Frames(1);
+            Assert.Equal(other.point, LongArrows.instance.plotArrows.Single().to);
+            Play.Click(other.point, 0);
+            Assert.Same(depot, Select.instance.selectedBuilding);
+            Assert.Empty(LongArrows.instance.plotArrows);
+            Assert.Equal((other.point, wood), depot.connections.Select(c => (c.toPoint, c.matType)).Single());
+            // On the routes overlay its arrow has a delete mark, which takes the route off.
+            Overlays.instance.ToggleRoutes();
+            Play.Frames(1);
+            MatArrow arrow = GroundMarks.instance.overlayMaster.GetComponentInChildren<MatArrow>();
+            Assert.True(arrow.delete.activeSelf);
+            arrow.Delete();
+            Assert.Empty(depot.connections.Concat(other.inConnections));
 
-            panel.Fill(site.constructionSite);
+            // A selected site shows what was delivered of what it needs; bare ground hides the panel.
+            Assert.Same(panel, Play.Panel(site));
             Assert.Equal("0/10", panel.mats[(int)wood].amountText.text);
             Assert.False(panel.mats[(int)stone].gameObject.activeSelf);
+            Play.Click(new Point(62, 52), 0);
+            Play.Frames(1);
+            Assert.False(panel.gameObject.activeSelf);
         }
 
         [Fact]
@@ -93,10 +127,13 @@ namespace Game.Tests
             StorageBuilding to = Ready<StorageBuilding>(70, 52, Building.Type.largeStorage);
             from.storage.AddMats(wood, 20);
             from.storage.AddMats(stone, 20);
-            from.connections.Add(new Connection(from, to, wood));
-            from.connections.Add(new Connection(from, to, stone));
+            Placed(from);
             Placed(to);
-            // The sim's refresh gave the target its incoming routes.
+            Route(from, to, wood);
+            Route(from, to, stone);
+            // The target takes one more wood.
+            Play.Panel(to).mats[(int)wood].ChangeLimit(1 - to.storage.GetLimit(wood));
+            // The target knows its incoming routes at once.
             Assert.Equal(2, to.inConnections.Count);
             Unit[] haulers = Haulers(from, to);
             Unit pusher = haulers[0], puller = haulers[1];
@@ -106,7 +143,6 @@ namespace Game.Tests
             AssertTrip(pusher, from, to, wood, 1);
             AssertTrip(pusher, from, to, stone, 1);
             // The target's last room for wood is already on its way: the puller takes only stone.
-            to.storage.ForceLimit((int)wood, 1);
             puller.LookForJob();
             AssertTrip(puller, from, to, wood, 0);
             AssertTrip(puller, from, to, stone, 2);
@@ -136,15 +172,41 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AHousekeeperSentToWorkAtAnOpenDepotDrivesAFreeCartThere()
+        {
+            Play.NewGame();
+            StorageBuilding depot = (StorageBuilding)Play.Ready(new Point(66, 52), Building.Type.mediumStorage);
+            Unit cart = UnitManager.instance.AddUnit(Unit.Type.cart, new Point(68, 54), null);
+            Unit keeper = UnitManager.instance.AddUnit(Unit.Type.housekeeper, new Point(64, 54), null);
+            Assert.True(Play.RunUntil(() => SimManager.instance.sim.simData.units.ContainsValue(keeper)));
+
+            // Selected by a click, then the command button over the depot.
+            Play.Click(keeper.point, 0);
+            Play.MouseOver(depot.point);
+            Play.Frames(1);
+            Assert.StartsWith("Assign job in", CursorInfo.shown);
+            Play.Click(depot.point, 1);
+            Assert.Same(depot, cart.GetWorkplace());
+            Assert.Contains(keeper, cart.crew);
+        }
+
+        [Fact]
         public void ShipTransfersAlongAPortsConnection()
         {
             Play.NewGame();
             StorageBuilding port = Ready<StorageBuilding>(54, 50, Building.Type.port);
             StorageBuilding otherPort = Ready<StorageBuilding>(54, 60, Building.Type.port);
             port.storage.AddMats(wood, 8);
-            port.connections.Add(new Connection(port, otherPort, wood));
-            port.rallyPoint = otherPort.point;
+            Placed(port);
             Placed(otherPort);
+            Route(port, otherPort, wood);
+            // The rally tool points the port at land, then at the other port.
+            RallyPoint.instance.StartRally(port);
+            Play.Click(new Point(57, 50), 0);
+            Assert.Equal(new Point(57, 50), port.rallyPoint);
+            RallyPoint.instance.StartRally(port);
+            Play.Click(otherPort.point, 0);
+            Assert.Equal(otherPort.point, port.rallyPoint);
             // A crewed raft works at the port.
             Unit raft = UnitManager.instance.AddUnit(Unit.Type.raft, port.MovePoint(UnitBlueprint.MovementType.water), null);
             Unit skipper = UnitManager.instance.AddUnit(Unit.Type.housekeeper, port.point, null);
@@ -165,9 +227,11 @@ namespace Game.Tests
             StorageBuilding camp = Ready<StorageBuilding>(66, 52, Building.Type.smallCamp);
             MatContainer stock = camp.storage;
             MatContainer carried = new MatContainer(2);
+            Placed(camp);
+            MatItemMenu woodRow = Play.Panel(camp).mats[(int)wood];
 
             // Limits and capacity bound the room for a mat; a disabled mat has none.
-            stock.ForceLimit((int)wood, 10);
+            woodRow.ChangeLimit(-50);
             stock.AddMats(wood, 8);
             Assert.Equal(2, stock.NumOfMats(wood, free));
             stock.AddMats(stone, 51);
@@ -185,9 +249,9 @@ namespace Game.Tests
             Assert.Equal(2, MatContainer.TransferMats(stock, carried, wood, 5));
             Assert.Equal(0, MatContainer.TransferMats(stock, carried, wood, 1));
             Assert.Equal(0, MatContainer.TransferMats(stock, carried, water, 1));
-            stock.enabled[(int)wood] = false;
+            woodRow.ToggleAllowed();
             Assert.Equal(0, MatContainer.TransferMats(carried, stock, wood, 2));
-            stock.enabled[(int)wood] = true;
+            woodRow.ToggleAllowed();
             Assert.Equal(2, MatContainer.TransferMats(carried, stock, wood, 2));
             Assert.Equal(8, stock.NumOfMats(wood, stored));
         }
@@ -212,6 +276,13 @@ namespace Game.Tests
             StorageBuilding camp = Ready<StorageBuilding>(63, 52, Building.Type.smallCamp);
             StorageBuilding otherDepot = Ready<StorageBuilding>(66, 46, Building.Type.largeStorage);
             Placed(otherDepot);
+            // The panels' settings the trips below rest on: the camp takes no wood, the other
+            // depot 40 water at most, the depot forbids rags and clay.
+            Play.Panel(camp).mats[(int)wood].ToggleAllowed();
+            Play.Panel(otherDepot).mats[(int)water].ChangeLimit(40 - otherDepot.storage.GetLimit(water));
+            StorageMenu panel = Play.Panel(depot);
+            panel.mats[(int)rags].ToggleAllowed();
+            panel.mats[(int)clay].ToggleAllowed();
             Unit hauler = Haulers(depot)[0];
 
             // Nothing to move: nothing queued.
@@ -219,7 +290,6 @@ namespace Game.Tests
             Assert.Empty(hauler.actions);
 
             // Push to a consumer: the fitting station uses wood (the camp takes none).
-            camp.storage.enabled[(int)wood] = false;
             depot.storage.AddMats(wood, 10);
             hauler.LookForJob();
             AssertTrip(hauler, depot, fitting, wood, 2);
@@ -236,7 +306,6 @@ namespace Game.Tests
             // Balance with a plain storage: half the difference, cut to what the hauler carries.
             // A full depot is left alone: depots trade only along connections.
             camp.storage.AddMats(water, 20);
-            otherDepot.storage.ForceLimit((int)water, 40);
             otherDepot.storage.AddMats(water, 40);
             hauler.LookForJob();
             AssertTrip(hauler, camp, depot, water, 2);
@@ -245,14 +314,12 @@ namespace Game.Tests
 
             // A disabled mat is emptied out, to the nearest storage with room.
             depot.storage.AddMats(rags, 5);
-            depot.storage.enabled[(int)rags] = false;
             hauler.LookForJob();
             AssertTrip(hauler, depot, camp, rags, 2);
             hauler.ClearActions();
 
             // Unloading comes first: into its own storage, else into one in reach with room.
             hauler.mats.AddMats(clay, 1);
-            depot.storage.enabled[(int)clay] = false;
             hauler.LookForJob();
             ActionDeliverMats unload = (ActionDeliverMats)hauler.actions.Single();
             Assert.Equal((camp, 1), (unload.building, unload.amounts[(int)clay]));

@@ -75,5 +75,14 @@ namespace Game.Tests
             Input.SetMouseButton(button, false);
             Frames(1);
         }
+
+        /// <summary>The building panel, once a click has selected the building and a frame has filled it.</summary>
+        public static StorageMenu Panel(Building building)
+        {
+            Click(building.point, 0);
+            Frames(1);
+            Assert.Same(building, Select.instance.selectedBuilding);
+            return Select.instance.storageMenu;
+        }
     }
 }
