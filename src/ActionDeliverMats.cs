@@ -81,6 +81,19 @@ namespace Brinetor
             {
                 for (int i = 0; i < amounts.Length; i++)
                 {
+                    if (amounts[i] > 0 && i == (int)Mats.Type.nuke)
+                    {
+                        // The nuke is made here: it comes out as a unit riding the vehicle,
+                        // seated at once, since a nuke cannot move to board it.
+                        if (storageBuilding.storage.RemoveMats(Mats.Type.nuke, 1) == 1)
+                        {
+                            Unit nuke = UnitManager.instance.AddUnitInVehicle(Unit.Type.nuke, unit.point, null, unit);
+                            ActionDrive drive = new ActionDrive(nuke, unit);
+                            drive.isSeated = true;
+                            nuke.actions.Add(drive);
+                        }
+                        continue;
+                    }
                     if (amounts[i] > 0)
                     {
 

@@ -40,6 +40,13 @@ namespace Brinetor
             shockBaton,
             explosives,
             raft,
+            barge,
+            baloon,
+            zeppelin,
+            tank,
+            mech,
+            gunboat,
+            nuke,
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Brinetor
 {
@@ -220,11 +221,12 @@ namespace Brinetor
         }
 
         /// <summary>
-        /// A vehicle type stored here that the driver may drive, or none.
+        /// A vehicle type stored here that the driver may drive, or none. Types are tried from the
+        /// last to the first, as the pick-up command offers them (UnitManager).
         /// </summary>
         public Unit.Type VehicleStored(Unit.Type driverType)
         {
-            foreach (Unit.Type vehicleType in Enum.GetValues(typeof(Unit.Type)))
+            foreach (Unit.Type vehicleType in Enum.GetValues(typeof(Unit.Type)).Cast<Unit.Type>().Reverse())
             {
                 if (vehicleType == Unit.Type.none || (int)vehicleType >= UnitManager.instance.blueprints.Length || !UnitManager.instance.blueprints[(int)vehicleType].isVehicle)
                 {

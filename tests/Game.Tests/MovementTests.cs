@@ -547,8 +547,6 @@ namespace Game.Tests
         {
             Sim sim = Play.NewGame();
             sim.simData.allTechUnlocked = true;
-            // No building of the data holds a container; the junkyard stands in for one here.
-            BuildingManager.instance.blueprints[(int)Building.Type.junkyard].functionContainer = true;
             StorageBuilding fitting = (StorageBuilding)Open(sim, Building.Type.fittingStation, new Point(62, 46));
             StorageBuilding range = (StorageBuilding)Open(sim, Building.Type.firingRange, new Point(64, 46));
             Building port = Open(sim, Building.Type.port, new Point(54, 44));
@@ -559,7 +557,7 @@ namespace Game.Tests
             StorageBuilding storage = (StorageBuilding)Open(sim, Building.Type.mediumStorage, new Point(72, 46));
             StorageBuilding cartMaker = (StorageBuilding)Open(sim, Building.Type.cartMaker, new Point(74, 46));
             Building garage = Open(sim, Building.Type.garage, new Point(76, 46));
-            Building container = Open(sim, Building.Type.junkyard, new Point(78, 46));
+            Building container = Open(sim, Building.Type.smallCamp, new Point(78, 46));
 
             Unit[] keepers = Enumerable.Range(0, 6).Select(i => New(Unit.Type.housekeeper, new Point(62 + 2 * i, 48))).ToArray();
             Unit archer = New(Unit.Type.recruit, new Point(64, 44));
@@ -619,7 +617,7 @@ namespace Game.Tests
             Choose(garage.point, new[] { truck }, "Send for repairs", GameCursor.CursorType.heal);
             Assert.Equal(new[] { Action.Type.getRepairs, Action.Type.moveTo }, Actions(truck));
             // 28 a container loaded
-            Choose(container.point, new[] { truck }, "Pick up junkyard", GameCursor.CursorType.pickup);
+            Choose(container.point, new[] { truck }, "Pick up small camp", GameCursor.CursorType.pickup);
             Assert.Equal(new[] { Action.Type.pickupContainer }, Actions(truck));
         }
 

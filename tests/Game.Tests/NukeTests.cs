@@ -75,12 +75,19 @@ namespace Game.Tests
             return unit;
         }
 
-        // A truck with a driver and a nuke aboard, all seated.
-        static Unit NukeTruck(Sim sim, Point at)
+        // A truck with its driver seated.
+        static Unit Truck(Sim sim, Point at)
         {
             Unit truck = UnitManager.instance.AddUnit(Unit.Type.truck, at, null);
             UnitManager.instance.AddUnitInVehicle(Unit.Type.housekeeper, at, null, truck);
             Assert.True(Play.RunUntil(() => truck.HasDriver()));
+            return truck;
+        }
+
+        // A truck with a driver and a nuke aboard, all seated.
+        static Unit NukeTruck(Sim sim, Point at)
+        {
+            Unit truck = Truck(sim, at);
             Unit nuke = UnitManager.instance.AddUnitInVehicle(Unit.Type.nuke, at, null, truck);
             Assert.True(Play.RunUntil(() => nuke.IsSeatedCrew()));
             return truck;
@@ -99,8 +106,18 @@ namespace Game.Tests
             Sim sim = Play.NewGame();
             LaunchPadBuilding pad = (LaunchPadBuilding)Open(sim, Building.Type.launchPad, new Point(66, 48));
             Building aim = Open(sim, Building.Type.well, new Point(68, 20));
-            Unit truck = NukeTruck(sim, new Point(62, 52));
-            Unit nuke = truck.NukeInCargo();
+            // The garage's workers make a nuke, which comes out into the truck that picks it up.
+            FactoryBuilding garage = (FactoryBuilding)Open(sim, Building.Type.garage, new Point(62, 46));
+            garage.storage.AddMats(Mats.Type.wood, 10);
+            garage.storage.AddMats(Mats.Type.waste, 10);
+            New(sim, Unit.Type.housekeeper, new Point(61, 48)).SetWorkplace(garage);
+            New(sim, Unit.Type.housekeeper, new Point(63, 48)).SetWorkplace(garage);
+            Unit truck = Truck(sim, new Point(62, 52));
+            Assert.True(Play.RunUntil(() => garage.storage.NumOfMats(Mats.Type.nuke, MatContainer.MatAmountParam.stored) == 1, 4000));
+            Choose(garage.point, new[] { truck }, "Pick up supplies from garage");
+            Unit nuke = null;
+            Assert.True(Play.RunUntil(() => (nuke = truck.NukeInCargo()) != null && nuke.IsSeatedCrew()));
+            Assert.Equal(0, garage.storage.NumOfMats(Mats.Type.nuke, MatContainer.MatAmountParam.stored));
 
             // The truck drives the nuke onto the pad, which is then loaded; the nuke unit is gone.
             Choose(pad.point, new[] { truck }, "Install nuke");

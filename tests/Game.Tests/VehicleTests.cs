@@ -93,22 +93,25 @@ namespace Game.Tests
         // ---- Jobs ----
 
         [Fact]
-        public void AFactoryMakesACartAndADriverPicksItUp()
+        public void AGarageMakesItsVehiclesAndASoldierPicksUpTheTankItOffers()
         {
             Sim sim = Play.NewGame();
-            FactoryBuilding cartMaker = Open<FactoryBuilding>(sim, Building.Type.cartMaker, new Point(65, 56));
-            cartMaker.storage.AddMats(Mats.Type.wood, 8);
-            New(sim, Unit.Type.housekeeper, new Point(64, 55)).SetWorkplace(cartMaker);
-            New(sim, Unit.Type.housekeeper, new Point(64, 57)).SetWorkplace(cartMaker);
-            Assert.True(Play.RunUntil(() => cartMaker.VehiclesStored().Contains(Unit.Type.cart), 4000));
-            Assert.Equal(0, Stored(cartMaker, Mats.Type.wood));
+            FactoryBuilding garage = Open<FactoryBuilding>(sim, Building.Type.garage, new Point(65, 56));
+            garage.storage.AddMats(Mats.Type.wood, 10);
+            garage.storage.AddMats(Mats.Type.waste, 10);
+            New(sim, Unit.Type.housekeeper, new Point(64, 55)).SetWorkplace(garage);
+            New(sim, Unit.Type.housekeeper, new Point(64, 57)).SetWorkplace(garage);
+            Assert.True(Play.RunUntil(() => garage.VehiclesStored().Length == 3, 4000));
+            Assert.Equal(0, Stored(garage, Mats.Type.wood));
 
+            // A recruit may drive the truck or the tank: it is offered the tank and takes it.
             Unit driver = New(sim, Unit.Type.recruit, new Point(62, 56));
-            Choose(cartMaker.point, "Pick up cart", driver);
+            Choose(garage.point, "Pick up tank", driver);
             Assert.True(Play.RunUntil(() => driver.IsSeatedCrew()));
-            Assert.Equal(Unit.Type.cart, driver.inVehicle.type);
+            Assert.Equal(Unit.Type.tank, driver.inVehicle.type);
             Assert.Same(driver, driver.inVehicle.crew[0]);
-            Assert.Equal(0, Stored(cartMaker, Mats.Type.cart));
+            Assert.Equal(0, Stored(garage, Mats.Type.tank));
+            Assert.Equal(1, Stored(garage, Mats.Type.truck));
             Assert.Equal(1, sim.simData.vehiclesBorn);
         }
 
@@ -174,14 +177,12 @@ namespace Game.Tests
         public void ATruckPicksUpAContainerWithItsStock()
         {
             Sim sim = Play.NewGame();
-            // No building of the data holds a container; the junkyard stands in for one here.
-            BuildingManager.instance.blueprints[(int)Building.Type.junkyard].functionContainer = true;
-            StorageBuilding container = Open<StorageBuilding>(sim, Building.Type.junkyard, new Point(66, 52));
+            StorageBuilding container = Open<StorageBuilding>(sim, Building.Type.smallCamp, new Point(66, 52));
             container.storage.AddMats(Mats.Type.waste, 5);
             Unit truck = New(sim, Unit.Type.truck, new Point(62, 54));
             Crew(sim, Unit.Type.housekeeper, truck);
 
-            Choose(container.point, "Pick up", truck);
+            Choose(container.point, "Pick up small camp", truck);
             Assert.True(Play.RunUntil(() => truck.crew.Any(c => c.type == Unit.Type.containerCargo && c.IsSeatedCrew())));
             Unit cargo = truck.crew.First(c => c.type == Unit.Type.containerCargo);
             Assert.Equal(5, cargo.mats.NumOfMats(Mats.Type.waste, MatContainer.MatAmountParam.stored));
