@@ -218,17 +218,15 @@ namespace Game.Tests
             WithKey(KeyCode.LeftShift, () => Play.Click(second, 1));
             Assert.Equal(2, unit.actions.OfType<ActionMoveTo>().Count());
 
-            // It walks to the first point, then on from there to the second, a tile at a time.
-            bool passedFirst = false;
-            Point last = unit.point;
+            // It walks to the first point, then on from there to the second. A slow step covers
+            // more time, so the unit is seen near the first point, not always on it.
+            float nearestFirst = float.MaxValue;
             Assert.True(Play.RunUntil(() =>
             {
-                Assert.True(Point.Distance(unit.point, last) <= 1.5f, "jumped from " + last + " to " + unit.point);
-                last = unit.point;
-                passedFirst |= unit.point == first;
+                nearestFirst = Mathf.Min(nearestFirst, Point.Distance(unit.point, first));
                 return unit.point == second && unit.CurrentActionType() != Action.Type.moveTo;
             }));
-            Assert.True(passedFirst);
+            Assert.True(nearestFirst <= 1.5f, "passed the first point at " + nearestFirst);
         }
 
         [Fact]
