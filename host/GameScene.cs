@@ -202,6 +202,8 @@ namespace Host
                 SimManager.instance.sim.Cleanup();
                 SimManager.instance.sim = null;
             }
+            // The old scene's objects go, as a scene load destroys them (their OnDisable runs).
+            UnityEngine.Object.Destroy(scene);
         }
 
         /// <summary>One frame of the player loop, then the wait for a step it started, so views and tests

@@ -62,6 +62,10 @@ namespace Brinetor
         /// </summary>
         static float roadHendicap = 0.5f;
         static float wallHendicap = 20f;
+        /// <summary>
+        /// Search period for workers, in stepTime units.
+        /// </summary>
+        static float lookForWorkerTime = 3f;
 
         public Point point;
         public Type type;
@@ -84,6 +88,8 @@ namespace Brinetor
         /// </summary>
         [NonSerialized]
         public FloodUnitWalkPathfinder floodPF;
+        [NonSerialized]
+        float lookingForWorkerTime;
 
         float _health;
 
@@ -108,7 +114,27 @@ namespace Brinetor
             return BuildingManager.instance.blueprints[(int)type];
         }
 
-        public virtual void Advance(float stepTime) { }
+        /// <summary>
+        /// Every lookForWorkerTime a building with a free job takes the nearest idle worker in
+        /// reach, as placing it does. Walls are left out unless they are cannons.
+        /// </summary>
+        public virtual void Advance(float stepTime)
+        {
+            lookingForWorkerTime += stepTime;
+            if (lookingForWorkerTime < lookForWorkerTime)
+            {
+                return;
+            }
+            lookingForWorkerTime = 0f;
+            if (HasFreeJob() && (!GetBlueprint().functionWall || GetBlueprint().functionCannon))
+            {
+                Unit worker = SimManager.instance.sim.areas.FindWorker(Construction.searchForWorkersDistance, this);
+                if (worker != null)
+                {
+                    worker.SetWorkplace(this);
+                }
+            }
+        }
 
         /// <summary>
         /// Worker and constructor lists start empty: units join again from their own AfterLoad.

@@ -38,10 +38,16 @@ namespace Brinetor
 
         /// <summary>
         /// The line's button: the selected city hall follows this plan from its next decision.
+        /// Without a selected hall the click does nothing.
         /// </summary>
         public void Click()
         {
-            ((CityHallBuilding)Select.instance.selectedBuilding).planIndex = plan.planIndex;
+            CityHallBuilding hall = Select.instance.selectedBuilding as CityHallBuilding;
+            if (hall == null)
+            {
+                return;
+            }
+            hall.planIndex = plan.planIndex;
             CityPlans.instance.SetIndex(plan.planIndex);
         }
 

@@ -18,6 +18,9 @@ namespace Brinetor
             right,
         }
 
+        /// <summary>
+        /// Set from the game clock: night runs from 18:00 to 6:00.
+        /// </summary>
         public static bool isNight;
 
         /// <summary>
@@ -26,6 +29,15 @@ namespace Brinetor
         public int size = 32;
         public Point center;
         public EdgeSituation edgeSituation;
+
+        void Update()
+        {
+            if (SimManager.instance.sim != null)
+            {
+                int hour = SimManager.instance.sim.simData.dateTime.Hour;
+                isNight = hour < 6 || hour >= 18;
+            }
+        }
 
         public void SetCenter(Point point)
         {

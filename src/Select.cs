@@ -133,6 +133,11 @@ namespace Brinetor
                 {
                     RallyPoint.instance.ShowRally(selectedBuilding);
                 }
+                // A city hall marks its plan in the city plan list.
+                if (selectedBuilding is CityHallBuilding hall)
+                {
+                    CityPlans.instance.SetIndex(hall.planIndex);
+                }
                 return;
             }
             selectedEnemy = EnemyUnderMouse();

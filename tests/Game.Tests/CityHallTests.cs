@@ -53,11 +53,12 @@ namespace Game.Tests
             Assert.True(Play.RunUntil(() => (lumberCamp = BuildingManager.instance.FindBuildingInRange(HallPoint, 10, Building.Type.lumberCamp)) != null));
             Assert.NotNull(BuildingManager.instance.FindBuildingInRange(HallPoint, 10, Building.Type.smallCamp));
 
-            // A planned site with a worker: the mayor helps construct it.
-            Worker(lumberCamp, HallPoint);
+            // The founded site finds its own workers and opens; the mayor helps construct the plan.
+            Assert.True(Play.RunUntil(() => lumberCamp.workers.Count > 0));
+            Assert.True(Play.RunUntil(() => lumberCamp.status == Building.Status.open));
             Assert.True(Play.RunUntil(() => hall.decision == 1));
             Assert.True(mayor.ActionTypeScheduled(Action.Type.construct));
-            Assert.Equal("Mayor is helping with construction of lumber camp", hall.Decision());
+            Assert.Equal("Mayor is helping with construction of " + Name(hall.decisionBuilding), hall.Decision());
         }
 
         [Fact]
@@ -90,14 +91,23 @@ namespace Game.Tests
         public void CityPlansShowTicksAndALineChoosesTheHallsPlan()
         {
             Play.NewGame();
-            CityHallBuilding hall = (CityHallBuilding)Ready(HallPoint, Building.Type.cityHall);
+            CityHallBuilding hall = (CityHallBuilding)Play.Ready(HallPoint, Building.Type.cityHall);
+            CityPlan village = CityPlans.instance.plans[0];
+            CityPlan depot = CityPlans.instance.plans[2];
+
+            // A line clicked with no hall selected does nothing; selecting the hall marks its plan.
+            depot.planLine.Click();
+            Assert.Equal(0, hall.planIndex);
+            Assert.False(depot.planLine.selectedImg.activeSelf);
+            Play.Click(HallPoint, 0);
+            Assert.Same(hall, Select.instance.selectedBuilding);
+            Assert.True(village.planLine.selectedImg.activeSelf);
+
             Worker(hall, HallPoint);
             Point campPoint = new Point(63, 65);
             Ready(campPoint, Building.Type.smallCamp);
-            Select.instance.selectedBuilding = hall;
 
             // Over the village plan's line: a row an entry, the standing small camp ticked.
-            CityPlan village = CityPlans.instance.plans[0];
             village.planLine.ShowPopup(true);
             Transform popup = village.planLine.popup;
             Assert.Equal(village.planOrder.Length + 1, popup.childCount);
@@ -105,7 +115,6 @@ namespace Game.Tests
             Assert.False(popup.GetChild(2).GetChild(6).gameObject.activeSelf);
 
             // Choosing the depot plan: the hall follows it and its line is highlighted.
-            CityPlan depot = CityPlans.instance.plans[2];
             depot.planLine.Click();
             Assert.Equal(2, hall.planIndex);
             Assert.True(depot.planLine.selectedImg.activeSelf);
@@ -119,9 +128,9 @@ namespace Game.Tests
         public void MayorGivesStorageWorkersVehiclesAndReportsThePlanFinished()
         {
             Play.NewGame();
-            CityHallBuilding hall = (CityHallBuilding)Ready(HallPoint, Building.Type.cityHall);
+            CityHallBuilding hall = (CityHallBuilding)Play.Ready(HallPoint, Building.Type.cityHall);
+            Play.Click(HallPoint, 0);
             Worker(hall, HallPoint);
-            Select.instance.selectedBuilding = hall;
             CityPlans.instance.plans[2].planLine.Click();
 
             // Every entry of the depot plan stands open, with its workers.

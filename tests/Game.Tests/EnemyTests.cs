@@ -92,11 +92,12 @@ namespace Game.Tests
             // The wave's head walks down its flood to the well and hurts it.
             Assert.True(Play.RunUntil(() => Point.Distance(attack.point, well.point) < 1.5f && well.Health() < well.GetBlueprint().hitpoints));
 
-            // Killed, the wave ends: no skull, and its area may breed again.
+            // Killed, the wave ends: no skull, and its area may breed again once the well's worker
+            // has walked through it.
             sim.horde.InflictDamage(attack.point, 1000f);
             Assert.True(Play.RunUntil(() => !sim.simData.bugAttacks.Contains(attack)));
             Assert.False(attack.ShoWskull());
-            Assert.True(city.CanContinueSpawnNewBugs());
+            Assert.True(Play.RunUntil(() => city.CanContinueSpawnNewBugs()));
         }
 
         [Fact]

@@ -251,18 +251,9 @@ namespace Game.Tests
             Assert.True(selector.localScale.x > before);
             Assert.Equal(1f + Vector3.Distance(cam.position, selector.position) * 0.1f, selector.localScale.x, 3);
 
-            // At night a building put up lights its torch.
-            Patch.isNight = true;
-            try
-            {
-                Play.Ready(new Point(57, 52), Building.Type.mediumStorage);
-                Play.Frames(2);
-                Assert.Contains(Ground.instance.buildingSpawner.spawned.Values, b => b.GetComponentInChildren<Light>().enabled);
-            }
-            finally
-            {
-                Patch.isNight = false;
-            }
+            // The game clock starts at midnight: at night the camp's torches light, five at most.
+            Assert.True(SimManager.instance.sim.simData.dateTime.Hour < 6 && Patch.isNight);
+            Assert.Equal(5, Ground.instance.buildingSpawner.spawned.Values.Count(b => b.GetComponentInChildren<Light>().enabled));
 
             // An explosion, with its scattered debris, goes back to its pool after its time.
             GameObject boom = SFXManager.instance.explosions.Request(Ground.instance.explosionMaster, new Vector3(57, 0, 52));

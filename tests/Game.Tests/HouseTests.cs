@@ -129,6 +129,9 @@ namespace Game.Tests
             SimManager.instance.gameSpeed = SimManager.GameSpeed.fast;
             StorageBuilding market = (StorageBuilding)Play.Ready(new Point(64, 60), Building.Type.marketplace);
             StorageBuilding station = (StorageBuilding)Play.Ready(new Point(63, 63), Building.Type.fittingStation);
+            // More jobs than the camp's refugees, who take them as they are found.
+            Play.Ready(new Point(65, 57), Building.Type.lumberyard);
+            Play.Ready(new Point(62, 65), Building.Type.garage);
             int born = sim.simData.unitsBorn;
             int need = House.ResourceNeed();
             Between(() =>

@@ -479,14 +479,22 @@ namespace Game.Tests
             Sim sim = Play.NewGame();
             // No building of the data fires cannons; the marketplace stands in for one here.
             BuildingManager.instance.blueprints[(int)Building.Type.marketplace].functionCannon = true;
-            Building lumber = Open(sim, Building.Type.lumberCamp, new Point(62, 46));
-            Building mine = Open(sim, Building.Type.mine, new Point(64, 46));
-            Building cannon = Open(sim, Building.Type.marketplace, new Point(66, 46));
-            Building wall = Open(sim, Building.Type.palisade, new Point(68, 46));
-            Building small = Open(sim, Building.Type.smallCamp, new Point(70, 46));
-            Building large = Open(sim, Building.Type.largeStorage, new Point(72, 46));
-            Building port = Open(sim, Building.Type.port, new Point(54, 44));
-            Building site = Placed(sim, Building.Type.mediumStorage, new Point(74, 46));
+            // Placed in one step, so the game is paused before they first look for workers.
+            Building Add(Building.Type type, Point at) => BuildingManager.instance.AddBuilding(at, type);
+            Building lumber = Add(Building.Type.lumberCamp, new Point(62, 46));
+            Building mine = Add(Building.Type.mine, new Point(64, 46));
+            Building cannon = Add(Building.Type.marketplace, new Point(66, 46));
+            Building wall = Add(Building.Type.palisade, new Point(68, 46));
+            Building small = Add(Building.Type.smallCamp, new Point(70, 46));
+            Building large = Add(Building.Type.largeStorage, new Point(72, 46));
+            Building port = Add(Building.Type.port, new Point(54, 44));
+            Building site = Add(Building.Type.mediumStorage, new Point(74, 46));
+            Assert.True(Play.RunUntil(() => sim.simData.buildings.ContainsValue(site)));
+            foreach (Building b in new[] { lumber, mine, cannon, wall, small, large, port })
+            {
+                b.FinishConstruction();
+                b.Repair(b.GetBlueprint().hitpoints);
+            }
 
             Unit[] keepers = Enumerable.Range(0, 6).Select(i => New(Unit.Type.housekeeper, new Point(62 + 2 * i, 48))).ToArray();
             Unit recruit = New(Unit.Type.recruit, new Point(64, 44));
@@ -549,17 +557,25 @@ namespace Game.Tests
             sim.simData.allTechUnlocked = true;
             // No building of the data holds a container; the junkyard stands in for one here.
             BuildingManager.instance.blueprints[(int)Building.Type.junkyard].functionContainer = true;
-            StorageBuilding fitting = (StorageBuilding)Open(sim, Building.Type.fittingStation, new Point(62, 46));
-            StorageBuilding range = (StorageBuilding)Open(sim, Building.Type.firingRange, new Point(64, 46));
-            Building port = Open(sim, Building.Type.port, new Point(54, 44));
-            Building otherPort = Open(sim, Building.Type.port, new Point(54, 30));
-            Building hospital = Open(sim, Building.Type.fieldHospital, new Point(66, 46));
-            LaunchPadBuilding pad = (LaunchPadBuilding)Open(sim, Building.Type.launchPad, new Point(68, 46));
-            Building ramp = Open(sim, Building.Type.spaceShuttleRamp, new Point(70, 46));
-            StorageBuilding storage = (StorageBuilding)Open(sim, Building.Type.mediumStorage, new Point(72, 46));
-            StorageBuilding cartMaker = (StorageBuilding)Open(sim, Building.Type.cartMaker, new Point(74, 46));
-            Building garage = Open(sim, Building.Type.garage, new Point(76, 46));
-            Building container = Open(sim, Building.Type.junkyard, new Point(78, 46));
+            // Placed in one step, so the game is paused before they first look for workers.
+            Building Add(Building.Type type, Point at) => BuildingManager.instance.AddBuilding(at, type);
+            StorageBuilding fitting = (StorageBuilding)Add(Building.Type.fittingStation, new Point(62, 46));
+            StorageBuilding range = (StorageBuilding)Add(Building.Type.firingRange, new Point(64, 46));
+            Building port = Add(Building.Type.port, new Point(54, 44));
+            Building otherPort = Add(Building.Type.port, new Point(54, 30));
+            Building hospital = Add(Building.Type.fieldHospital, new Point(66, 46));
+            LaunchPadBuilding pad = (LaunchPadBuilding)Add(Building.Type.launchPad, new Point(68, 46));
+            Building ramp = Add(Building.Type.spaceShuttleRamp, new Point(70, 46));
+            StorageBuilding storage = (StorageBuilding)Add(Building.Type.mediumStorage, new Point(72, 46));
+            StorageBuilding cartMaker = (StorageBuilding)Add(Building.Type.cartMaker, new Point(74, 46));
+            Building garage = Add(Building.Type.garage, new Point(76, 46));
+            Building container = Add(Building.Type.junkyard, new Point(78, 46));
+            Assert.True(Play.RunUntil(() => sim.simData.buildings.ContainsValue(container)));
+            foreach (Building b in new[] { fitting, range, port, otherPort, hospital, pad, ramp, storage, cartMaker, garage, container })
+            {
+                b.FinishConstruction();
+                b.Repair(b.GetBlueprint().hitpoints);
+            }
 
             Unit[] keepers = Enumerable.Range(0, 6).Select(i => New(Unit.Type.housekeeper, new Point(62 + 2 * i, 48))).ToArray();
             Unit archer = New(Unit.Type.recruit, new Point(64, 44));
