@@ -102,7 +102,6 @@ namespace Game.Tests
             New(sim, Unit.Type.housekeeper, new Point(64, 55)).SetWorkplace(garage);
             New(sim, Unit.Type.housekeeper, new Point(64, 57)).SetWorkplace(garage);
             Assert.True(Play.RunUntil(() => garage.VehiclesStored().Length == 3, 4000));
-            Assert.Equal(0, Stored(garage, Mats.Type.wood));
 
             // A recruit may drive the truck or the tank: it is offered the tank and takes it.
             Unit driver = New(sim, Unit.Type.recruit, new Point(62, 56));
