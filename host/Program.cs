@@ -5,7 +5,7 @@ using UnityEngine;
 namespace Host
 {
     /// <summary>
-    /// Starts a new game and runs the player loop, printing a status line each game second.
+    /// Starts a new game and runs the player loop, printing a status line each second of frame time.
     /// Usage: dotnet run --project host [-- --seconds N]
     /// </summary>
     public static class Program

@@ -16,12 +16,9 @@ namespace Brinetor
         public bool showStar;
         public GameObject star;
 
-        // Whether this is the selected filter.
-        bool iconShown;
-
+        // Marks the selected filter; it draws nothing here.
         public void ShowIcon(bool show)
         {
-            iconShown = show;
         }
     }
 }

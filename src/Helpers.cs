@@ -4,15 +4,14 @@ using UnityEngine;
 namespace Brinetor
 {
     /// <summary>
-    /// Debug markers (PathDebugger): a position, a size, how long it stays and a colour. They are
-    /// only kept; nothing draws them here.
+    /// Debug markers (PathDebugger): a position, how long it stays and a colour. They are only
+    /// kept; nothing draws them here, so the size callers give is not kept either.
     /// </summary>
     public class Helpers : MonoBehaviour
     {
         struct Helper
         {
             public Vector3 position;
-            public float size;
             public float until;
             public Color color;
         }
@@ -23,12 +22,7 @@ namespace Brinetor
         {
             float now = Time.time;
             helpers.RemoveAll(x => x.until < now);
-            helpers.Add(new Helper { position = position, size = size, until = now + time, color = color });
-        }
-
-        public static void AddHelper(Vector3 position, float size, float time)
-        {
-            AddHelper(position, size, time, Color.white);
+            helpers.Add(new Helper { position = position, until = now + time, color = color });
         }
 
         /// <summary>

@@ -9,13 +9,9 @@ namespace Brinetor
     {
         public string originalText;
 
-        // The text shown.
-        string popupText;
-
-        // Shows the text as given, already translated.
+        // Shows the text as given, already translated; it draws nothing here.
         public void SetPopupTextDontTranslate(string text)
         {
-            popupText = text;
         }
     }
 }

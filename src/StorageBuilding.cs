@@ -98,19 +98,9 @@ namespace Brinetor
             return GetBlueprint().ProducesMat(mat);
         }
 
-        public bool ProducesMat(int mat)
-        {
-            return GetBlueprint().ProducesMat((Mats.Type)mat);
-        }
-
         public bool ConsumesMat(Mats.Type mat)
         {
             return GetBlueprint().ConsumesMat(mat);
-        }
-
-        public bool ConsumesMat(int mat)
-        {
-            return GetBlueprint().ConsumesMat((Mats.Type)mat);
         }
 
         /// <summary>

@@ -150,7 +150,7 @@ namespace Brinetor
 
                 if (action.type == Action.Type.die)
                 {
-                    // The view leaves the sim's dieTime alone: reset here each frame, a unit in view never finished dying.
+                    // A dying unit stands still and its animation stops.
                     speed = 0;
                     realAnimSpeed = 0f;
                     // Returns before box, weapon and movement handling, so a dying unit stays
