@@ -9,15 +9,6 @@ namespace Game.Tests
         // Beside the start's city block, with trees, forest, clay, a hill and waste in reach.
         static readonly Point HallPoint = new Point(62, 66);
 
-        // A building placed and made ready as the new game makes its camp ready.
-        static Building Ready(Point point, Building.Type type)
-        {
-            Building building = BuildingManager.instance.AddBuilding(point, type);
-            building.Repair(building.GetBlueprint().hitpoints);
-            building.FinishConstruction();
-            return building;
-        }
-
         static Unit Worker(Building workplace, Point at)
         {
             Unit unit = UnitManager.instance.AddUnit(Unit.Type.housekeeper, at, at);
@@ -39,9 +30,9 @@ namespace Game.Tests
         public void MayorHandsOutABackpackFoundsAndHelpsConstructAlongThePlan()
         {
             Play.NewGame();
-            CityHallBuilding hall = (CityHallBuilding)Ready(HallPoint, Building.Type.cityHall);
+            CityHallBuilding hall = (CityHallBuilding)Play.Ready(HallPoint, Building.Type.cityHall);
             Unit mayor = Worker(hall, HallPoint);
-            StorageBuilding fittingStation = (StorageBuilding)Ready(new Point(64, 63), Building.Type.fittingStation);
+            StorageBuilding fittingStation = (StorageBuilding)Play.Ready(new Point(64, 63), Building.Type.fittingStation);
             fittingStation.storage.AddMats(Mats.Type.backpack, 1);
 
             // The first decision equips a worker of the hall with the backpack and founds the
@@ -65,13 +56,13 @@ namespace Game.Tests
         public void MayorBranchesNoMayorNothingReachableAndNoIdleWorker()
         {
             Play.NewGame();
-            CityHallBuilding noMayor = (CityHallBuilding)Ready(HallPoint, Building.Type.cityHall);
+            CityHallBuilding noMayor = (CityHallBuilding)Play.Ready(HallPoint, Building.Type.cityHall);
             // Inside the hill: its mayor can walk to nothing from it.
-            CityHallBuilding enclosed = (CityHallBuilding)Ready(new Point(66, 76), Building.Type.cityHall);
+            CityHallBuilding enclosed = (CityHallBuilding)Play.Ready(new Point(66, 76), Building.Type.cityHall);
             Unit enclosedMayor = Worker(enclosed, new Point(63, 76));
             // Across the river by the west city block: no idle worker can walk there.
             Point westPoint = new Point(38, 63);
-            CityHallBuilding west = (CityHallBuilding)Ready(westPoint, Building.Type.cityHall);
+            CityHallBuilding west = (CityHallBuilding)Play.Ready(westPoint, Building.Type.cityHall);
             Unit westMayor = Worker(west, westPoint);
 
             Assert.True(Play.RunUntil(() => west.decision == 6 && enclosed.decision == 6));
@@ -105,7 +96,7 @@ namespace Game.Tests
 
             Worker(hall, HallPoint);
             Point campPoint = new Point(63, 65);
-            Ready(campPoint, Building.Type.smallCamp);
+            Play.Ready(campPoint, Building.Type.smallCamp);
 
             // Over the village plan's line: a row an entry, the standing small camp ticked.
             village.planLine.ShowPopup(true);
@@ -134,12 +125,12 @@ namespace Game.Tests
             CityPlans.instance.plans[2].planLine.Click();
 
             // Every entry of the depot plan stands open, with its workers.
-            Unit mediumWorker = Worker(Ready(new Point(64, 63), Building.Type.mediumStorage), HallPoint);
-            Unit largeWorker = Worker(Ready(new Point(60, 64), Building.Type.largeStorage), HallPoint);
-            StorageBuilding cartMaker = (StorageBuilding)Ready(new Point(60, 68), Building.Type.cartMaker);
+            Unit mediumWorker = Worker(Play.Ready(new Point(64, 63), Building.Type.mediumStorage), HallPoint);
+            Unit largeWorker = Worker(Play.Ready(new Point(60, 64), Building.Type.largeStorage), HallPoint);
+            StorageBuilding cartMaker = (StorageBuilding)Play.Ready(new Point(60, 68), Building.Type.cartMaker);
             Worker(cartMaker, HallPoint);
             cartMaker.storage.AddMats(Mats.Type.cart, 1);
-            StorageBuilding garage = (StorageBuilding)Ready(new Point(64, 69), Building.Type.garage);
+            StorageBuilding garage = (StorageBuilding)Play.Ready(new Point(64, 69), Building.Type.garage);
             Worker(garage, HallPoint);
             garage.storage.AddMats(Mats.Type.truck, 1);
 

@@ -20,37 +20,6 @@ namespace Game.Tests
             return truck;
         }
 
-        static void Press(KeyCode key)
-        {
-            Input.SetKey(key, true);
-            Play.Frames(1);
-            Input.SetKey(key, false);
-            Play.Frames(1);
-        }
-
-        /// <summary>
-        /// The player's command: the units selected, the mouse over the tile, Tab pressed to reach
-        /// the option, a right click.
-        /// </summary>
-        static void Command(Point tile, int tabs, params Unit[] units)
-        {
-            Select.instance.ClearUnitSelection();
-            foreach (Unit unit in units)
-                Select.instance.AddUnitToSelection(unit, false);
-            // Over open grass no option applies, and the choice starts again at the first.
-            Play.MouseOver(new Point(62, 50));
-            Play.Frames(1);
-            Play.MouseOver(tile);
-            Play.Frames(1);
-            for (int i = 0; i < tabs; i++)
-                Press(KeyCode.Tab);
-            Input.SetMouseButton(1, true);
-            Play.Frames(1);
-            Input.SetMouseButton(1, false);
-            Play.Frames(1);
-            Select.instance.ClearUnitSelection();
-        }
-
         [Fact]
         public void TrainCommandEquipsAUnitAtAFittingStation()
         {
@@ -63,7 +32,7 @@ namespace Game.Tests
             unit.mats.AddMats(Mats.Type.wood, 1);
 
             // The first option assigns the job there, Tab leads to the training.
-            Command(station.point, 1, unit);
+            Play.Choose(station.point, new[] { unit }, "Train in melee combat");
             Assert.True(unit.ActionTypeScheduled(Action.Type.equip));
             Assert.True(Play.RunUntil(() => unit.HasEquipment(Mats.Type.woodenBat)));
             // A housekeeper steps out.
@@ -89,7 +58,7 @@ namespace Game.Tests
             range.storage.AddMats(Mats.Type.ammoBox, 2);
             range.storage.AddMats(Mats.Type.backpack, 2);
             // Where the rally tool sends those who leave the range.
-            range.rallyPoint = new Point(62, 50);
+            Play.Rally(range, new Point(62, 50));
             StorageBuilding station = (StorageBuilding)Play.Ready(new Point(64, 57), Building.Type.fittingStation);
             station.storage.AddMats(Mats.Type.veteranArmor, 1);
             station.storage.AddMats(Mats.Type.eliteArmor, 1);
@@ -102,8 +71,8 @@ namespace Game.Tests
 
             // A melee fighter retrains at the firing range: the best ranged weapon replaces the
             // bat, the bow stays in store, an ammo box loads the rifle and one more is carried.
-            Command(range.point, 1, veteran);
-            Command(station.point, 1, elite);
+            Play.Choose(range.point, new[] { veteran }, "Retrain in ranged combat");
+            Play.Choose(station.point, new[] { elite }, "Train in melee combat");
             Assert.True(Play.RunUntil(() => veteran.HasEquipment(Mats.Type.rifle) && elite.HasEquipment(Mats.Type.eliteArmor)));
             Assert.Equal(Mats.Type.none, veteran.MeleeWeapon());
             Assert.False(veteran.HasEquipment(Mats.Type.bow));
@@ -135,7 +104,7 @@ namespace Game.Tests
             Unit[] refugees = sim.simData.units.Values.ToArray();
             Unit worker = refugees[0];
             Unit patient = refugees[1];
-            Command(hospital.point, 0, worker);
+            Play.Choose(hospital.point, new[] { worker }, "Assign job");
             Assert.Same(hospital, worker.GetWorkplace());
             patient.Hurt(5f);
 
@@ -164,7 +133,7 @@ namespace Game.Tests
 
             // The truck stands out of the wounded's own search, so the player sends it.
             Assert.False(patient.ActionTypeScheduled(Action.Type.getHealing));
-            Command(truck.point, 0, patient);
+            Play.Choose(truck.point, new[] { patient }, "Heal at truck");
             Assert.True(patient.ActionTypeScheduled(Action.Type.getHealing));
             Assert.True(Play.RunUntil(() => patient.FullHealth()));
             Assert.Equal(1, truck.mats.NumOfMats(Mats.Type.bandage, MatContainer.MatAmountParam.stored));
@@ -185,7 +154,7 @@ namespace Game.Tests
                 patient.Hurt(9f);
 
             // The first option assigns jobs there, Tab leads to the treatment.
-            Command(hospital.point, 1, patients);
+            Play.Choose(hospital.point, patients, "Get medical treatment");
             Assert.All(patients, patient => Assert.True(patient.ActionTypeScheduled(Action.Type.inHospital)));
             // Every bed taken, the one patient more waits.
             Assert.True(Play.RunUntil(() => hospital.patients.All(patient => patient != null)
@@ -208,7 +177,7 @@ namespace Game.Tests
             truck.Hurt(30f);
             Point origin = truck.point;
 
-            Command(garage.point, 1, truck);
+            Play.Choose(garage.point, new[] { truck }, "Send for repairs");
             Assert.True(truck.ActionTypeScheduled(Action.Type.getRepairs));
             Assert.True(Play.RunUntil(() => truck.FullHealth()));
             Assert.True(Play.RunUntil(() => truck.point == origin && truck.actions.Count == 0));

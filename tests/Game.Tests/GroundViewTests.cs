@@ -35,14 +35,6 @@ namespace Game.Tests
             return SimManager.instance.transform.parent.Find(name).GetComponent<T>();
         }
 
-        static void Tap(KeyCode key)
-        {
-            Input.SetKey(key, true);
-            Play.Frames(1);
-            Input.SetKey(key, false);
-            Play.Frames(1);
-        }
-
         // ---- Job 1: rally points ----
 
         [Fact]
@@ -80,7 +72,7 @@ namespace Game.Tests
             Assert.Equal(7f, RallyPoints.instance.lines[0].quad.localScale.y, 3);
 
             // In the orbital view the lines are laid over the planet.
-            Tap(Settings.instance.gameSettings.keyOrbital);
+            Play.Tap(Settings.instance.gameSettings.keyOrbital);
             Assert.Equal(GameManager.GameView.orbital, GameManager.instance.gameView);
             Assert.True(RallyPoint.instance.line.gameObject.activeSelf);
             Assert.Equal(1f, RallyLineQuad().localScale.x);
@@ -109,7 +101,7 @@ namespace Game.Tests
             RallyPoint.instance.StartRally(market);
             Play.MouseOver(RallyTarget);
             Play.Frames(1);
-            Tap(KeyCode.Escape);
+            Play.Tap(KeyCode.Escape);
             Assert.Equal(MarketPoint, market.rallyPoint);
             Assert.Equal(RallyPoint.RallyMode.off, RallyPoint.instance.rallyMode);
             Assert.False(RallyPoint.instance.marker.gameObject.activeSelf);
@@ -157,7 +149,7 @@ namespace Game.Tests
 
             // health -> spec -> off -> on: every unit's underline shows.
             for (int i = 0; i < 3; i++)
-                Tap(KeyCode.H);
+                Play.Tap(KeyCode.H);
             Assert.Equal(Overlays.UnderlineStyle.on, overlays.underline);
             Assert.Same(overlays.underlineSprites[1], overlays.underlineImg.sprite);
             Assert.True(view.underline.activeSelf);

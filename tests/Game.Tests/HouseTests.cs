@@ -30,10 +30,10 @@ namespace Game.Tests
         /// <summary>Between two steps (the game paused), so the sim's lists hold still.</summary>
         static void Between(System.Action action)
         {
-            SimManager.instance.gameSpeed = SimManager.GameSpeed.pause;
+            SimManager.instance.SetGameSpeed((int)SimManager.GameSpeed.pause);
             Assert.True(Play.RunUntil(() => !SimManager.instance.SimIsRunning()));
             action();
-            SimManager.instance.gameSpeed = SimManager.GameSpeed.fast;
+            SimManager.instance.SetGameSpeed((int)SimManager.GameSpeed.fast);
         }
 
         /// <summary>Every house of the town.</summary>
@@ -69,22 +69,6 @@ namespace Game.Tests
             return houses;
         }
 
-        /// <summary>The player's command: the unit selected, a right click on the tile.</summary>
-        static void Command(Unit unit, Point tile)
-        {
-            Select.instance.ClearUnitSelection();
-            Select.instance.AddUnitToSelection(unit, false);
-            Play.MouseOver(new Point(62, 50));
-            Play.Frames(1);
-            Play.MouseOver(tile);
-            Play.Frames(1);
-            Input.SetMouseButton(1, true);
-            Play.Frames(1);
-            Input.SetMouseButton(1, false);
-            Play.Frames(1);
-            Select.instance.ClearUnitSelection();
-        }
-
         static int Stored(StorageBuilding building, Mats.Type type)
         {
             return building.storage.NumOfMats(type, MatContainer.MatAmountParam.stored);
@@ -94,7 +78,7 @@ namespace Game.Tests
         public void RepairHouseLiberatesItAHousekeeperIsBornAndTheUnitGoesOn()
         {
             Sim sim = Play.NewGame();
-            SimManager.instance.gameSpeed = SimManager.GameSpeed.fast;
+            SimManager.instance.SetGameSpeed((int)SimManager.GameSpeed.fast);
             Assert.True(Play.RunUntil(() => Tech.TechUnlocked(Tech.TechType.liberateHouse)));
             Unit liberator = sim.simData.units.Values.First(u => u.GetWorkplace() == null);
             int born = sim.simData.unitsBorn;
@@ -103,7 +87,7 @@ namespace Game.Tests
             Assert.NotNull(Ground.instance.environs.GetHouse(house));
             Between(() => sim.horde.AddBugs(house, 0, 1f));
 
-            Command(liberator, house);
+            Play.Choose(house, new[] { liberator }, "Repair house");
             Assert.True(liberator.ActionTypeScheduled(Action.Type.liberate));
             // It fights what is there first.
             Assert.True(Play.RunUntil(() => liberator.CurrentActionType() == Action.Type.fightMelee, 600));
@@ -126,7 +110,7 @@ namespace Game.Tests
         public void ALiberatedHouseGetsAHousekeeperWhoTakesAJobAndEquipsAndTwoRecruits()
         {
             Sim sim = Play.NewGame();
-            SimManager.instance.gameSpeed = SimManager.GameSpeed.fast;
+            SimManager.instance.SetGameSpeed((int)SimManager.GameSpeed.fast);
             StorageBuilding market = (StorageBuilding)Play.Ready(new Point(64, 60), Building.Type.marketplace);
             StorageBuilding station = (StorageBuilding)Play.Ready(new Point(63, 63), Building.Type.fittingStation);
             // More jobs than the camp's refugees, who take them as they are found.
@@ -134,11 +118,8 @@ namespace Game.Tests
             Play.Ready(new Point(62, 65), Building.Type.garage);
             int born = sim.simData.unitsBorn;
             int need = House.ResourceNeed();
-            Between(() =>
-            {
-                station.storage.AddMats(Mats.Type.backpack, 1);
-                market.rallyPoint = station.point;
-            });
+            Play.Rally(market, station.point);
+            Between(() => station.storage.AddMats(Mats.Type.backpack, 1));
             House record = Liberated(sim, new[] { house }, need, need)[0];
 
             // The houses cleanup gives each empty slot its chance.
@@ -157,7 +138,7 @@ namespace Game.Tests
         public void MarketplaceWorkersSupplyHousesAndFetchFromSuppliers()
         {
             Sim sim = Play.NewGame();
-            SimManager.instance.gameSpeed = SimManager.GameSpeed.fast;
+            SimManager.instance.SetGameSpeed((int)SimManager.GameSpeed.fast);
             StorageBuilding market = (StorageBuilding)Play.Ready(new Point(64, 60), Building.Type.marketplace);
             Unit worker = New(sim, Unit.Type.housekeeper, new Point(64, 59));
             List<House> houses = Liberated(sim, Town());
@@ -190,7 +171,7 @@ namespace Game.Tests
         public void ACollectorCarriesAHousesRagsToItsWorkplace()
         {
             Sim sim = Play.NewGame();
-            SimManager.instance.gameSpeed = SimManager.GameSpeed.fast;
+            SimManager.instance.SetGameSpeed((int)SimManager.GameSpeed.fast);
             StorageBuilding market = (StorageBuilding)Play.Ready(new Point(64, 60), Building.Type.marketplace);
             Unit collector = New(sim, Unit.Type.housekeeper, new Point(64, 59));
             Unit second = New(sim, Unit.Type.housekeeper, new Point(64, 61));
@@ -220,7 +201,7 @@ namespace Game.Tests
         public void RefugeesLiveInTentsOfTheCamp()
         {
             Sim sim = Play.NewGame();
-            SimManager.instance.gameSpeed = SimManager.GameSpeed.fast;
+            SimManager.instance.SetGameSpeed((int)SimManager.GameSpeed.fast);
             Building[] tents = BuildingManager.instance.AllBuildingsOfType(Building.Type.refugeeTent);
             Unit[] refugees = sim.simData.units.Values.Where(u => u.isRefugee).ToArray();
             Assert.Equal(tents.Length, refugees.Length);

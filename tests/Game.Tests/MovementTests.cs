@@ -46,42 +46,12 @@ namespace Game.Tests
             finally { Input.SetKey(key, false); }
         }
 
-        // A key pressed for a frame and released the next (the group keys act on release).
-        static void Tap(KeyCode key)
-        {
-            WithKey(key, () => Play.Frames(1));
-            Play.Frames(1);
-        }
-
         // The new game's housekeepers (and whoever else stands there), selected by a box drawn
         // round the camp.
         static List<Unit> SelectCamp()
         {
             Drag(new Point(camp.x - 3, camp.y - 3), new Point(camp.x + 3, camp.y + 3), 0);
             return Select.instance.selectedUnits.ToList();
-        }
-
-        // Whether the hover shows this option: its cursor, and its hint (none for null).
-        static bool Shows(string text, GameCursor.CursorType cursor)
-        {
-            return GameCursor.instance.shown == cursor && (text == null ? CursorInfo.shown == null : CursorInfo.shown != null && CursorInfo.shown.StartsWith(text));
-        }
-
-        /// <summary>
-        /// The way to a context command: the units selected, the mouse over the tile, Tab until
-        /// the option shows, then a click of the command button.
-        /// </summary>
-        static void Choose(Point tile, IEnumerable<Unit> units, string text, GameCursor.CursorType cursor)
-        {
-            Select.instance.ClearUnitSelection();
-            foreach (Unit u in units)
-                Select.instance.AddUnitToSelection(u, false);
-            Play.MouseOver(tile);
-            Play.Frames(1);
-            for (int i = 0; i < 30 && !Shows(text, cursor); i++)
-                Tap(KeyCode.Tab);
-            Assert.True(Shows(text, cursor), "over " + tile + " shows " + GameCursor.instance.shown + " '" + CursorInfo.shown + "', not '" + text + "'");
-            Play.Click(tile, 1);
         }
 
         // ---- Situations, made through the game's own calls ----
@@ -121,7 +91,7 @@ namespace Game.Tests
         // The player pauses the game: orders are still given, nothing moves.
         static void Pause()
         {
-            SimManager.instance.gameSpeed = SimManager.GameSpeed.pause;
+            SimManager.instance.SetGameSpeed((int)SimManager.GameSpeed.pause);
         }
 
         static ActionMoveTo Move(Unit unit)
@@ -365,14 +335,14 @@ namespace Game.Tests
         {
             Sim sim = Play.NewGame();
             List<Unit> group = SelectCamp();
-            WithKey(KeyCode.LeftAlt, () => Tap(KeyCode.Alpha2));
+            WithKey(KeyCode.LeftAlt, () => Play.Tap(KeyCode.Alpha2));
             Assert.Equal(group.Select(u => u.ID), sim.simData.selectGroups[1]);
 
             Play.Click(new Point(66, 52), 0);
             Assert.Empty(Select.instance.selectedUnits);
             Assert.All(group, u => Assert.False(UnitManager.instance.GetUnitObject(u).underline.activeSelf));
 
-            Tap(KeyCode.Alpha2);
+            Play.Tap(KeyCode.Alpha2);
             Assert.Equal(group, Select.instance.selectedUnits);
             Assert.Equal("unitSelection", Sound.instance.lastPlayed);
             Assert.All(group, u => Assert.True(UnitManager.instance.GetUnitObject(u).underline.activeSelf));
@@ -395,9 +365,6 @@ namespace Game.Tests
             Unit trucker = Crew(Unit.Type.housekeeper, truck);
             Unit hitcher = New(Unit.Type.housekeeper, new Point(72, 50));
             Arrive(sim, wounded, driver, cart, raft, sailor, baloon, pilot, truck, trucker, hitcher);
-            // Bugs enough for an empty area to raise a giant.
-            sim.horde.AddBugs(new Point(72, 38), 0, 1100f);
-            Assert.True(Play.RunUntil(() => sim.simData.giants.Count > 0 && Ground.instance.enemySpawner.GetGiantObject(sim.simData.giants[0].ID) != null));
             wounded.Hurt(6f);
             cart.mats.AddMats(Mats.Type.bandage, 2);
             Pause();
@@ -410,36 +377,29 @@ namespace Game.Tests
             Assert.Equal(2, UnitManager.instance.multiOptions);
             Assert.Equal("Heal at cart\nTAB-change command", CursorInfo.shown);
             Assert.Equal(GameCursor.CursorType.heal, GameCursor.instance.shown);
-            Tap(KeyCode.Tab);
+            Play.Tap(KeyCode.Tab);
             Assert.Equal("Drive cart\nTAB-change command", CursorInfo.shown);
             Assert.Equal(GameCursor.CursorType.drive, GameCursor.instance.shown);
-            Tap(KeyCode.Tab);
+            Play.Tap(KeyCode.Tab);
             Assert.StartsWith("Heal at cart", CursorInfo.shown);
 
-            // 2 heal at a vehicle
-            Play.Click(cart.point, 1);
-            Assert.Equal(new[] { Action.Type.getHealing }, Actions(wounded));
-            Assert.Equal("unitConfirmation", Sound.instance.lastPlayed);
             // 3 drive a ground vehicle
-            Choose(cart.point, new[] { driver }, "Drive cart", GameCursor.CursorType.drive);
+            Play.Choose(cart.point, new[] { driver }, "Drive cart", GameCursor.CursorType.drive);
             Assert.Same(cart, driver.inVehicle);
             Assert.Equal(new[] { Action.Type.moveTo }, Actions(driver));
             Assert.DoesNotContain(driver, Select.instance.selectedUnits);
             // 4 board a boat: the walk to the shore, then the drive
-            Choose(raft.point, new[] { sailor }, "Board raft", GameCursor.CursorType.enter);
+            Play.Choose(raft.point, new[] { sailor }, "Board raft", GameCursor.CursorType.enter);
             Assert.Same(raft, sailor.inVehicle);
             Assert.Equal(new[] { Action.Type.moveTo, Action.Type.drive }, Actions(sailor));
             // 5 pilot an air vehicle
-            Choose(baloon.point, new[] { pilot }, "Board balloon", GameCursor.CursorType.drive);
+            Play.Choose(baloon.point, new[] { pilot }, "Board balloon", GameCursor.CursorType.drive);
             Assert.Same(baloon, pilot.inVehicle);
             // 6 a truck picks a unit up
-            Choose(hitcher.point, new[] { truck }, "Pick up housekeeper", GameCursor.CursorType.pickup);
+            Play.Choose(hitcher.point, new[] { truck }, "Pick up housekeeper", GameCursor.CursorType.pickup);
             Assert.Equal(new[] { Action.Type.moveTo }, Actions(truck));
             Assert.Equal(new[] { Action.Type.drive }, Actions(hitcher));
-            // 1 a giant: its fighters follow and fight it
-            Unit[] fighters = { wounded, hitcher };
-            Choose(sim.simData.giants[0].point, fighters, null, GameCursor.CursorType.melee);
-            Assert.All(fighters, u => Assert.Equal(new[] { Action.Type.follow, Action.Type.fightGiant }, Actions(u)));
+            Assert.Equal("unitConfirmation", Sound.instance.lastPlayed);
         }
 
         [Fact]
@@ -456,18 +416,12 @@ namespace Game.Tests
             sim.horde.AddBugs(camp.point, 0, 3f);
             Pause();
 
-            // 7 a ruined house of the city: go there ready to fight, and repair it
-            Point house = new Point(68, 61);
-            Assert.True(BuildingManager.instance.Liberation(house) < 100f);
-            Choose(house, new[] { walker }, "Repair house", GameCursor.CursorType.normal);
-            Assert.Equal(new[] { Action.Type.moveTo, Action.Type.liberate }, Actions(walker));
-            Assert.True(Move(walker).attackMove);
             // 8 a building with enemies on it: a plain move there
-            Choose(camp.point, new[] { walker }, null, GameCursor.CursorType.normal);
+            Play.Choose(camp.point, new[] { walker }, null, GameCursor.CursorType.normal);
             Assert.Equal(new[] { Action.Type.moveTo }, Actions(walker));
             Assert.Equal(camp.point, Move(walker).destination);
             // 30 a crewed boat lands its crew on the shore
-            Choose(new Point(57, 46), new[] { raft }, "Disembark", GameCursor.CursorType.moveTo);
+            Play.Choose(new Point(57, 46), new[] { raft }, "Disembark", GameCursor.CursorType.moveTo);
             Assert.Equal(new[] { Action.Type.moveTo, Action.Type.deploy }, Actions(raft));
         }
 
@@ -475,20 +429,16 @@ namespace Game.Tests
         public void HoveringABuildingOffersItsJobs()
         {
             Sim sim = Play.NewGame();
-            // No building of the data fires cannons; the marketplace stands in for one here.
-            BuildingManager.instance.blueprints[(int)Building.Type.marketplace].functionCannon = true;
             // Placed in one step, so the game is paused before they first look for workers.
             Building Add(Building.Type type, Point at) => BuildingManager.instance.AddBuilding(at, type);
             Building lumber = Add(Building.Type.lumberCamp, new Point(62, 46));
             Building mine = Add(Building.Type.mine, new Point(64, 46));
-            Building cannon = Add(Building.Type.marketplace, new Point(66, 46));
             Building wall = Add(Building.Type.palisade, new Point(68, 46));
             Building small = Add(Building.Type.smallCamp, new Point(70, 46));
-            Building large = Add(Building.Type.largeStorage, new Point(72, 46));
             Building port = Add(Building.Type.port, new Point(54, 44));
             Building site = Add(Building.Type.mediumStorage, new Point(74, 46));
             Assert.True(Play.RunUntil(() => sim.simData.buildings.ContainsValue(site)));
-            foreach (Building b in new[] { lumber, mine, cannon, wall, small, large, port })
+            foreach (Building b in new[] { lumber, mine, wall, small, port })
             {
                 b.FinishConstruction();
                 b.Repair(b.GetBlueprint().hitpoints);
@@ -496,55 +446,45 @@ namespace Game.Tests
 
             Unit[] keepers = Enumerable.Range(0, 6).Select(i => New(Unit.Type.housekeeper, new Point(62 + 2 * i, 48))).ToArray();
             Unit recruit = New(Unit.Type.recruit, new Point(64, 44));
-            Unit soldier = New(Unit.Type.recruit, new Point(66, 44));
             Unit archer = New(Unit.Type.recruit, new Point(68, 44));
             Unit cart = New(Unit.Type.cart, new Point(70, 44));
             Unit carter = Crew(Unit.Type.housekeeper, cart);
-            Unit truck = New(Unit.Type.truck, new Point(72, 44));
-            Unit trucker = Crew(Unit.Type.housekeeper, truck);
             Unit raft = New(Unit.Type.raft, new Point(53, 44));
             Unit barge = New(Unit.Type.barge, new Point(53, 42));
             Unit bargee = Crew(Unit.Type.housekeeper, barge);
-            Arrive(sim, keepers.Concat(new[] { recruit, soldier, archer, cart, carter, truck, trucker, raft, barge, bargee }).ToArray());
+            Arrive(sim, keepers.Concat(new[] { recruit, archer, cart, carter, raft, barge, bargee }).ToArray());
             archer.AddEquipment(Mats.Type.bow);
-            // The workers in place: a recruit in the mine, housekeepers on the cannon, the wall
-            // and the storages, a raft in the port.
+            // The workers in place: a recruit in the mine, housekeepers on the wall and the
+            // storage, a raft in the port.
             recruit.SetWorkplace(mine);
-            keepers[1].SetWorkplace(cannon);
             keepers[2].SetWorkplace(wall);
             keepers[3].SetWorkplace(small);
-            keepers[4].SetWorkplace(large);
             raft.SetWorkplace(port);
             Pause();
 
             // 9 a free job
-            Choose(lumber.point, new[] { keepers[0] }, "Assign job in lumber camp", GameCursor.CursorType.enter);
+            Play.Choose(lumber.point, new[] { keepers[0] }, "Assign job in lumber camp", GameCursor.CursorType.enter);
             Assert.Same(lumber, keepers[0].GetWorkplace());
             Assert.Equal(new[] { Action.Type.moveTo, Action.Type.gatherResource }, Actions(keepers[0]));
             // 14 housekeepers for soldiers
-            Choose(mine.point, new[] { keepers[5] }, "Replace soldiers with housekeepers", GameCursor.CursorType.enter);
+            Play.Choose(mine.point, new[] { keepers[5] }, "Replace soldiers with housekeepers", GameCursor.CursorType.enter);
             Assert.Same(mine, keepers[5].GetWorkplace());
             Assert.DoesNotContain(recruit, mine.workers);
             Assert.Equal(new[] { Action.Type.moveTo, Action.Type.gatherResource }, Actions(keepers[5]));
-            // 15 soldiers for a cannon's workers, 16 ranged soldiers for a wall's
-            Choose(cannon.point, new[] { soldier }, "Replace workers with soldiers", GameCursor.CursorType.enter);
-            Assert.Same(cannon, soldier.GetWorkplace());
-            Assert.Equal(new[] { Action.Type.moveTo }, Actions(soldier));
-            Choose(wall.point, new[] { archer }, "Replace workers with soldiers", GameCursor.CursorType.enter);
+            // 16 ranged soldiers for a wall's workers (15, a cannon's, takes the same way)
+            Play.Choose(wall.point, new[] { archer }, "Replace workers with soldiers", GameCursor.CursorType.enter);
             Assert.Same(wall, archer.GetWorkplace());
             Assert.DoesNotContain(keepers[2], wall.workers);
-            // 17 carts and 18 trucks for a storage's walkers
-            Choose(small.point, new[] { cart }, "Replace workers with carts", GameCursor.CursorType.enter);
+            // 17 carts for a storage's walkers (18, trucks, takes the same way)
+            Play.Choose(small.point, new[] { cart }, "Replace workers with carts", GameCursor.CursorType.enter);
             Assert.Same(small, cart.GetWorkplace());
             Assert.Equal(new[] { Action.Type.moveTo }, Actions(cart));
-            Choose(large.point, new[] { truck }, "Replace workers with trucks", GameCursor.CursorType.enter);
-            Assert.Same(large, truck.GetWorkplace());
             // 19 barges for rafts
-            Choose(port.point, new[] { barge }, "Replace rafts with barges", GameCursor.CursorType.enter);
+            Play.Choose(port.point, new[] { barge }, "Replace rafts with barges", GameCursor.CursorType.enter);
             Assert.Same(port, barge.GetWorkplace());
             Assert.DoesNotContain(raft, port.workers);
             // 29 a building site
-            Choose(site.point, new[] { keepers[3] }, "Construct medium storage", GameCursor.CursorType.construct);
+            Play.Choose(site.point, new[] { keepers[3] }, "Construct medium storage", GameCursor.CursorType.construct);
             Assert.Equal(new[] { Action.Type.construct }, Actions(keepers[3]));
         }
 
@@ -558,7 +498,7 @@ namespace Game.Tests
             Pause();
 
             // 3 stone a site, 2 carried a housekeeper: two for each site, the ninth stays.
-            Choose(sites[0].point, keepers, "Construct concrete wall", GameCursor.CursorType.construct);
+            Play.Choose(sites[0].point, keepers, "Construct concrete wall", GameCursor.CursorType.construct);
             List<Building> ordered = keepers.SelectMany(u => u.actions.OfType<ActionConstruct>()).Select(a => a.building).ToList();
             Assert.Equal(8, ordered.Count);
             Assert.All(sites, site => Assert.Equal(2, ordered.Count(b => b == site)));
@@ -573,82 +513,43 @@ namespace Game.Tests
             Building Add(Building.Type type, Point at) => BuildingManager.instance.AddBuilding(at, type);
             StorageBuilding fitting = (StorageBuilding)Add(Building.Type.fittingStation, new Point(62, 46));
             StorageBuilding range = (StorageBuilding)Add(Building.Type.firingRange, new Point(64, 46));
-            Building port = Add(Building.Type.port, new Point(54, 44));
-            Building otherPort = Add(Building.Type.port, new Point(54, 30));
-            Building hospital = Add(Building.Type.fieldHospital, new Point(66, 46));
-            LaunchPadBuilding pad = (LaunchPadBuilding)Add(Building.Type.launchPad, new Point(68, 46));
-            Building ramp = Add(Building.Type.spaceShuttleRamp, new Point(70, 46));
             StorageBuilding storage = (StorageBuilding)Add(Building.Type.mediumStorage, new Point(72, 46));
             StorageBuilding cartMaker = (StorageBuilding)Add(Building.Type.cartMaker, new Point(74, 46));
-            Building garage = Add(Building.Type.garage, new Point(76, 46));
-            Building container = Add(Building.Type.smallCamp, new Point(78, 46));
-            Assert.True(Play.RunUntil(() => sim.simData.buildings.ContainsValue(container)));
-            foreach (Building b in new[] { fitting, range, port, otherPort, hospital, pad, ramp, storage, cartMaker, garage, container })
+            Assert.True(Play.RunUntil(() => sim.simData.buildings.ContainsValue(cartMaker)));
+            foreach (Building b in new[] { fitting, range, storage, cartMaker })
             {
                 b.FinishConstruction();
                 b.Repair(b.GetBlueprint().hitpoints);
             }
 
-            Unit[] keepers = Enumerable.Range(0, 6).Select(i => New(Unit.Type.housekeeper, new Point(62 + 2 * i, 48))).ToArray();
+            Unit[] keepers = Enumerable.Range(0, 3).Select(i => New(Unit.Type.housekeeper, new Point(62 + 2 * i, 48))).ToArray();
             Unit archer = New(Unit.Type.recruit, new Point(64, 44));
-            Unit sailor = New(Unit.Type.recruit, new Point(66, 44));
             Unit cart = New(Unit.Type.cart, new Point(70, 44));
             Unit carter = Crew(Unit.Type.housekeeper, cart);
-            Unit truck = New(Unit.Type.truck, new Point(72, 44));
-            Unit trucker = Crew(Unit.Type.housekeeper, truck);
-            Unit nukeTruck = New(Unit.Type.truck, new Point(74, 44));
-            Unit nukeDriver = Crew(Unit.Type.housekeeper, nukeTruck);
-            Arrive(sim, keepers.Concat(new[] { archer, sailor, cart, carter, truck, trucker, nukeTruck, nukeDriver }).ToArray());
-            Unit nuke = Crew(Unit.Type.nuke, nukeTruck);
-            Arrive(sim, nuke);
+            Arrive(sim, keepers.Concat(new[] { archer, cart, carter }).ToArray());
             archer.AddEquipment(Mats.Type.bow);
             keepers[1].AddEquipment(Mats.Type.woodenBat);
             fitting.storage.AddMats(Mats.Type.woodenBat, 2);
             range.storage.AddMats(Mats.Type.bow, 2);
             storage.storage.AddMats(Mats.Type.bandage, 5);
             cartMaker.storage.AddMats(Mats.Type.cart, 1);
-            // The rally point tool sets this when the player points the port at the other port.
-            port.rallyPoint = otherPort.point;
-            keepers[2].Hurt(3f);
-            truck.Hurt(10f);
             Pause();
 
             // 10 train and 11 retrain in melee, 12 train and 13 retrain in ranged combat
-            Choose(fitting.point, new[] { keepers[0] }, "Train in melee combat in fitting station", GameCursor.CursorType.pickup);
+            Play.Choose(fitting.point, new[] { keepers[0] }, "Train in melee combat in fitting station", GameCursor.CursorType.pickup);
             Assert.Equal(new[] { Action.Type.moveTo, Action.Type.equip }, Actions(keepers[0]));
-            Choose(fitting.point, new[] { archer }, "Retrain in melee combat in fitting station", GameCursor.CursorType.pickup);
+            Play.Choose(fitting.point, new[] { archer }, "Retrain in melee combat in fitting station", GameCursor.CursorType.pickup);
             Assert.Equal(new[] { Action.Type.moveTo, Action.Type.equip }, Actions(archer));
-            Choose(range.point, new[] { keepers[3] }, "Train in ranged combat in firing range", GameCursor.CursorType.pickup);
-            Assert.Equal(new[] { Action.Type.moveTo, Action.Type.equip }, Actions(keepers[3]));
-            Choose(range.point, new[] { keepers[1] }, "Retrain in ranged combat in firing range", GameCursor.CursorType.pickup);
+            Play.Choose(range.point, new[] { keepers[2] }, "Train in ranged combat in firing range", GameCursor.CursorType.pickup);
+            Assert.Equal(new[] { Action.Type.moveTo, Action.Type.equip }, Actions(keepers[2]));
+            Play.Choose(range.point, new[] { keepers[1] }, "Retrain in ranged combat in firing range", GameCursor.CursorType.pickup);
             Assert.Equal(new[] { Action.Type.moveTo, Action.Type.equip }, Actions(keepers[1]));
-            // 20 the ship transfer of a port that rallies to another port
-            Choose(port.point, new[] { sailor }, "Go to ship transfer", GameCursor.CursorType.drive);
-            Assert.Equal(new[] { Action.Type.moveTo, Action.Type.transfer }, Actions(sailor).Take(2));
-            // 21 the hospital
-            Choose(hospital.point, new[] { keepers[2] }, "Get medical treatment in field hospital", GameCursor.CursorType.heal);
-            Assert.Equal(new[] { Action.Type.inHospital }, Actions(keepers[2]));
-            // 22 a nuke brought to the launch pad
-            Choose(pad.point, new[] { nukeTruck }, "Install nuke", GameCursor.CursorType.enter);
-            Assert.Equal(new[] { Action.Type.moveTo }, Actions(nukeTruck));
-            Assert.Same(nuke, pad.nukeOnThaWay);
-            // 23 the space shuttle
-            Choose(ramp.point, new[] { keepers[4] }, "Board space shuttle", GameCursor.CursorType.enter);
-            Assert.Equal(new[] { Action.Type.boardSpaceShuttle }, Actions(keepers[4]));
             // 24 supplies fetched from a storage, and back
-            Choose(storage.point, new[] { cart }, "Pick up supplies from medium storage", GameCursor.CursorType.pickup);
+            Play.Choose(storage.point, new[] { cart }, "Pick up supplies from medium storage", GameCursor.CursorType.pickup);
             Assert.Equal(new[] { Action.Type.moveTo, Action.Type.deliverMats, Action.Type.moveTo }, Actions(cart));
-            // 25 a vehicle picked up from its factory, 26 given back
-            Choose(cartMaker.point, new[] { keepers[5] }, "Pick up cart from cart maker", GameCursor.CursorType.drive);
-            Assert.Equal(new[] { Action.Type.pickupVehicle }, Actions(keepers[5]));
-            Choose(cartMaker.point, new[] { cart }, "Return vehicle", GameCursor.CursorType.enter);
-            Assert.Equal(new[] { Action.Type.returnVehicle }, Actions(cart));
-            // 27 repairs, then back
-            Choose(garage.point, new[] { truck }, "Send for repairs", GameCursor.CursorType.heal);
-            Assert.Equal(new[] { Action.Type.getRepairs, Action.Type.moveTo }, Actions(truck));
-            // 28 a container loaded
-            Choose(container.point, new[] { truck }, "Pick up small camp", GameCursor.CursorType.pickup);
-            Assert.Equal(new[] { Action.Type.pickupContainer }, Actions(truck));
+            // 25 a vehicle picked up from its factory
+            Play.Choose(cartMaker.point, new[] { keepers[0] }, "Pick up cart from cart maker", GameCursor.CursorType.drive);
+            Assert.Equal(new[] { Action.Type.pickupVehicle }, Actions(keepers[0]));
         }
 
         // ---- The rules the paths rest on ----

@@ -17,46 +17,6 @@ namespace Game.Tests
                 Input.SetKey(key, false);
         }
 
-        // ---- The player's hands ----
-
-        static void Press(KeyCode key)
-        {
-            Input.SetKey(key, true);
-            Play.Frames(1);
-            Input.SetKey(key, false);
-            Play.Frames(1);
-        }
-
-        /// <summary>
-        /// The units selected and the mouse over the tile, Tab through the options: true when
-        /// the one starting with text shows.
-        /// </summary>
-        static bool Offers(Point tile, IEnumerable<Unit> units, string text)
-        {
-            Select.instance.ClearUnitSelection();
-            foreach (Unit u in units)
-                Select.instance.AddUnitToSelection(u, false);
-            Play.MouseOver(tile);
-            Play.Frames(1);
-            for (int i = 0; i < 10; i++)
-            {
-                if (CursorInfo.shown != null && CursorInfo.shown.StartsWith(text))
-                    return true;
-                Press(KeyCode.Tab);
-            }
-            return false;
-        }
-
-        // The option chosen with a click of the command button.
-        static void Choose(Point tile, IEnumerable<Unit> units, string text)
-        {
-            Assert.True(Offers(tile, units, text), "no '" + text + "' over " + tile);
-            Input.SetMouseButton(1, true);
-            Play.Frames(1);
-            Input.SetMouseButton(1, false);
-            Play.Frames(1);
-        }
-
         // ---- Situations, made through the game's own calls ----
 
         static Building Open(Sim sim, Building.Type type, Point at)
@@ -93,16 +53,6 @@ namespace Game.Tests
             return truck;
         }
 
-        // The building clicked, its panel's rally point button, and a click on the tile.
-        static void SetRally(Building building, Point tile)
-        {
-            Play.Click(building.point, 0);
-            Assert.Same(building, Select.instance.selectedBuilding);
-            RallyPoint.instance.StartRally(building);
-            Play.Click(tile, 0);
-            Assert.Equal(tile, building.rallyPoint);
-        }
-
         static Unit FirstOf(Sim sim, Unit.Type type)
         {
             return sim.simData.units.Values.FirstOrDefault(u => u.type == type);
@@ -124,13 +74,13 @@ namespace Game.Tests
             New(sim, Unit.Type.housekeeper, new Point(63, 48)).SetWorkplace(garage);
             Unit truck = Truck(sim, new Point(62, 52));
             Assert.True(Play.RunUntil(() => garage.storage.NumOfMats(Mats.Type.nuke, MatContainer.MatAmountParam.stored) == 1, 4000));
-            Choose(garage.point, new[] { truck }, "Pick up supplies from garage");
+            Play.Choose(garage.point, new[] { truck }, "Pick up supplies from garage");
             Unit nuke = null;
             Assert.True(Play.RunUntil(() => (nuke = truck.NukeInCargo()) != null && nuke.IsSeatedCrew()));
             Assert.Equal(0, garage.storage.NumOfMats(Mats.Type.nuke, MatContainer.MatAmountParam.stored));
 
             // The truck drives the nuke onto the pad, which is then loaded; the nuke unit is gone.
-            Choose(pad.point, new[] { truck }, "Install nuke");
+            Play.Choose(pad.point, new[] { truck }, "Install nuke");
             Assert.Same(nuke, pad.nukeOnThaWay);
             Assert.Equal(LaunchPadBuilding.LaunchStatus.nukeOnTheWay, pad.NukeStatus());
             Assert.True(Play.RunUntil(() => pad.nukeLoaded && !sim.simData.units.ContainsKey(nuke.ID) && Sim.nukes == 1));
@@ -145,7 +95,7 @@ namespace Game.Tests
             Assert.True(Play.RunUntil(() => truck.point != pad.point));
             Play.Click(pad.point, 0);
             RallyPoint.instance.StartRally(pad);
-            Press(Settings.instance.gameSettings.keyOrbital);
+            Play.Tap(Settings.instance.gameSettings.keyOrbital);
             Point target = new Point(66, 20);
             Assert.True(Ground.instance.patch.OutOfBounds(target));
             OrbitalTests.ClickOrbit(target, 0);
@@ -154,7 +104,7 @@ namespace Game.Tests
             // The pad's line is among the rally lines, kept on the planet's dark side too.
             Play.Frames(1);
             Assert.True(Assert.Single(RallyPoints.instance.lines).neverHide);
-            Press(Settings.instance.gameSettings.keyOrbital);
+            Play.Tap(Settings.instance.gameSettings.keyOrbital);
             Unit rocket = null;
             Assert.True(Play.RunUntil(() => (rocket = FirstOf(sim, Unit.Type.rocket)) != null));
             Assert.False(pad.nukeLoaded);
@@ -181,7 +131,7 @@ namespace Game.Tests
             Point at = new Point(66, 48);
             Open(sim, Building.Type.launchPad, at);
             Unit truck = NukeTruck(sim, new Point(62, 52));
-            Choose(at, new[] { truck }, "Install nuke");
+            Play.Choose(at, new[] { truck }, "Install nuke");
 
             // Saved and loaded while the truck drives: the loaded pad still waits for the nuke.
             SimManager.instance.SaveGame("nuke");
@@ -224,7 +174,7 @@ namespace Game.Tests
             Assert.True(Play.RunUntil(() => sim.horde.killNuke.Count == 0 && !sim.hive.nukeOff, 20));
 
             // In orbit a boom shows over the blast.
-            Press(Settings.instance.gameSettings.keyOrbital);
+            Play.Tap(Settings.instance.gameSettings.keyOrbital);
             Assert.Equal(GameManager.GameView.orbital, GameManager.instance.gameView);
             sim.DetonateNuke(blast);
             Play.Frames(1);
@@ -240,9 +190,9 @@ namespace Game.Tests
             List<Unit> keepers = sim.simData.units.Values.Where(u => u.type == Unit.Type.housekeeper).Take(3).ToList();
 
             // They wait on the ramp, hidden, until the ramp is clicked and given its rally point.
-            Choose(ramp.point, keepers, "Board space shuttle");
+            Play.Choose(ramp.point, keepers, "Board space shuttle");
             Assert.True(Play.RunUntil(() => ramp.OcupiedSpace() == keepers.Count));
-            SetRally(ramp, landing);
+            Play.Rally(ramp, landing);
             Unit shuttle = null;
             Assert.True(Play.RunUntil(() => (shuttle = FirstOf(sim, Unit.Type.spaceShuttle)) != null));
             Assert.Equal(keepers.Select(k => k.ID).OrderBy(id => id), shuttle.crew.Select(c => c.ID).OrderBy(id => id));
@@ -281,10 +231,10 @@ namespace Game.Tests
             LaunchPadBuilding pad = (LaunchPadBuilding)Open(sim, Building.Type.launchPad, new Point(66, 48));
             Unit first = NukeTruck(sim, new Point(62, 52));
             Unit second = NukeTruck(sim, new Point(64, 52));
-            Choose(pad.point, new[] { first }, "Install nuke");
-            Assert.False(Offers(pad.point, new[] { second }, "Install nuke"));
+            Play.Choose(pad.point, new[] { first }, "Install nuke");
+            Assert.False(Play.Hover(pad.point, new[] { second }, "Install nuke"));
             Assert.True(Play.RunUntil(() => pad.nukeLoaded));
-            Assert.False(Offers(pad.point, new[] { second }, "Install nuke"));
+            Assert.False(Play.Hover(pad.point, new[] { second }, "Install nuke"));
             Assert.NotNull(second.NukeInCargo());
 
             // Eleven for a shuttle of ten: the nearest ten board, the last is not taken.
@@ -292,13 +242,13 @@ namespace Game.Tests
             List<Unit> keepers = sim.simData.units.Values.Where(u => u.type == Unit.Type.housekeeper && u.inVehicle == null).ToList();
             while (keepers.Count < LaunchPadBuilding.passangerCapacity + 1)
                 keepers.Add(New(sim, Unit.Type.housekeeper, new Point(60, 52 + keepers.Count % 4)));
-            Choose(ramp.point, keepers, "Board space shuttle");
+            Play.Choose(ramp.point, keepers, "Board space shuttle");
             Unit left = keepers.Single(k => !k.ActionTypeScheduled(Action.Type.boardSpaceShuttle));
             Assert.True(Play.RunUntil(() => ramp.OcupiedSpace() == LaunchPadBuilding.passangerCapacity));
-            Assert.False(Offers(ramp.point, new[] { left }, "Board space shuttle"));
+            Assert.False(Play.Hover(ramp.point, new[] { left }, "Board space shuttle"));
 
             // With no rally point the full shuttle waits; given one, it leaves with the ten.
-            SetRally(ramp, new Point(58, 40));
+            Play.Rally(ramp, new Point(58, 40));
             Unit shuttle = null;
             Assert.True(Play.RunUntil(() => (shuttle = FirstOf(sim, Unit.Type.spaceShuttle)) != null));
             Assert.Equal(LaunchPadBuilding.passangerCapacity, shuttle.crew.Count);

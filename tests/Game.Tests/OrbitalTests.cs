@@ -28,14 +28,6 @@ namespace Game.Tests
             return sim;
         }
 
-        static void Press(KeyCode key)
-        {
-            Input.SetKey(key, true);
-            Play.Frames(1);
-            Input.SetKey(key, false);
-            Play.Frames(1);
-        }
-
         /// <summary>
         /// The mouse over a tile in orbit: the stand-in camera maps a pixel to a world unit on its
         /// own right/up plane, the screen centre on the camera.
@@ -60,8 +52,8 @@ namespace Game.Tests
         // within one frame, and the sim does not move on after it.
         static SatView PausedInOrbit()
         {
-            SimManager.instance.gameSpeed = SimManager.GameSpeed.pause;
-            Press(Settings.instance.gameSettings.keyOrbital);
+            SimManager.instance.SetGameSpeed((int)SimManager.GameSpeed.pause);
+            Play.Tap(Settings.instance.gameSettings.keyOrbital);
             Assert.Equal(GameManager.GameView.orbital, GameManager.instance.gameView);
             return SatView.instance;
         }
@@ -70,7 +62,7 @@ namespace Game.Tests
         public void SwitchingToOrbitAndBackPreparesTheGroundWhereTheViewReturns()
         {
             Play.NewGame();
-            Press(Settings.instance.gameSettings.keyOrbital);
+            Play.Tap(Settings.instance.gameSettings.keyOrbital);
 
             // The orbit looks at what the ground view showed: the camp is in the middle.
             Assert.Equal(GameManager.GameView.orbital, GameManager.instance.gameView);
@@ -84,7 +76,7 @@ namespace Game.Tests
             Input.SetKey(KeyCode.RightArrow, false);
             Point aim = GameManager.instance.PointUnderMouse();
             Assert.True(aim.x > camp.x + 5, "aimed at " + aim);
-            Press(Settings.instance.gameSettings.keyOrbital);
+            Play.Tap(Settings.instance.gameSettings.keyOrbital);
 
             Assert.Equal(GameManager.GameView.ground, GameManager.instance.gameView);
             Assert.Equal(aim, Ground.instance.patch.center);
@@ -147,7 +139,7 @@ namespace Game.Tests
         public void UnitsCommandedInOrbitGoToTheTileUnderTheMouse()
         {
             Sim sim = Play.NewGame();
-            Press(Settings.instance.gameSettings.keyOrbital);
+            Play.Tap(Settings.instance.gameSettings.keyOrbital);
             Unit refugee = sim.simData.units.Values.First();
             Point target = new Point(camp.x + 4, camp.y - 2);
             Assert.Equal(Biome.BiomeType.grass, Grid.instance.GetBiome(target).type);
@@ -180,7 +172,7 @@ namespace Game.Tests
             Point home = refugee.point;
             Assert.Contains(home, sat.buildings.Keys);
             Assert.Contains(home, sat.units.Keys);
-            SimManager.instance.gameSpeed = SimManager.GameSpeed.normal;
+            SimManager.instance.SetGameSpeed((int)SimManager.GameSpeed.normal);
             BuildingManager.instance.Demolish(home);
             refugee.Die();
             Assert.True(Play.RunUntil(() => !sat.buildings.ContainsKey(home) && !sat.units.ContainsKey(home)));

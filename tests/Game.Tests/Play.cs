@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Brinetor;
 using Host;
 using UnityEngine;
@@ -74,6 +75,54 @@ namespace Game.Tests
             Frames(1);
             Input.SetMouseButton(button, false);
             Frames(1);
+        }
+
+        /// <summary>A key pressed for a frame and released the next (the group keys act on release).</summary>
+        public static void Tap(KeyCode key)
+        {
+            Input.SetKey(key, true);
+            Frames(1);
+            Input.SetKey(key, false);
+            Frames(1);
+        }
+
+        /// <summary>Whether the hover's hint starts with text (null: no hint) and its cursor is the given one.</summary>
+        public static bool Offers(string text, GameCursor.CursorType? cursor = null)
+        {
+            return (text == null ? CursorInfo.shown == null : CursorInfo.shown != null && CursorInfo.shown.StartsWith(text))
+                && (cursor == null || GameCursor.instance.shown == cursor);
+        }
+
+        /// <summary>
+        /// The units selected and the mouse over the tile, Tab until the option shows: true when it does.
+        /// </summary>
+        public static bool Hover(Point tile, IEnumerable<Unit> units, string text, GameCursor.CursorType? cursor = null)
+        {
+            Select.instance.ClearUnitSelection();
+            foreach (Unit unit in units)
+                Select.instance.AddUnitToSelection(unit, false);
+            MouseOver(tile);
+            Frames(1);
+            for (int i = 0; i < 30 && !Offers(text, cursor); i++)
+                Tap(KeyCode.Tab);
+            return Offers(text, cursor);
+        }
+
+        /// <summary>The player's command: the option hovered, then a click of the command button.</summary>
+        public static void Choose(Point tile, IEnumerable<Unit> units, string text, GameCursor.CursorType? cursor = null)
+        {
+            Assert.True(Hover(tile, units, text, cursor), "over " + tile + " shows " + GameCursor.instance.shown + " '" + CursorInfo.shown + "', not '" + text + "'");
+            Click(tile, 1);
+        }
+
+        /// <summary>The building selected by a click, its rally button, then a click on the tile.</summary>
+        public static void Rally(Building building, Point tile)
+        {
+            Click(building.point, 0);
+            Assert.Same(building, Select.instance.selectedBuilding);
+            RallyPoint.instance.StartRally(building);
+            Click(tile, 0);
+            Assert.Equal(tile, building.rallyPoint);
         }
 
         /// <summary>The building panel, once a click has selected the building and a frame has filled it.</summary>

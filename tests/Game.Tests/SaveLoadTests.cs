@@ -178,7 +178,7 @@ namespace Game.Tests
             Sim sim = Play.NewGame();
             string autosave = PathsAndDirs.DataPath() + "Autosave1.sav";
             File.Delete(autosave);
-            SimManager.instance.gameSpeed = SimManager.GameSpeed.fast;
+            SimManager.instance.SetGameSpeed((int)SimManager.GameSpeed.fast);
             Assert.True(Play.RunUntil(() => File.Exists(autosave)));
             Assert.Equal(1, sim.simData.lastAutosaveIndex);
             Assert.True(sim.simData.timeSinceAutoSaved < SimManager.instance.autosaveInterval / 2);

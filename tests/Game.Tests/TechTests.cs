@@ -29,11 +29,11 @@ namespace Game.Tests
             Assert.False(Tech.TechUnlocked(waitType));
 
             // It counts sim time: none while paused.
-            SimManager.instance.gameSpeed = SimManager.GameSpeed.pause;
+            SimManager.instance.SetGameSpeed((int)SimManager.GameSpeed.pause);
             float timer = wait.timer;
             Play.Frames(5);
             Assert.Equal(timer, wait.timer);
-            SimManager.instance.gameSpeed = SimManager.GameSpeed.fast;
+            SimManager.instance.SetGameSpeed((int)SimManager.GameSpeed.fast);
             Assert.True(Play.RunUntil(() => data.techProgress[(int)waitType] >= 0.5f));
             Assert.False(Tech.TechUnlocked(waitType));
             Assert.True(Play.RunUntil(() => Tech.TechUnlocked(waitType)));

@@ -19,34 +19,6 @@ namespace Game.Tests
                 Input.SetKey(key, false);
         }
 
-        static bool Shows(string text)
-        {
-            return CursorInfo.shown != null && CursorInfo.shown.StartsWith(text);
-        }
-
-        /// <summary>
-        /// The player's command: the units selected, the mouse over the tile, Tab until the option
-        /// shows, a right click.
-        /// </summary>
-        static void Choose(Point tile, string text, params Unit[] units)
-        {
-            Select.instance.ClearUnitSelection();
-            foreach (Unit u in units)
-                Select.instance.AddUnitToSelection(u, false);
-            Play.MouseOver(tile);
-            Play.Frames(1);
-            for (int i = 0; i < 30 && !Shows(text); i++)
-            {
-                Input.SetKey(KeyCode.Tab, true);
-                Play.Frames(1);
-                Input.SetKey(KeyCode.Tab, false);
-                Play.Frames(1);
-            }
-            Assert.True(Shows(text), "over " + tile + " shows '" + CursorInfo.shown + "', not '" + text + "'");
-            Play.Click(tile, 1);
-            Select.instance.ClearUnitSelection();
-        }
-
         /// <summary>The selected units sent to a tile with a right click.</summary>
         static void Send(Point tile, params Unit[] units)
         {
@@ -105,7 +77,7 @@ namespace Game.Tests
 
             // A recruit may drive the truck or the tank: it is offered the tank and takes it.
             Unit driver = New(sim, Unit.Type.recruit, new Point(62, 56));
-            Choose(garage.point, "Pick up tank", driver);
+            Play.Choose(garage.point, new[] { driver }, "Pick up tank");
             Assert.True(Play.RunUntil(() => driver.IsSeatedCrew()));
             Assert.Equal(Unit.Type.tank, driver.inVehicle.type);
             Assert.Same(driver, driver.inVehicle.crew[0]);
@@ -121,9 +93,9 @@ namespace Game.Tests
             Unit truck = New(sim, Unit.Type.truck, new Point(64, 56));
             Unit driver = New(sim, Unit.Type.housekeeper, new Point(62, 55));
             Unit[] riders = { New(sim, Unit.Type.recruit, new Point(62, 57)), New(sim, Unit.Type.recruit, new Point(63, 57)) };
-            Choose(truck.point, "Board truck", driver);
+            Play.Choose(truck.point, new[] { driver }, "Board truck");
             Assert.True(Play.RunUntil(() => driver.IsSeatedCrew()));
-            Choose(truck.point, "Board truck", riders);
+            Play.Choose(truck.point, riders, "Board truck");
             Assert.True(Play.RunUntil(() => riders.All(r => r.IsSeatedCrew())));
             Assert.Same(driver, truck.crew[0]);
             Assert.Equal(3, truck.crew.Count);
@@ -148,7 +120,7 @@ namespace Game.Tests
             Unit cart = New(sim, Unit.Type.cart, new Point(62, 54));
             Unit driver = Crew(sim, Unit.Type.housekeeper, cart);
 
-            Choose(cartMaker.point, "Return vehicle", cart);
+            Play.Choose(cartMaker.point, new[] { cart }, "Return vehicle");
             Assert.True(Play.RunUntil(() => Stored(cartMaker, Mats.Type.cart) == 1));
             Assert.True(Play.RunUntil(() => !sim.simData.units.ContainsKey(cart.ID)));
             Assert.Null(driver.inVehicle);
@@ -164,11 +136,11 @@ namespace Game.Tests
             Unit[] riders = { New(sim, Unit.Type.recruit, new Point(57, 55)), New(sim, Unit.Type.recruit, new Point(57, 57)) };
 
             // They walk to the shore and board there.
-            Choose(raft.point, "Board raft", riders);
+            Play.Choose(raft.point, riders, "Board raft");
             Assert.True(Play.RunUntil(() => riders.All(r => r.IsSeatedCrew())));
             // Landed on the far bank; the skipper stays aboard.
             Point far = new Point(47, 56);
-            Choose(far, "Disembark", raft);
+            Play.Choose(far, new[] { raft }, "Disembark");
             Assert.True(Play.RunUntil(() => riders.All(r => r.inVehicle == null && r.point.x < 52)));
             Assert.Single(raft.crew);
         }
@@ -182,7 +154,7 @@ namespace Game.Tests
             Unit truck = New(sim, Unit.Type.truck, new Point(62, 54));
             Crew(sim, Unit.Type.housekeeper, truck);
 
-            Choose(container.point, "Pick up small camp", truck);
+            Play.Choose(container.point, new[] { truck }, "Pick up small camp");
             Assert.True(Play.RunUntil(() => truck.crew.Any(c => c.type == Unit.Type.containerCargo && c.IsSeatedCrew())));
             Unit cargo = truck.crew.First(c => c.type == Unit.Type.containerCargo);
             Assert.Equal(5, cargo.mats.NumOfMats(Mats.Type.waste, MatContainer.MatAmountParam.stored));
@@ -199,13 +171,13 @@ namespace Game.Tests
             Sim sim = Play.NewGame();
             StorageBuilding port = Open<StorageBuilding>(sim, Building.Type.port, new Point(54, 50));
             StorageBuilding otherPort = Open<StorageBuilding>(sim, Building.Type.port, new Point(54, 60));
-            port.rallyPoint = otherPort.point;
+            Play.Rally(port, otherPort.point);
             Unit raft = New(sim, Unit.Type.raft, port.MovePoint(UnitBlueprint.MovementType.water));
             Crew(sim, Unit.Type.housekeeper, raft);
             raft.SetWorkplace(port);
             Unit traveller = New(sim, Unit.Type.recruit, new Point(58, 48));
 
-            Choose(port.point, "Go to ship transfer", traveller);
+            Play.Choose(port.point, new[] { traveller }, "Go to ship transfer");
             Assert.True(Play.RunUntil(() => traveller.inVehicle == raft));
             Assert.True(Play.RunUntil(() => traveller.inVehicle == null && Near(traveller, otherPort.point, 3)));
         }
@@ -265,7 +237,7 @@ namespace Game.Tests
             Select.instance.AddUnitToSelection(truck, false);
             Play.MouseOver(cartMaker.point);
             Play.Frames(2);
-            Assert.False(Shows("Return vehicle"));
+            Assert.False(Play.Offers("Return vehicle"));
             Select.instance.ClearUnitSelection();
             // A nuke drives nothing out of the garage; a housekeeper takes the cart.
             Assert.Equal(Unit.Type.none, cartMaker.VehicleStored(Unit.Type.nuke));
