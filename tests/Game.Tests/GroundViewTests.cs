@@ -161,8 +161,8 @@ namespace Game.Tests
             Play.NewGame();
             StorageBuilding from = (StorageBuilding)Play.Ready(new Point(57, 52), Building.Type.mediumStorage);
             StorageBuilding to = (StorageBuilding)Play.Ready(new Point(57, 48), Building.Type.mediumStorage);
-            from.connections.Add(new Connection(from, to, Mats.Type.wood));
-            from.connections.Add(new Connection(from, to, Mats.Type.stone));
+            Play.Route(from, to, Mats.Type.wood);
+            Play.Route(from, to, Mats.Type.stone);
 
             // Both connections share one route arrow, with its box.
             Assert.True(Play.RunUntil(() => LongArrows.instance.arrows.Any(a => a.active), 20));
@@ -195,7 +195,7 @@ namespace Game.Tests
             Play.NewGame();
             StorageBuilding from = (StorageBuilding)Play.Ready(new Point(57, 52), Building.Type.mediumStorage);
             StorageBuilding to = (StorageBuilding)Play.Ready(new Point(57, 48), Building.Type.mediumStorage);
-            from.connections.Add(new Connection(from, to, Mats.Type.wood));
+            Play.Route(from, to, Mats.Type.wood);
             Overlays.instance.ToggleRoutes();
             Assert.True(Play.RunUntil(() => GroundMarks.instance.overlayMaster.childCount == 1, 20));
 

@@ -40,13 +40,6 @@ namespace Game.Tests
             return building.storage.NumOfMats(mat, stored);
         }
 
-        /// <summary>A route made with the panel's route tool: the mat's row, then a click on the target.</summary>
-        static void Route(StorageBuilding from, StorageBuilding to, Mats.Type mat)
-        {
-            Play.Panel(from).mats[(int)mat].StartRoute();
-            Play.Click(to.point, 0);
-        }
-
         [Fact]
         public void StoragePanelShowsStockChangesSettingsAndMakesRoutes()
         {
@@ -129,8 +122,8 @@ namespace Game.Tests
             from.storage.AddMats(stone, 20);
             Placed(from);
             Placed(to);
-            Route(from, to, wood);
-            Route(from, to, stone);
+            Play.Route(from, to, wood);
+            Play.Route(from, to, stone);
             // The target takes one more wood.
             Play.Panel(to).mats[(int)wood].ChangeLimit(1 - to.storage.GetLimit(wood));
             // The target knows its incoming routes at once.
@@ -199,7 +192,7 @@ namespace Game.Tests
             port.storage.AddMats(wood, 8);
             Placed(port);
             Placed(otherPort);
-            Route(port, otherPort, wood);
+            Play.Route(port, otherPort, wood);
             // The rally tool points the port at land, then at the other port.
             RallyPoint.instance.StartRally(port);
             Play.Click(new Point(57, 50), 0);

@@ -133,5 +133,12 @@ namespace Game.Tests
             Assert.Same(building, Select.instance.selectedBuilding);
             return Select.instance.storageMenu;
         }
+
+        /// <summary>A route made with the panel's route tool: the mat's row, then a click on the target.</summary>
+        public static void Route(StorageBuilding from, StorageBuilding to, Mats.Type mat)
+        {
+            Panel(from).mats[(int)mat].StartRoute();
+            Click(to.point, 0);
+        }
     }
 }
