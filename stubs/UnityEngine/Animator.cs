@@ -12,11 +12,5 @@ namespace UnityEngine
         {
             integers[name] = value;
         }
-
-        /// <summary>The value last set for the parameter, or 0.</summary>
-        public int GetInteger(string name)
-        {
-            return integers.TryGetValue(name, out int value) ? value : 0;
-        }
     }
 }

@@ -9,19 +9,9 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         bool active = true;
         public string tag = "Untagged";
-        public int layer;
-
-        public GameObject() : this("New Game Object")
-        {
-        }
 
         public GameObject(string name) : this(name, true)
         {
-        }
-
-        public GameObject(string name, params Type[] componentTypes) : this(name, true)
-        {
-            foreach (Type type in componentTypes) AddComponent(type);
         }
 
         internal GameObject(string name, bool withTransform)
@@ -157,22 +147,6 @@ namespace UnityEngine
                 if (type.IsInstanceOfType(c)) return c;
             }
             return null;
-        }
-
-        public bool TryGetComponent<T>(out T component)
-        {
-            component = GetComponent<T>();
-            return component != null;
-        }
-
-        public T[] GetComponents<T>()
-        {
-            List<T> found = new List<T>();
-            foreach (Component c in components)
-            {
-                if (c is T t) found.Add(t);
-            }
-            return found.ToArray();
         }
 
         public T GetComponentInChildren<T>(bool includeInactive = false)

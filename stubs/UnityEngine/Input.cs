@@ -13,7 +13,7 @@ namespace UnityEngine
         /// <summary>The mouse wheel's turn this frame (y: positive away from the player); back to zero after the frame.</summary>
         public static Vector2 mouseScrollDelta;
 
-        /// <summary>Presses or releases a key (mouse buttons are KeyCode.Mouse0..2) from this frame on.</summary>
+        /// <summary>Presses or releases a key (mouse button n is KeyCode.Mouse0 + n) from this frame on.</summary>
         public static void SetKey(KeyCode key, bool pressed)
         {
             if (pressed && held.Add(key)) down.Add(key);
@@ -41,20 +41,13 @@ namespace UnityEngine
         public static bool GetMouseButtonUp(int button) { return up.Contains(KeyCode.Mouse0 + button); }
     }
 
+    // The keys the game names. The mouse buttons come last, as Input counts on from Mouse0.
     public enum KeyCode
     {
-        None = 0,
-        Backspace = 8,
-        Tab = 9,
-        Return = 13,
-        Escape = 27,
-        Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Delete = 127,
-        UpArrow = 273, DownArrow, RightArrow, LeftArrow,
-        F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
-        RightShift = 303, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt,
-        Mouse0 = 323, Mouse1, Mouse2
+        Tab, Escape, H, M,
+        Alpha1, Alpha2, Alpha3, Alpha4,
+        UpArrow, DownArrow, RightArrow, LeftArrow,
+        LeftShift, RightShift, LeftControl, RightControl, LeftAlt, RightAlt,
+        Mouse0, Mouse1
     }
 }

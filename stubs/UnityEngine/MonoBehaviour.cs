@@ -105,12 +105,6 @@ namespace UnityEngine
             return coroutine;
         }
 
-        public void StopCoroutine(Coroutine coroutine)
-        {
-            if (coroutine != null) coroutine.finished = true;
-            coroutines.Remove(coroutine);
-        }
-
         public void StopAllCoroutines()
         {
             foreach (Coroutine c in coroutines) c.finished = true;
@@ -201,7 +195,6 @@ namespace UnityEngine
         {
             Time.deltaTime = deltaTime;
             Time.time += deltaTime;
-            Time.frameCount++;
             MonoBehaviour[] live = behaviours.ToArray();
             foreach (MonoBehaviour mb in live)
             {
@@ -240,7 +233,6 @@ namespace UnityEngine
             behaviours.Clear();
             destroyQueue.Clear();
             Time.time = 0;
-            Time.frameCount = 0;
         }
     }
 
@@ -248,6 +240,5 @@ namespace UnityEngine
     {
         public static float deltaTime;
         public static float time;
-        public static int frameCount;
     }
 }

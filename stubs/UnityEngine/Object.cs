@@ -35,26 +35,12 @@ namespace UnityEngine
             return name;
         }
 
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            return Instantiate(original, null);
-        }
-
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
             GameObject source = original as GameObject ?? (original as Component).gameObject;
             GameObject copy = Cloner.CloneHierarchy(source, parent);
             if (original is GameObject) return copy as T;
             return copy.GetComponent(original.GetType()) as T;
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent = null) where T : Object
-        {
-            T copy = Instantiate(original, parent);
-            Transform t = copy as Transform ?? (copy as GameObject)?.transform ?? (copy as Component).transform;
-            t.position = position;
-            t.rotation = rotation;
-            return copy;
         }
 
         public static void Destroy(Object obj)
@@ -68,11 +54,6 @@ namespace UnityEngine
             {
                 c.gameObject.RemoveComponent(c);
             }
-        }
-
-        public static void DestroyImmediate(Object obj)
-        {
-            Destroy(obj);
         }
     }
 
@@ -105,7 +86,6 @@ namespace UnityEngine
             GameObject copy = new GameObject(source.name + "(Clone)", true);
             copy.SetActiveQuiet(source.activeSelf);
             copy.tag = source.tag;
-            copy.layer = source.layer;
             map[source] = copy;
             map[source.transform] = copy.transform;
             foreach (Component c in source.components)
@@ -144,7 +124,7 @@ namespace UnityEngine
         static bool IsSerialized(FieldInfo f)
         {
             if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) return false;
-            return f.IsPublic || f.IsDefined(typeof(SerializeField), true);
+            return f.IsPublic;
         }
 
         // Serialized values only; anything else keeps the copy's own initial value.
@@ -196,10 +176,5 @@ namespace UnityEngine
         {
             return type.IsGenericType && type.GetGenericTypeDefinition() != typeof(List<>);
         }
-    }
-
-    [AttributeUsage(AttributeTargets.Field)]
-    public class SerializeField : Attribute
-    {
     }
 }

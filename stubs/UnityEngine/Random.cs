@@ -5,11 +5,6 @@ namespace UnityEngine
     {
         static System.Random generator = new System.Random(0);
 
-        public static void InitState(int seed)
-        {
-            generator = new System.Random(seed);
-        }
-
         /// <summary>Both bounds included.</summary>
         public static float Range(float minInclusive, float maxInclusive)
         {

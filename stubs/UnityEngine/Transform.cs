@@ -93,25 +93,6 @@ namespace UnityEngine
             return b == 0 ? a : a / b;
         }
 
-        public void SetAsFirstSibling()
-        {
-            if (parentTransform is null) return;
-            parentTransform.children.Remove(this);
-            parentTransform.children.Insert(0, this);
-        }
-
-        public void SetAsLastSibling()
-        {
-            if (parentTransform is null) return;
-            parentTransform.children.Remove(this);
-            parentTransform.children.Add(this);
-        }
-
-        public int GetSiblingIndex()
-        {
-            return parentTransform is null ? 0 : parentTransform.children.IndexOf(this);
-        }
-
         public Transform Find(string childName)
         {
             foreach (Transform child in children)
@@ -136,12 +117,6 @@ namespace UnityEngine
         {
             get { return parentTransform is null ? localRot : parentTransform.rotation * localRot; }
             set { localRotation = parentTransform is null ? value : Quaternion.Inverse(parentTransform.rotation) * value; }
-        }
-
-        public Vector3 eulerAngles
-        {
-            get { return rotation.eulerAngles; }
-            set { rotation = Quaternion.Euler(value); }
         }
 
         public Vector3 localEulerAngles
@@ -183,11 +158,6 @@ namespace UnityEngine
             return rotation * direction;
         }
 
-        public Vector3 InverseTransformDirection(Vector3 direction)
-        {
-            return Quaternion.Inverse(rotation) * direction;
-        }
-
         public void Translate(Vector3 translation)
         {
             Translate(translation, Space.Self);
@@ -220,11 +190,6 @@ namespace UnityEngine
             Quaternion turn = Quaternion.AngleAxis(angle, axis);
             if (relativeTo == Space.Self) localRotation = localRot * turn;
             else rotation = turn * rotation;
-        }
-
-        public void LookAt(Transform target)
-        {
-            LookAt(target.position, Vector3.up);
         }
 
         public void LookAt(Vector3 worldPosition)

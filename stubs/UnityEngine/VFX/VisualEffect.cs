@@ -17,11 +17,5 @@ namespace UnityEngine.VFX
         {
             SetFloat(Shader.PropertyToID(name), f);
         }
-
-        /// <summary>The value last set, or 0.</summary>
-        public float GetFloat(string name)
-        {
-            return floats.TryGetValue(Shader.PropertyToID(name), out float f) ? f : 0;
-        }
     }
 }
