@@ -48,25 +48,6 @@ namespace UnityEngine
             return Euler(euler.x, euler.y, euler.z);
         }
 
-        public Vector3 eulerAngles
-        {
-            get
-            {
-                Quaternion q = Normalized();
-                double sinX = 2 * (q.w * q.x - q.y * q.z);
-                double ex = Math.Abs(sinX) >= 1 ? Math.PI / 2 * Math.Sign(sinX) : Math.Asin(sinX);
-                double ey = Math.Atan2(2 * (q.w * q.y + q.x * q.z), 1 - 2 * (q.x * q.x + q.y * q.y));
-                double ez = Math.Atan2(2 * (q.w * q.z + q.x * q.y), 1 - 2 * (q.x * q.x + q.z * q.z));
-                return new Vector3(Degrees(ex), Degrees(ey), Degrees(ez));
-            }
-        }
-
-        static float Degrees(double radians)
-        {
-            double d = radians * 180 / Math.PI;
-            return (float)(d < 0 ? d + 360 : d);
-        }
-
         public static Quaternion Inverse(Quaternion q)
         {
             Quaternion n = q.Normalized();

@@ -31,7 +31,7 @@ namespace Game.Tests
             Assert.Equal(new Vector3(1, 2, 3), first.transform.localPosition);
             Assert.True(first.activeSelf);
             // OnRequest ran: the variation object tilts itself by -90 on x.
-            Assert.Equal(270f, first.transform.localEulerAngles.x, 2);
+            Assert.Equal(1f, (first.transform.localRotation * Vector3.forward).y, 2);
 
             GameObject second = pool.Request(holder);
             Assert.Equal(8, pool.transform.childCount);
