@@ -45,23 +45,8 @@ namespace Brinetor
 
             if (GameManager.instance.gameView == GameManager.GameView.ground)
             {
-                Vector3 pan = Vector3.zero;
-                if (Input.GetKey(KeyCode.LeftArrow))
-                {
-                    pan.x -= 1f;
-                }
-                if (Input.GetKey(KeyCode.RightArrow))
-                {
-                    pan.x += 1f;
-                }
-                if (Input.GetKey(KeyCode.DownArrow))
-                {
-                    pan.z -= 1f;
-                }
-                if (Input.GetKey(KeyCode.UpArrow))
-                {
-                    pan.z += 1f;
-                }
+                Vector2 keys = OrbitalCamera.ArrowKeys();
+                Vector3 pan = new Vector3(keys.x, 0f, keys.y);
                 Vector3 target = camTarget.position + pan * panSpeed * Time.deltaTime;
                 target.z = Mathf.Clamp(target.z, 0f, Grid.mapHeight);
                 camTarget.position = target;

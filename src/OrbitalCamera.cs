@@ -57,24 +57,9 @@ namespace Brinetor
                 return;
             }
 
-            float longitude = 0f;
-            float latitude = 0f;
-            if (Input.GetKey(KeyCode.LeftArrow))
-            {
-                longitude -= 1f;
-            }
-            if (Input.GetKey(KeyCode.RightArrow))
-            {
-                longitude += 1f;
-            }
-            if (Input.GetKey(KeyCode.DownArrow))
-            {
-                latitude -= 1f;
-            }
-            if (Input.GetKey(KeyCode.UpArrow))
-            {
-                latitude += 1f;
-            }
+            Vector2 keys = ArrowKeys();
+            float longitude = keys.x;
+            float latitude = keys.y;
             if (longitude != 0f || latitude != 0f)
             {
                 Vector3 aim = camTarget.position;
@@ -94,6 +79,32 @@ namespace Brinetor
             }
 
             PlaceCamera();
+        }
+
+        /// <summary>
+        /// The arrow keys held: left and right on x, down and up on y, each -1, 0 or 1. The
+        /// ground camera pans with the same keys.
+        /// </summary>
+        public static Vector2 ArrowKeys()
+        {
+            Vector2 keys = Vector2.zero;
+            if (Input.GetKey(KeyCode.LeftArrow))
+            {
+                keys.x -= 1f;
+            }
+            if (Input.GetKey(KeyCode.RightArrow))
+            {
+                keys.x += 1f;
+            }
+            if (Input.GetKey(KeyCode.DownArrow))
+            {
+                keys.y -= 1f;
+            }
+            if (Input.GetKey(KeyCode.UpArrow))
+            {
+                keys.y += 1f;
+            }
+            return keys;
         }
 
         /// <summary>
