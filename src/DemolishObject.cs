@@ -29,9 +29,11 @@ namespace Brinetor
 
         public void OnReturn()
         {
-            // Reset to the start value so a reused object crumbles again from the top.
+            // Reset to the start values so a reused object crumbles again from the top, along
+            // the axis its next Init or InitZAxis picks.
             crumbleTime = 0.03f;
             mesh.mesh = null;
+            zAxis = false;
         }
 
         public void Init(Mesh mesh, Transform building, Material material)

@@ -43,7 +43,7 @@ namespace Brinetor
                     inclination = 0;
                     altitude = 10;
                     // Faces the previous path point, so at least one earlier point is needed.
-                    if(move.pathIndex > 1)
+                    if(move.pathIndex > 0)
                         transform.LookAt(Grid.PointToVec3(move.path[move.pathIndex-1]), Vector3.up);
                 }
             }

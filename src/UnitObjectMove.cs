@@ -585,9 +585,9 @@ namespace Brinetor
             {
                 return;
             }
-            // The target height is flattened so the unit only yaws, as long as it stands at ground
-            // height.
-            transform.LookAt(new Vector3(vec.x, 0, vec.z), Vector3.up);
+            // The target is brought to the unit's own height so the unit only yaws, also on a
+            // raised work position.
+            transform.LookAt(new Vector3(vec.x, transform.position.y, vec.z), Vector3.up);
         }
 
         void SideStep()
@@ -613,15 +613,15 @@ namespace Brinetor
                             break;
                         }
                     }
-                    // The push is capped at length 0.1. Two neighbours 0.03 away give 0.06, which
-                    // passes unchanged.
-                    if (evasion.magnitude > 0.1f)
-                    {
-                        evasion.Normalize();
-                        evasion *= 0.1f;
-                    }
-                    transform.Translate(evasion * SimManager.DeltaTime, Space.World);
                 }
+                // The push is capped at length 0.1. Two neighbours 0.03 away give 0.06, which
+                // passes unchanged.
+                if (evasion.magnitude > 0.1f)
+                {
+                    evasion.Normalize();
+                    evasion *= 0.1f;
+                }
+                transform.Translate(evasion * SimManager.DeltaTime, Space.World);
             }
         }
 
@@ -1168,7 +1168,7 @@ namespace Brinetor
                 return to + (fromVec - to) * moveToAction.progress + variation;
             }
 
-            if (currentActionType == Action.Type.fightRanged || currentActionType == Action.Type.fightMelee)
+            if (currentActionType == Action.Type.fightRanged || (currentActionType == Action.Type.fightMelee && unitObject.unit.point != SimManager.instance.sim.simData.motherPoint))
             {
                 return Grid.PointToVec3(unitObject.unit.point) + variation;
             }

@@ -214,6 +214,26 @@ namespace Game.Tests
             Assert.True(Play.RunUntil(() => !sim.simData.units.ContainsKey(keeper.ID) && !Ground.instance.unitSpawner.spawned.ContainsKey(keeper.ID)));
         }
         [Fact]
+        public void FightersOnTheMotherShipRingItInTheGroundView()
+        {
+            Sim sim = Play.NewGame();
+            Assert.True(Play.RunUntil(() => sim.simData.motherPoint != null));
+            Point mother = sim.simData.motherPoint;
+            Unit veteran = UnitManager.instance.AddUnit(Unit.Type.veteran, mother, null);
+            GameManager.instance.groundCamera.camTarget.position = Grid.PointToVec3(mother) + Utils.halfVec;
+            Assert.True(Play.RunUntil(() => Ground.instance.unitSpawner.spawned.ContainsKey(veteran.ID)
+                && veteran.CurrentActionType() == Action.Type.fightMelee));
+
+            // Its stand-point, as the path debugger asks for it, is on the ring of radius 1.5
+            // round the mother ship, and it faces the mother ship.
+            UnitObject view = Ground.instance.unitSpawner.spawned[veteran.ID];
+            Vector3 motherPos = Grid.PointToVec3(mother);
+            Assert.Equal(1.5f, Vector3.Distance(view.objectActionMove.WorldPos(Vector3.zero), motherPos), 3);
+            Vector3 toMother = motherPos + Ground.instance.patch.EdgeSituationAddVector(veteran.worldX) - view.transform.position;
+            Assert.Equal(1f, Vector3.Dot(view.transform.forward, new Vector3(toMother.x, 0f, toMother.z).normalized), 3);
+        }
+
+        [Fact]
         public void ArmourDividesDamageAndTheLoadedWeaponsOrderPicksTheShot()
         {
             Play.NewGame();
