@@ -41,7 +41,7 @@ namespace Brinetor
         {
 
             int newx = left.x + right.x;
-            if (newx > areasInRow)
+            if (newx >= areasInRow)
             {
                 newx = newx - areasInRow;
             }
@@ -54,9 +54,9 @@ namespace Brinetor
             {
                 newy = 0;
             }
-            if (newy > areasInColumn)
+            if (newy >= areasInColumn)
             {
-                newy = areasInColumn;
+                newy = areasInColumn - 1;
             }
             return new AreaPoint(newx, newy);
         }
@@ -67,7 +67,7 @@ namespace Brinetor
         public static AreaPoint operator -(AreaPoint left, AreaPoint right)
         {
             int newx = left.x - right.x;
-            if (newx > areasInRow)
+            if (newx >= areasInRow)
             {
                 newx = newx - areasInRow;
             }
@@ -80,9 +80,9 @@ namespace Brinetor
             {
                 newy = 0;
             }
-            if (newy > areasInColumn)
+            if (newy >= areasInColumn)
             {
-                newy = areasInColumn;
+                newy = areasInColumn - 1;
             }
             return new AreaPoint(newx, newy);
         }

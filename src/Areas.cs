@@ -129,11 +129,13 @@ namespace Brinetor
             // Cancels any run still in progress before a new token source replaces cts.
             StopPopulate();
 
-            cts = new CancellationTokenSource();
+            CancellationTokenSource runCts = new CancellationTokenSource();
+            cts = runCts;
 
             try
             {
-                areas = await RunPopulate(areas, cts.Token);
+                // A failed run returns null; the areas it was given stay in place.
+                areas = await RunPopulate(areas, runCts.Token) ?? areas;
             }
             catch (System.OperationCanceledException)
             {
@@ -145,11 +147,11 @@ namespace Brinetor
             }
             finally
             {
-                // Only the run that finishes disposes and clears cts; StopPopulate only cancels
-                // it.
-                if (cts != null)
+                // Each run disposes its own token source and clears cts only while it is still
+                // its own; StopPopulate only cancels it.
+                runCts.Dispose();
+                if (cts == runCts)
                 {
-                    cts.Dispose();
                     cts = null;
                 }
             }
@@ -201,9 +203,16 @@ namespace Brinetor
 
                     // Links are rebuilt when the cached Links.bytes is missing or a relink was
                     // requested; otherwise the cached file is loaded. A rebuild ends by saving,
-                    // which replaces the cache.
+                    // which replaces the cache. A partial relink starts from the cached links, so
+                    // the areas outside its rectangle keep theirs; without a cache it links the
+                    // whole map.
+                    bool partialRelink = Grid.instance.relinkType == Grid.RelinkType.partial && System.IO.File.Exists(PathsAndDirs.DataPath() + "Links.bytes");
                     if (!System.IO.File.Exists(PathsAndDirs.DataPath() + "Links.bytes") || Grid.instance.relinkType != Grid.RelinkType.none)
                     {
+                        if (partialRelink)
+                        {
+                            new LinkSaveLoad().Load(areas);
+                        }
                         for (int x = 0; x < areasWidth; x++)
                         {
                             if (token.IsCancellationRequested)
@@ -276,7 +285,7 @@ namespace Brinetor
                         // above are still recomputed for the whole map. The upper bounds are
                         // exclusive. Example: x1 = 40, x2 = 100, y2 = 20, y1 = 70 with areaSize 16
                         // gives columns 2..5 and rows 1..3.
-                        if (Grid.instance.relinkType == Grid.RelinkType.partial)
+                        if (partialRelink)
                         {
                             minX = Grid.instance.x1 / Area.areaSize;
                             maxX = Grid.instance.x2 / Area.areaSize;
@@ -369,8 +378,13 @@ namespace Brinetor
                     }
 
                     int houseCount = 0;
-                    // Every city-biome cell on the map is listed as a house in its area. The token
-                    // is checked per cell because this scan covers the whole map.
+                    // Every city-biome cell on the map is listed as a house in its area; the lists
+                    // of an earlier run are dropped first. The token is checked per cell because
+                    // this scan covers the whole map.
+                    foreach (Area area in areas)
+                    {
+                        area.houses = null;
+                    }
                     for (int x = 0; x < Grid.mapWidth; x++)
                     {
                         if (token.IsCancellationRequested)
@@ -604,7 +618,7 @@ namespace Brinetor
             {
                 // Same ring order as FindWaterMeetingPoints, but for ground, returning the first
                 // passable cell found.
-                for (int x = -size; x < size; x++)
+                for (int x = -size; x <= size; x++)
                 {
                     //top
                     Point p = new Point(area.areaPoint.x * Area.areaSize + Area.areaSize / 2 + x, area.areaPoint.y * Area.areaSize + Area.areaSize / 2 + size);
@@ -614,7 +628,7 @@ namespace Brinetor
                     }
 
                 }
-                for (int x = -size; x < size; x++)
+                for (int x = -size; x <= size; x++)
                 {
                     //bottom
                     Point p = new Point(area.areaPoint.x * Area.areaSize + Area.areaSize / 2 + x, area.areaPoint.y * Area.areaSize + Area.areaSize / 2 - size);
@@ -623,7 +637,7 @@ namespace Brinetor
                         return p;
                     }
                 }
-                for (int y = -size + 1; y < size - 1; y++)
+                for (int y = -size + 1; y < size; y++)
                 {
                     //left
                     Point p = new Point(area.areaPoint.x * Area.areaSize + Area.areaSize / 2 - size, area.areaPoint.y * Area.areaSize + Area.areaSize / 2 + y);
@@ -632,7 +646,7 @@ namespace Brinetor
                         return p;
                     }
                 }
-                for (int y = -size + 1; y < size - 1; y++)
+                for (int y = -size + 1; y < size; y++)
                 {
                     //right
                     Point p = new Point(area.areaPoint.x * Area.areaSize + Area.areaSize / 2 + size, area.areaPoint.y * Area.areaSize + Area.areaSize / 2 + y);
@@ -655,7 +669,7 @@ namespace Brinetor
             // 1 keep null.
             for (int size = 0; size < (Area.areaSize / 2); size++)
             {
-                for (int x = -size; x < size; x++)
+                for (int x = -size; x <= size; x++)
                 {
                     //top
                     Point p = new Point(area.areaPoint.x * Area.areaSize + Area.areaSize / 2 + x, area.areaPoint.y * Area.areaSize + Area.areaSize / 2 + size);
@@ -666,7 +680,7 @@ namespace Brinetor
                     if (area.waterMeeting != null)
                         break;
                 }
-                for (int x = -size; x < size; x++)
+                for (int x = -size; x <= size; x++)
                 {
                     //bottom
                     Point p = new Point(area.areaPoint.x * Area.areaSize + Area.areaSize / 2 + x, area.areaPoint.y * Area.areaSize + Area.areaSize / 2 - size);
@@ -677,7 +691,7 @@ namespace Brinetor
                     if (area.waterMeeting != null)
                         break;
                 }
-                for (int y = -size + 1; y < size - 1; y++)
+                for (int y = -size + 1; y < size; y++)
                 {
                     //left
                     Point p = new Point(area.areaPoint.x * Area.areaSize + Area.areaSize / 2 - size, area.areaPoint.y * Area.areaSize + Area.areaSize / 2 + y);
@@ -688,7 +702,7 @@ namespace Brinetor
                     if (area.waterMeeting != null)
                         break;
                 }
-                for (int y = -size + 1; y < size - 1; y++)
+                for (int y = -size + 1; y < size; y++)
                 {
                     //right
                     Point p = new Point(area.areaPoint.x * Area.areaSize + Area.areaSize / 2 + size, area.areaPoint.y * Area.areaSize + Area.areaSize / 2 + y);
@@ -723,10 +737,10 @@ namespace Brinetor
             {
                 x -= areasWidth;
             }
-            // y is clamped to 0..areasHeight. A negative row reads row 0. A row at or past
-            // areasHeight gives an index at or past areas.Length, so it returns null. That null is
-            // why every caller checks the result.
-            int index = Mathf.Clamp(areaPoint.y, 0, areasHeight) * areasWidth + x;
+            // y is not wrapped. A negative row gives a negative index, and a row at or past
+            // areasHeight an index at or past areas.Length, so both return null. That null is why
+            // every caller checks the result.
+            int index = Mathf.Min(areaPoint.y, areasHeight) * areasWidth + x;
             if (areas.Length <= index)
                 return null;
             if (index < 0)
@@ -736,11 +750,11 @@ namespace Brinetor
 
         public Area GetAreaFromWorldPoint(Point point)
         {
-            // Integer division truncates toward zero. World x from -(areaSize-1) to -1 therefore
-            // lands in column 0, and only x <= -areaSize reaches column -1, which then wraps. With
-            // areaSize 16, x = -5 gives column 0 and x = -20 gives column -1.
-            int x = point.x / Area.areaSize;
-            int y = point.y / Area.areaSize;
+            // Rounded down, so world x from -areaSize to -1 lands in column -1, which then wraps,
+            // and y above the map gives no area. With areaSize 16, x = -5 gives column -1 and
+            // x = -20 gives column -2.
+            int x = Mathf.FloorToInt((float)point.x / Area.areaSize);
+            int y = Mathf.FloorToInt((float)point.y / Area.areaSize);
             return GetAreaByAreaPoint(new AreaPoint(x, y));
         }
 

@@ -20,7 +20,7 @@ namespace Brinetor
         /// </summary>
         public override int GetHashCode()
         {
-            return building.point.GetHashCode() * toPoint.GetHashCode() + (int) matType;
+            return (building.point.GetHashCode() * 23 + toPoint.GetHashCode()) * 23 + (int) matType;
         }
 
         public Connection(StorageBuilding building, StorageBuilding to, Mats.Type mat)

@@ -81,13 +81,14 @@ namespace Brinetor
                     // vozejk
                     Point pathPoint = new Point(goal.x, goal.y);
 
-                    float cost = 0;
+                    // Each entry is flagged and costed by the step into it, the goal's first.
+                    stepCosts.TryGetValue(pathPoint, out float cost);
                     totalCosts = 0;
 
                     while (pathPoint != start)
                     {
                         path.Add(pathPoint);
-                        pathDiagonals.Add(!(cost == 1));
+                        pathDiagonals.Add(cameFrom.TryGetValue(pathPoint, out Point previous) && previous.x != pathPoint.x && previous.y != pathPoint.y);
 
                         totalCosts += cost;
 

@@ -101,8 +101,9 @@ namespace Brinetor
             // If a previous Step is still running, cancel it.
             StopStep();
 
-            stepCts = new CancellationTokenSource();
-            var token = stepCts.Token;
+            CancellationTokenSource cts = new CancellationTokenSource();
+            stepCts = cts;
+            var token = cts.Token;
 
             try
             {
@@ -120,9 +121,9 @@ namespace Brinetor
             finally
             {
                 // dispose the CTS used for THIS invocation only
-                if (stepCts != null)
+                cts.Dispose();
+                if (stepCts == cts)
                 {
-                    stepCts.Dispose();
                     stepCts = null;
                 }
             }
@@ -813,8 +814,7 @@ namespace Brinetor
             // damage from an earlier blast is not applied again.
             horde.killNuke.Clear();
             // Samples one world point per area across the radius plus one area of margin on each
-            // side, so every area the blast can reach is visited, once (near the map's edges
-            // several samples map to the same area).
+            // side, so every area the blast can reach is visited, once.
             HashSet<Area> seen = new HashSet<Area>();
             for (int x = nukePoint.x - nukeRadius - Area.areaSize; x <= nukePoint.x + nukeRadius + Area.areaSize; x = x + Area.areaSize)
             {

@@ -601,6 +601,10 @@ namespace Game.Tests
             Assert.True(Steps(river));
             Assert.All(river.path, p => Assert.True(UnitManager.instance.CanMoveOver(water, p)));
             Assert.Empty(Path(52, 58, 56, 58, water).path);
+            // Straight through the forest: no step is walked as a diagonal one.
+            Pathfinder forest = Path(90, 60, 96, 60, ground);
+            Assert.All(forest.path, p => Assert.Equal(60, p.y));
+            Assert.DoesNotContain(true, forest.pathDiagonals);
 
             // East over the seam, a tile at a time, on the map all the way.
             foreach (UnitBlueprint.MovementType movementType in new[] { ground, UnitBlueprint.MovementType.air })
