@@ -22,6 +22,12 @@ namespace Brinetor
         public override void Advance(float stepTime)
         {
             base.Advance(stepTime);
+            // The pad has left the sim (or a save was loaded without it): the base completed
+            // this action.
+            if (!SimManager.instance.sim.simData.buildings.ContainsKey(buildingPoint))
+            {
+                return;
+            }
             
             // The task ends as soon as the shuttle stops being open, even for a unit already on
             // the ramp.

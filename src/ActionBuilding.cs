@@ -27,7 +27,11 @@ namespace Brinetor
 
         public override void BeforeSave()
         {
-            buildingPoint = building.point;
+            // A building not found on load stays null, and the loaded point is kept.
+            if (building != null)
+            {
+                buildingPoint = building.point;
+            }
         }
 
         public override void AfterLoad()

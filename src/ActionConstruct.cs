@@ -132,7 +132,7 @@ namespace Brinetor
                     // 15 per second.
                     if (blueprint.dontLimitConstructTime)
                     {
-                        hitpointsToRepair = stepTime;
+                        hitpointsToRepair = BuildingManager.hitpointConstructMultipler * stepTime;
                     }
                     else
                     {
@@ -451,7 +451,7 @@ namespace Brinetor
 
                                 if (!building.constructors.Contains(unit))
                                     building.constructors.Add(unit);
-                                for (int ii = 0; ii <= amount; ii++)
+                                for (int ii = 0; ii < amount; ii++)
                                 {
                                     pickupList.Add((Mats.Type)i);
                                 }

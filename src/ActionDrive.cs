@@ -162,6 +162,7 @@ namespace Brinetor
                             unit.Relaod();
                             SimManager.instance.sim.areas.GetAreaFromWorldPoint(unit.point).DrawBlood();
                             unit.GainXP();
+                            SimManager.instance.sim.simData.granadesShot++;
                             aim = 0;
                             if (unit.granades <= 0)
                             {
@@ -176,6 +177,7 @@ namespace Brinetor
                             unit.Relaod();
                             SimManager.instance.sim.areas.GetAreaFromWorldPoint(unit.point).DrawBlood();
                             unit.GainXP();
+                            SimManager.instance.sim.simData.bulletsShot += 2;
                             aim = 0;
                             if (unit.bullets <= 0)
                             {
@@ -190,6 +192,7 @@ namespace Brinetor
                             unit.Relaod();
                             SimManager.instance.sim.areas.GetAreaFromWorldPoint(unit.point).DrawBlood();
                             unit.GainXP();
+                            SimManager.instance.sim.simData.arrowsShot++;
                             aim = 0;
                             if (unit.arrows <= 0)
                             {

@@ -47,12 +47,13 @@ namespace Brinetor
                 return;
             }
 
-            // There is no return after the move, so loading and firing go on during the steps
-            // before the unit arrives.
+            // The move is queued ahead of this action, which resumes once the unit is on the
+            // cannon.
             if (unit.point != building.point)
             {
                 unit.InsertMoveTo(building.point,
                     ActionMoveTo.MovePriority.low, this, unit.stance == Unit.Stance.defensive);
+                return;
             }
 
             StorageBuilding cannon = (StorageBuilding)building;

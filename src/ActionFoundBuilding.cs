@@ -53,7 +53,8 @@ namespace Brinetor
                     for (int y = (point.y - 1); y < (point.y + 2); y++)
                     {
                         Point corner = new Point(x, y);
-                        if (Grid.instance.GetBiome(corner).type == Biome.BiomeType.grass)
+                        Biome cornerBiome = Grid.instance.GetBiome(corner);
+                        if (cornerBiome != null && cornerBiome.type == Biome.BiomeType.grass)
                         {
                             BuildingManager.instance.AddBuilding(corner, Building.Type.field);
                         }

@@ -124,8 +124,8 @@ namespace Brinetor
 			}
 
 			amount--;
-			// Stops once amount falls below 2; e.g. amount 3 ends after two units.
-			if (amount < 2) { Complete(); return; }
+			// Stops once amount reaches 0; e.g. amount 3 ends after three units.
+			if (amount < 1) { Complete(); return; }
 		}
 
 		public override string InfoText() { return Localize.Translate("gather {0}", MatManager.instance.blueprints[(int)matType].TranslatedNamePlural()); }

@@ -226,10 +226,11 @@ namespace Brinetor
                         {
                             // Each medium storage gets at most one worker per pass sent to fetch a
                             // cart, and only when a cart maker in reach has one available. Large
-                            // storages do the same with trucks from a garage.
+                            // storages do the same with trucks from a garage. A worker with a
+                            // pickup already queued is skipped.
                             for (int j = 0; j < building.workers.Count; j++)
                             {
-                                if (building.workers[j].type != Unit.Type.cart)
+                                if (building.workers[j].type != Unit.Type.cart && !building.workers[j].ActionTypeScheduled(Action.Type.pickupVehicle))
                                 {
                                     StorageBuilding cartMaker = (StorageBuilding) BuildingManager.instance.FindBuildingInRange(point, blueprint.serviceReach, Building.Type.cartMaker);
                                     if (cartMaker != null && cartMaker.storage.NumOfMats(Mats.Type.cart, MatContainer.MatAmountParam.available) > 0)
@@ -244,7 +245,7 @@ namespace Brinetor
                         {
                             for (int j = 0; j < building.workers.Count; j++)
                             {
-                                if (building.workers[j].type != Unit.Type.truck)
+                                if (building.workers[j].type != Unit.Type.truck && !building.workers[j].ActionTypeScheduled(Action.Type.pickupVehicle))
                                 {
                                     StorageBuilding garage = (StorageBuilding) BuildingManager.instance.FindBuildingInRange(point, blueprint.serviceReach, Building.Type.garage);
                                     if (garage != null && garage.storage.NumOfMats(Mats.Type.truck, MatContainer.MatAmountParam.available) > 0)

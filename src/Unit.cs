@@ -629,8 +629,8 @@ namespace Brinetor {
             if (crew.Count == 0) {
                 ClearActions();
             }
-            if (_XP >= GetBlueprint().nextXPlevel) {
-                GainXP();
+            if (unit._XP >= unit.GetBlueprint().nextXPlevel) {
+                unit.GainXP();
             }
         }
 

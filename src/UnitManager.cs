@@ -286,7 +286,7 @@ namespace Brinetor
                         // example, with 3 filled slots and 5 extra units, the slots get 2, 2 and 1
                         // of them.
                         selLine[i][j].MoveTo(starts[k], ActionMoveTo.MovePriority.high, 0.5f, null, !Settings.ShiftPressed(), selLine[i][j].stance == Unit.Stance.defensive);
-                        if (!attackMove && simManager.sim.horde.EnemyPresentAround(Grid.Vec3ToPoint(line[i][j])))
+                        if (!attackMove && simManager.sim.horde.EnemyPresentAround(starts[k]))
                             attackMove = true;
 
                         k++;
@@ -584,7 +584,7 @@ namespace Brinetor
                         // distance only breaks ties.
                         List<Unit> pilots = selected.FindAll(x => hoverUnit.GetBlueprint().driverTypes.Contains(x.type)).FindAll(x => x.CanBoardVehicle(hoverUnit)).OrderBy(x => Point.SquareDist(hoverUnit.point, x.point)).OrderBy(x => hoverUnit.GetBlueprint().driverTypes.IndexOf(x.type)).ToList();
 
-                        List<Unit> passangers = selected.FindAll(x => hoverUnit.GetBlueprint().passangerTypes.Contains(x.type)).FindAll(x => x.CanBoardVehicle(hoverUnit)).FindAll(x => x.type != Unit.Type.nuke).OrderBy(x => Point.SquareDist(hoverUnit.point, x.point)).OrderByDescending(x => hoverUnit.GetBlueprint().gimmeSpace).ToList();
+                        List<Unit> passangers = selected.FindAll(x => hoverUnit.GetBlueprint().passangerTypes.Contains(x.type)).FindAll(x => x.CanBoardVehicle(hoverUnit)).FindAll(x => x.type != Unit.Type.nuke).OrderBy(x => Point.SquareDist(hoverUnit.point, x.point)).OrderByDescending(x => x.GetBlueprint().gimmeSpace).ToList();
 
                         if ((!hoverUnit.HasDriver() && pilots.Count > 0) || passangers.Count > 0)
                         {
@@ -656,7 +656,7 @@ namespace Brinetor
                                     GameCursor.instance.ForceCursor(GameCursor.CursorType.pickup);
                                     if (clicked)
                                     {
-                                        trucks[i].MoveTo(hoverUnit.point, ActionMoveTo.MovePriority.high, null, !Settings.ShiftPressed(), trucks[0].stance == Unit.Stance.defensive);
+                                        trucks[i].MoveTo(hoverUnit.point, ActionMoveTo.MovePriority.high, null, !Settings.ShiftPressed(), trucks[i].stance == Unit.Stance.defensive);
                                         hoverUnit.ClearActions();
                                         hoverUnit.actions.Add(new ActionDrive(hoverUnit, trucks[i]));
                                         Sound.instance.PlayUnitConfirmation(new List<Unit>() { trucks[i] });
@@ -873,6 +873,7 @@ namespace Brinetor
                         //ranged
                         bool fittingMoreRanged = false;
                         allConcreteWorkers.Clear();
+                        fittingMats = new int[MatManager.NumOfMatTypes()];
                         for (int i = selected.Count - 1; i >= 0; i--)
                         {
                             Unit unit = selected[i];
@@ -996,6 +997,7 @@ namespace Brinetor
 
                         bool fittingMoreRanged = false;
                         allConcreteWorkers.Clear();
+                        fittingMats = new int[MatManager.NumOfMatTypes()];
                         for (int i = selected.Count - 1; i >= 0; i--)
                         {
                             Unit unit = selected[i];

@@ -53,6 +53,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AFarmFoundedAtTheMapsEdgeLaysItsFieldsOnTheMap()
+        {
+            Play.NewGame();
+            // The mayor's order for a farm on the western edge: the cells west of it lie off the map.
+            Point at = new Point(0, 51);
+            Unit mayor = UnitManager.instance.AddUnit(Unit.Type.housekeeper, at, at);
+            mayor.actions.Add(new ActionFoundBuilding(mayor, at, Building.Type.farm));
+            Assert.True(Play.RunUntil(() => Standing(new Point(1, 51)) != null));
+            Assert.Equal(Building.Type.farm, Standing(at).type);
+            Assert.Equal(Building.Type.field, Standing(new Point(1, 51)).type);
+        }
+
+        [Fact]
         public void MayorBranchesNoMayorNothingReachableAndNoIdleWorker()
         {
             Play.NewGame();
@@ -124,8 +137,9 @@ namespace Game.Tests
             Worker(hall, HallPoint);
             CityPlans.instance.plans[2].planLine.Click();
 
-            // Every entry of the depot plan stands open, with its workers.
-            Unit mediumWorker = Worker(Play.Ready(new Point(64, 63), Building.Type.mediumStorage), HallPoint);
+            // Every entry of the depot plan stands open, with its workers; the medium storage's
+            // worker is a long walk away.
+            Unit mediumWorker = Worker(Play.Ready(new Point(64, 63), Building.Type.mediumStorage), new Point(80, 56));
             Unit largeWorker = Worker(Play.Ready(new Point(60, 64), Building.Type.largeStorage), HallPoint);
             StorageBuilding cartMaker = (StorageBuilding)Play.Ready(new Point(60, 68), Building.Type.cartMaker);
             Worker(cartMaker, HallPoint);
@@ -138,6 +152,17 @@ namespace Game.Tests
             Assert.Equal("Finished!", hall.Decision());
             Assert.True(mediumWorker.ActionTypeScheduled(Action.Type.pickupVehicle));
             Assert.True(largeWorker.ActionTypeScheduled(Action.Type.pickupVehicle));
+
+            // The passes while it walks there queue no second pickup; it drives off in the cart.
+            int most = 0;
+            Assert.True(Play.RunUntil(() =>
+            {
+                if (!SimManager.instance.SimIsRunning())
+                    most = System.Math.Max(most, mediumWorker.actions.FindAll(a => a.type == Action.Type.pickupVehicle).Count);
+                return mediumWorker.inVehicle != null;
+            }));
+            Assert.Equal(Unit.Type.cart, mediumWorker.inVehicle.type);
+            Assert.Equal(1, most);
         }
     }
 }
