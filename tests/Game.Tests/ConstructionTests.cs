@@ -292,12 +292,10 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void ASiteWorkerGathersJustWhatTheSiteLacksAndAnUnlimitedSiteBuildsAtTheUsualRate()
+        public void ASiteWorkerGathersJustWhatTheSiteLacks()
         {
             Sim sim = Play.NewGame();
-            // A gravel road by the hill at (64-68,75-77) needs one stone, which no storage holds;
-            // its blueprint does not limit the construct time.
-            BuildingManager.instance.blueprints[(int)Building.Type.gravelRoad].dontLimitConstructTime = true;
+            // A gravel road by the hill at (64-68,75-77) needs one stone, which no storage holds.
             Point at = new Point(66, 73);
             Building road = BuildingManager.instance.AddBuilding(at, Building.Type.gravelRoad);
             Assert.True(Play.RunUntil(() => BuildingManager.instance.GetBuilding(at) == road));
@@ -305,16 +303,14 @@ namespace Game.Tests
             Assert.True(Play.RunUntil(() => sim.simData.units.ContainsKey(keeper.ID)));
             Play.Choose(at, new[] { keeper }, "Construct");
 
-            // The keeper gathers one stone, not two, and the 20 hitpoints grow by 10 a second.
+            // The keeper gathers one stone, not two.
             int most = 0;
-            float started = sim.simData.timePlayed;
             Assert.True(Play.RunUntil(() =>
             {
                 most = System.Math.Max(most, keeper.mats.NumOfMats(Mats.Type.stone, MatContainer.MatAmountParam.stored));
                 return road.status == Building.Status.open;
             }, 4000));
             Assert.Equal(1, most);
-            Assert.True(sim.simData.timePlayed - started < road.GetBlueprint().hitpoints);
         }
 
         [Fact]

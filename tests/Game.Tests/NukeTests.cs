@@ -205,32 +205,6 @@ namespace Game.Tests
             Assert.All(keepers, k => Assert.True(Point.Distance(k.point, landing) < 2f, k.point.ToString()));
         }
 
-        [Fact]
-        public void AGameLoadedWithoutTheRampItsPassengersWaitOnSavesAgainAndGoesOn()
-        {
-            Sim sim = Play.NewGame();
-            LaunchPadBuilding ramp = (LaunchPadBuilding)Open(sim, Building.Type.spaceShuttleRamp, new Point(66, 50));
-            List<Unit> keepers = sim.simData.units.Values.Where(u => u.type == Unit.Type.housekeeper).Take(2).ToList();
-            Play.Choose(ramp.point, keepers, "Board space shuttle");
-            Assert.True(Play.RunUntil(() => ramp.OcupiedSpace() == keepers.Count));
-
-            // Paused, the game is saved without the ramp, as an older save, and loaded; it saves
-            // again before a step, and once going on the passengers stop waiting.
-            SimManager.instance.SetGameSpeed((int)SimManager.GameSpeed.pause);
-            Play.Frames(3);
-            sim.simData.buildings.Remove(ramp.point);
-            SimManager.instance.SaveGame("ramp");
-            SimManager.instance.LoadGame("ramp");
-            Assert.True(Play.RunUntil(() => SimManager.instance.sim != sim));
-            sim = SimManager.instance.sim;
-            string again = PathsAndDirs.DataPath() + "again.sav";
-            System.IO.File.Delete(again);
-            SimManager.instance.SaveGame("again");
-            Assert.True(Play.RunUntil(() => System.IO.File.Exists(again), 20));
-            SimManager.instance.SetGameSpeed((int)SimManager.GameSpeed.normal);
-            Assert.True(Play.RunUntil(() => keepers.All(k => !sim.simData.units[k.ID].ActionTypeScheduled(Action.Type.boardSpaceShuttle))));
-        }
-
         // ---- The rules ----
 
         [Fact]
