@@ -43,6 +43,11 @@ namespace Brinetor
         public override void Advance(float stepTime)
         {
             base.Advance(stepTime);           
+            // The building has left the sim: the base completed this action.
+            if (!SimManager.instance.sim.simData.buildings.ContainsKey(buildingPoint))
+            {
+                return;
+            }
 
             Point p = building.MovePoint(unit.GetBlueprint().movementType);
             // A null move point is treated as the building being gone.

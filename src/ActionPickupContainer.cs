@@ -30,6 +30,8 @@ namespace Brinetor
 		public override void Advance(float stepTime)
 		{
 			base.Advance(stepTime);
+			// The building has left the sim: the base completed this action.
+			if (!SimManager.instance.sim.simData.buildings.ContainsKey(buildingPoint)) { return; }
 			
 			// This action is passed as dependsOnIt, so it is completed if the tile cannot be
 			// reached.

@@ -30,6 +30,8 @@ namespace Brinetor
 		public override void Advance(float stepTime)
 		{
 			base.Advance(stepTime);
+			// The building has left the sim: the base completed this action.
+			if (!SimManager.instance.sim.simData.buildings.ContainsKey(buildingPoint)) { return; }
 			
 			if(unit.point != building.point)
 			{
