@@ -206,5 +206,40 @@ namespace Game.Tests
             Assert.True(File.GetLastWriteTimeUtc(LinksFile()) > written);
             Assert.Equal(Links(first), Links(relinked));
         }
+
+        [Fact]
+        public void APartialRelinkKeepsTheCachedLinksOutsideItsRectangle()
+        {
+            Sim first = Play.NewGame();
+            Host.GameScene.Build();
+            Grid.instance.relinkType = Grid.RelinkType.partial;
+            Grid.instance.x1 = 64;
+            Grid.instance.x2 = 128;
+            Grid.instance.y2 = 32;
+            Grid.instance.y1 = 96;
+            Play.Frames(1);
+            Sim relinked = SimManager.instance.sim;
+            Assert.True(Play.RunUntil(() => relinked.stepCount > 0 && !Areas.populatingAreas));
+            Assert.Equal(Links(first), Links(relinked));
+        }
+
+        [Fact]
+        public void AGameStartsOnALinksCacheCutShort()
+        {
+            Play.NewGame();
+            string cache = LinksFile();
+            byte[] links = File.ReadAllBytes(cache);
+            try
+            {
+                // As a save stopped half way leaves it: the areas are still there to look up.
+                File.WriteAllBytes(cache, new byte[0]);
+                Sim sim = Play.NewGame();
+                Assert.All(sim.simData.units.Values, unit => Assert.Contains(unit, sim.areas.GetAreaFromWorldPoint(unit.point).units));
+            }
+            finally
+            {
+                File.WriteAllBytes(cache, links);
+            }
+        }
     }
 }
