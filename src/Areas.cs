@@ -206,8 +206,9 @@ namespace Brinetor
                     // which replaces the cache. A partial relink starts from the cached links, so
                     // the areas outside its rectangle keep theirs; without a cache it links the
                     // whole map.
-                    bool partialRelink = Grid.instance.relinkType == Grid.RelinkType.partial && System.IO.File.Exists(PathsAndDirs.DataPath() + "Links.bytes");
-                    if (!System.IO.File.Exists(PathsAndDirs.DataPath() + "Links.bytes") || Grid.instance.relinkType != Grid.RelinkType.none)
+                    bool cached = System.IO.File.Exists(PathsAndDirs.DataPath() + "Links.bytes");
+                    bool partialRelink = Grid.instance.relinkType == Grid.RelinkType.partial && cached;
+                    if (!cached || Grid.instance.relinkType != Grid.RelinkType.none)
                     {
                         if (partialRelink)
                         {
