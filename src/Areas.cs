@@ -228,7 +228,7 @@ namespace Brinetor
                                 // after every 51 columns counted across all phases. The percentage
                                 // is x over the full width. A partial relink starting at minX > 0
                                 // therefore starts above 0%.
-                                UnityEngine.Debug.Log("Ground meet points " + Mathf.FloorToInt(((float)x / (float)areasWidth) * 100f).ToString() + "%");
+                                UnityEngine.Debug.Log("Ground meet points " + Mathf.FloorToInt(((float)x / areasWidth) * 100f).ToString() + "%");
                                 workCount = 0;
                             }
 
@@ -251,7 +251,7 @@ namespace Brinetor
                             workCount++;
                             if (workCount > 50)
                             {
-                                UnityEngine.Debug.Log("Water meet points " + Mathf.FloorToInt(((float)x / (float)areasWidth) * 100f).ToString() + "%");
+                                UnityEngine.Debug.Log("Water meet points " + Mathf.FloorToInt(((float)x / areasWidth) * 100f).ToString() + "%");
                                 workCount = 0;
                             }
                             for (int y = 0; y < areasHeight; y++)
@@ -301,7 +301,7 @@ namespace Brinetor
                             workCount++;
                             if (workCount > 50)
                             {
-                                UnityEngine.Debug.Log("Ground links " + Mathf.FloorToInt(((float)x / (float)areasWidth) * 100f).ToString() + "%");
+                                UnityEngine.Debug.Log("Ground links " + Mathf.FloorToInt(((float)x / areasWidth) * 100f).ToString() + "%");
                                 workCount = 0;
                             }
                             for (int y = minY; y < maxY; y++)
@@ -322,7 +322,7 @@ namespace Brinetor
                             workCount++;
                             if (workCount > 50)
                             {
-                                UnityEngine.Debug.Log("Water links " + Mathf.FloorToInt(((float)x / (float)areasWidth) * 100f).ToString() + "%");
+                                UnityEngine.Debug.Log("Water links " + Mathf.FloorToInt(((float)x / areasWidth) * 100f).ToString() + "%");
                                 workCount = 0;
                             }
                             for (int y = minY; y < maxY; y++)
@@ -1563,7 +1563,7 @@ namespace Brinetor
             {
                 weight += building.constructors.Count * 10;
             }
-            float HPFactor = 5f * (float)maxRange * (building.Health() / building.GetBlueprint().hitpoints);
+            float HPFactor = 5f * maxRange * (building.Health() / building.GetBlueprint().hitpoints);
             weight += Mathf.FloorToInt(HPFactor);
             return weight;
         }

@@ -97,7 +97,7 @@ namespace Brinetor
 
         public override bool Equals(object obj)
         {
-            if (((object)obj) == null || this.GetType() != obj.GetType()) { return false; }
+            if (obj == null || this.GetType() != obj.GetType()) { return false; }
 
             Point p = (Point)obj;
             return (x == p.x) && (y == p.y);
