@@ -1793,8 +1793,7 @@ namespace Brinetor
                                         {
                                             if (Point.Distance(building.point, house.point) <= maxRange)
                                             {
-                                                float distUp = flood.CostSoFar(house.point);
-                                                queue.Enqueue(house, distUp);
+                                                queue.Enqueue(house, flood.CostSoFar(house.point));
                                             }
                                         }
                                     }
@@ -1886,8 +1885,7 @@ namespace Brinetor
             }
             if (queue.Count > 0)
             {
-                StorageBuilding closestStorage = queue.Dequeue();
-                storage = closestStorage;
+                storage = queue.Dequeue();
                 return true;
             }
             return false;
@@ -1939,8 +1937,7 @@ namespace Brinetor
             }
             if (queue.Count > 0)
             {
-                StorageBuilding closestStorage = queue.Dequeue();
-                storage = closestStorage;
+                storage = queue.Dequeue();
                 return true;
             }
 
@@ -3064,8 +3061,7 @@ namespace Brinetor
                                                     float dist = Point.Distance(unit.point, forUnit.point);
                                                     if (dist <= maxRange)
                                                     {
-                                                        float weight = dist;
-                                                        queue.Enqueue(unit, weight);
+                                                        queue.Enqueue(unit, dist);
                                                     }
                                                 }
                                             }
