@@ -585,7 +585,7 @@ namespace Brinetor
             int bestCount = 0;
             for (int i = 0; i < boxSize; i++)
             {
-                int freePointId = 0;
+                int freeCount = 0;
                 bool hitWall = false;
                 for (int x = point.x - i; x <= point.x + i; x++)
                 {
@@ -593,7 +593,7 @@ namespace Brinetor
                     {
                         if (UnitManager.instance.CanMoveOver(movement, new Point(x, y)))
                         {
-                            freePointId += 1;
+                            freeCount += 1;
                         }
                         else
                         {
@@ -601,9 +601,9 @@ namespace Brinetor
                         }
                     }
                 }
-                if (freePointId > bestCount)
+                if (freeCount > bestCount)
                 {
-                    bestCount = freePointId;
+                    bestCount = freeCount;
                 }
                 if (hitWall)
                 {
