@@ -228,7 +228,7 @@ namespace Brinetor
                                 // after every 51 columns counted across all phases. The percentage
                                 // is x over the full width. A partial relink starting at minX > 0
                                 // therefore starts above 0%.
-                                UnityEngine.Debug.Log("Ground meet points " + Mathf.FloorToInt(((float)x / (float)areasWidth) * 100f).ToString() + "%");
+                                UnityEngine.Debug.Log("Ground meet points " + Mathf.FloorToInt(((float)x / areasWidth) * 100f).ToString() + "%");
                                 workCount = 0;
                             }
 
@@ -251,7 +251,7 @@ namespace Brinetor
                             workCount++;
                             if (workCount > 50)
                             {
-                                UnityEngine.Debug.Log("Water meet points " + Mathf.FloorToInt(((float)x / (float)areasWidth) * 100f).ToString() + "%");
+                                UnityEngine.Debug.Log("Water meet points " + Mathf.FloorToInt(((float)x / areasWidth) * 100f).ToString() + "%");
                                 workCount = 0;
                             }
                             for (int y = 0; y < areasHeight; y++)
@@ -301,7 +301,7 @@ namespace Brinetor
                             workCount++;
                             if (workCount > 50)
                             {
-                                UnityEngine.Debug.Log("Ground links " + Mathf.FloorToInt(((float)x / (float)areasWidth) * 100f).ToString() + "%");
+                                UnityEngine.Debug.Log("Ground links " + Mathf.FloorToInt(((float)x / areasWidth) * 100f).ToString() + "%");
                                 workCount = 0;
                             }
                             for (int y = minY; y < maxY; y++)
@@ -322,7 +322,7 @@ namespace Brinetor
                             workCount++;
                             if (workCount > 50)
                             {
-                                UnityEngine.Debug.Log("Water links " + Mathf.FloorToInt(((float)x / (float)areasWidth) * 100f).ToString() + "%");
+                                UnityEngine.Debug.Log("Water links " + Mathf.FloorToInt(((float)x / areasWidth) * 100f).ToString() + "%");
                                 workCount = 0;
                             }
                             for (int y = minY; y < maxY; y++)
@@ -585,7 +585,7 @@ namespace Brinetor
             int bestCount = 0;
             for (int i = 0; i < boxSize; i++)
             {
-                int freePointId = 0;
+                int freeCount = 0;
                 bool hitWall = false;
                 for (int x = point.x - i; x <= point.x + i; x++)
                 {
@@ -593,7 +593,7 @@ namespace Brinetor
                     {
                         if (UnitManager.instance.CanMoveOver(movement, new Point(x, y)))
                         {
-                            freePointId += 1;
+                            freeCount += 1;
                         }
                         else
                         {
@@ -601,9 +601,9 @@ namespace Brinetor
                         }
                     }
                 }
-                if (freePointId > bestCount)
+                if (freeCount > bestCount)
                 {
-                    bestCount = freePointId;
+                    bestCount = freeCount;
                 }
                 if (hitWall)
                 {
@@ -1563,7 +1563,7 @@ namespace Brinetor
             {
                 weight += building.constructors.Count * 10;
             }
-            float HPFactor = 5f * (float)maxRange * (building.Health() / building.GetBlueprint().hitpoints);
+            float HPFactor = 5f * maxRange * (building.Health() / building.GetBlueprint().hitpoints);
             weight += Mathf.FloorToInt(HPFactor);
             return weight;
         }
@@ -1793,8 +1793,7 @@ namespace Brinetor
                                         {
                                             if (Point.Distance(building.point, house.point) <= maxRange)
                                             {
-                                                float distUp = flood.CostSoFar(house.point);
-                                                queue.Enqueue(house, distUp);
+                                                queue.Enqueue(house, flood.CostSoFar(house.point));
                                             }
                                         }
                                     }
@@ -1886,8 +1885,7 @@ namespace Brinetor
             }
             if (queue.Count > 0)
             {
-                StorageBuilding closestStorage = queue.Dequeue();
-                storage = closestStorage;
+                storage = queue.Dequeue();
                 return true;
             }
             return false;
@@ -1939,8 +1937,7 @@ namespace Brinetor
             }
             if (queue.Count > 0)
             {
-                StorageBuilding closestStorage = queue.Dequeue();
-                storage = closestStorage;
+                storage = queue.Dequeue();
                 return true;
             }
 
@@ -3064,8 +3061,7 @@ namespace Brinetor
                                                     float dist = Point.Distance(unit.point, forUnit.point);
                                                     if (dist <= maxRange)
                                                     {
-                                                        float weight = dist;
-                                                        queue.Enqueue(unit, weight);
+                                                        queue.Enqueue(unit, dist);
                                                     }
                                                 }
                                             }
