@@ -1262,8 +1262,8 @@ namespace Brinetor {
 
                     // Need grows as available stock falls: 1 when nothing is available, 0 when
                     // available equals the limit.
-                    float supplyWater = 1f - (float)storedMats.NumOfMats(Mats.Type.water, MatContainer.MatAmountParam.available) / (float)storedMats.NumOfMats(Mats.Type.water, MatContainer.MatAmountParam.limit);
-                    float supplyFood = 1f - (float)storedMats.NumOfMats(Mats.Type.food, MatContainer.MatAmountParam.available) / (float)storedMats.NumOfMats(Mats.Type.food, MatContainer.MatAmountParam.limit);
+                    float supplyWater = 1f - (float)storedMats.NumOfMats(Mats.Type.water, MatContainer.MatAmountParam.available) / storedMats.NumOfMats(Mats.Type.water, MatContainer.MatAmountParam.limit);
+                    float supplyFood = 1f - (float)storedMats.NumOfMats(Mats.Type.food, MatContainer.MatAmountParam.available) / storedMats.NumOfMats(Mats.Type.food, MatContainer.MatAmountParam.limit);
 
                     // House supply weight is all or nothing: 1 while any is available.
                     float supplyWater2 = 1f;
@@ -1275,7 +1275,7 @@ namespace Brinetor {
                         supplyFood2 = 0f;
                     }
 
-                    float rags = 1f - (float)storedMats.NumOfMats(Mats.Type.rags, MatContainer.MatAmountParam.available) / (float)storedMats.NumOfMats(Mats.Type.rags, MatContainer.MatAmountParam.limit);
+                    float rags = 1f - (float)storedMats.NumOfMats(Mats.Type.rags, MatContainer.MatAmountParam.available) / storedMats.NumOfMats(Mats.Type.rags, MatContainer.MatAmountParam.limit);
 
                     // user disabeled supplying them
                     if (!storedMats.enabled[(int)Mats.Type.water]) {
@@ -1905,13 +1905,13 @@ namespace Brinetor {
             int thisFreeMats = storage.storage.NumOfMats(ii, MatContainer.MatAmountParam.freeStorage);
 
             // Fill states are stored divided by limit, from 0 for empty to 1 for full.
-            float thisFillState = (float)thisStoredMats / (float)storage.storage.NumOfMats(ii, MatContainer.MatAmountParam.limit);
+            float thisFillState = (float)thisStoredMats / storage.storage.NumOfMats(ii, MatContainer.MatAmountParam.limit);
             bool thisProducesMat = storage.ProducesMat(i);
             bool thisConsumesMat = storage.ConsumesMat(i);
 
             int candidateStoredMats = candidate.storage.NumOfMats(ii, MatContainer.MatAmountParam.stored);
             int candidateFreeMats = candidate.storage.NumOfMats(ii, MatContainer.MatAmountParam.freeStorage);
-            float candidateFillState = (float)candidateStoredMats / (float)candidate.storage.NumOfMats(ii, MatContainer.MatAmountParam.limit);
+            float candidateFillState = (float)candidateStoredMats / candidate.storage.NumOfMats(ii, MatContainer.MatAmountParam.limit);
             bool candidateProducesMat = candidate.ProducesMat(i);
             bool candidateConsumesMat = candidate.ConsumesMat(i);
 
