@@ -1069,7 +1069,7 @@ namespace Brinetor {
                 }
                 if (mats.NumOfMats(Mats.Type.explosives, MatContainer.MatAmountParam.stored) > 0) {
                     mats.RemoveMats(Mats.Type.explosives, 1);
-                    granades = MatManager.instance.blueprints[22].ammo;
+                    granades = MatManager.instance.blueprints[(int)Mats.Type.explosives].ammo;
                 }
             }
             if (HasEquipment(Mats.Type.rifle)) {
@@ -1078,7 +1078,7 @@ namespace Brinetor {
                 }
                 if (mats.NumOfMats(Mats.Type.ammoBox, MatContainer.MatAmountParam.stored) > 0) {
                     mats.RemoveMats(Mats.Type.ammoBox, 1);
-                    bullets = MatManager.instance.blueprints[17].ammo;
+                    bullets = MatManager.instance.blueprints[(int)Mats.Type.ammoBox].ammo;
                 }
             }
             if (HasEquipment(Mats.Type.bow)) {
@@ -1087,7 +1087,7 @@ namespace Brinetor {
                 }
                 if (mats.NumOfMats(Mats.Type.quiver, MatContainer.MatAmountParam.stored) > 0) {
                     mats.RemoveMats(Mats.Type.quiver, 1);
-                    arrows = MatManager.instance.blueprints[7].ammo;
+                    arrows = MatManager.instance.blueprints[(int)Mats.Type.quiver].ammo;
                 }
             }
         }
@@ -1176,13 +1176,13 @@ namespace Brinetor {
         public int AmmoLeft() {
             int ammoLeft = 0;
             if (HasEquipment(Mats.Type.bow)) {
-                ammoLeft = arrows + (mats.NumOfMats(Mats.Type.quiver, MatContainer.MatAmountParam.stored)) * MatManager.instance.blueprints[7].ammo;
+                ammoLeft = arrows + (mats.NumOfMats(Mats.Type.quiver, MatContainer.MatAmountParam.stored)) * MatManager.instance.blueprints[(int)Mats.Type.quiver].ammo;
             }
             if (HasEquipment(Mats.Type.rifle)) {
-                ammoLeft = bullets + (mats.NumOfMats(Mats.Type.ammoBox, MatContainer.MatAmountParam.stored)) * MatManager.instance.blueprints[17].ammo;
+                ammoLeft = bullets + (mats.NumOfMats(Mats.Type.ammoBox, MatContainer.MatAmountParam.stored)) * MatManager.instance.blueprints[(int)Mats.Type.ammoBox].ammo;
             }
             if (HasEquipment(Mats.Type.granadeLauncher)) {
-                ammoLeft = granades + (mats.NumOfMats(Mats.Type.explosives, MatContainer.MatAmountParam.stored)) * MatManager.instance.blueprints[22].ammo;
+                ammoLeft = granades + (mats.NumOfMats(Mats.Type.explosives, MatContainer.MatAmountParam.stored)) * MatManager.instance.blueprints[(int)Mats.Type.explosives].ammo;
             }
             return ammoLeft;
         }
