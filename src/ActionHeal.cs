@@ -41,7 +41,7 @@ namespace Brinetor
 					StorageBuilding storage = null;
 					// Bandages from the unit's own workplace are preferred. Otherwise buildings
 					// within lookForMatRange (20) are searched.
-					if (unit.GetWorkplace() != null && unit.GetWorkplace() as StorageBuilding is StorageBuilding && (unit.GetWorkplace() as StorageBuilding).storage.NumOfMats(Mats.Type.bandage, MatContainer.MatAmountParam.available) > 0)
+					if (unit.GetWorkplace() != null && unit.GetWorkplace() is StorageBuilding && (unit.GetWorkplace() as StorageBuilding).storage.NumOfMats(Mats.Type.bandage, MatContainer.MatAmountParam.available) > 0)
 					{
 						storage = unit.GetWorkplace() as StorageBuilding;
 					}
