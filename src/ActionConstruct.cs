@@ -269,15 +269,15 @@ namespace Brinetor
                             // count toward the amount. The gather task goes first in the queue,
                             // and this task resumes after it.
                             Mats.Type resource = Grid.instance.GetBiome(matSource.gather).resource;
-                            int num = 0;
+                            int gatherAmount = 0;
                             for (int i = 0; i < pickupList.Count; i++)
                             {
                                 if (resource == pickupList[i] && MatManager.instance.blueprints[(int)pickupList[i]].isGatherResource)
                                 {
-                                    num++;
+                                    gatherAmount++;
                                 }   
                             }
-                            unit.actions.Insert(0, new ActionGatherResourceFree(unit, resource, matSource.gather, num));
+                            unit.actions.Insert(0, new ActionGatherResourceFree(unit, resource, matSource.gather, gatherAmount));
                             matSource.findResult = Areas.FindResult.notFound;
                             pickupList.Clear();
                             return;
