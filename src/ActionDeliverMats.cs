@@ -188,13 +188,13 @@ namespace Brinetor
                 return false;
             }
 
-            int num = 0;
+            int totalAmount = 0;
             for (int i = 0; i < amounts.Length; i++)
             {
-                num += amounts[i];
+                totalAmount += amounts[i];
             }
             // A task that requests nothing is invalid.
-            if (num == 0)
+            if (totalAmount == 0)
                 return false;
 
             return base.IsStillValid();
