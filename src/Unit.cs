@@ -755,28 +755,28 @@ namespace Brinetor {
             if (crew == null || crew.Count == 0) {
                 return 0;
             }
-            int num = 0;
+            int seatedCount = 0;
             foreach (Unit u in crew) {
                 if (u.IsSeatedCrew()) {
-                    num++;
+                    seatedCount++;
                 }
             }
-            return num;
+            return seatedCount;
         }
 
         public int NumOfSeatedCrew(Type type) {
             if (crew == null || crew.Count == 0) {
                 return 0;
             }
-            int num = 0;
+            int seatedCount = 0;
             foreach (Unit u in crew) {
                 if (u.type == type) {
                     if (u.IsSeatedCrew()) {
-                        num++;
+                        seatedCount++;
                     }
                 }
             }
-            return num;
+            return seatedCount;
         }
 
         /// <summary>
