@@ -1595,11 +1595,11 @@ namespace Brinetor {
             }
 
             public int AllAmounts() {
-                int num = 0;
+                int total = 0;
                 for (int i = 0; i < amounts.Length; i++) {
-                    num += amounts[i];
+                    total += amounts[i];
                 }
-                return num;
+                return total;
             }
 
             /// <summary>
