@@ -1612,19 +1612,19 @@ namespace Brinetor {
             public void LevelAmounts(int toCount) {
                 int levelAmounts = 0;
                 int levelCheck = 0;
-                int[] array = new int[amounts.Length];
+                int[] levelled = new int[amounts.Length];
                 while (levelAmounts < toCount) {
                     levelCheck++;
                     if (levelCheck > 10000) {
                         break;
                     }
                     levelAmounts = 0;
-                    for (int i = 0; i < array.Length; i++) {
-                        levelAmounts += array[i];
+                    for (int i = 0; i < levelled.Length; i++) {
+                        levelAmounts += levelled[i];
                     }
                     for (int j = 0; j < amounts.Length; j++) {
-                        if (array[j] < amounts[j]) {
-                            array[j]++;
+                        if (levelled[j] < amounts[j]) {
+                            levelled[j]++;
                             levelAmounts++;
                         }
                         if (levelAmounts >= toCount) {
@@ -1633,7 +1633,7 @@ namespace Brinetor {
                     }
                 }
                 for (int k = 0; k < amounts.Length; k++) {
-                    amounts[k] = array[k];
+                    amounts[k] = levelled[k];
                 }
             }
 
