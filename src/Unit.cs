@@ -487,10 +487,10 @@ namespace Brinetor {
 
             vehicle.AddCrew(this);
             if (GetWorkplace() != null) {
-                Building tmp = GetWorkplace();
+                Building oldWorkplace = GetWorkplace();
                 SetWorkplace(null);
-                if (tmp.GetBlueprint().allowedWorkers.Contains(vehicle.type)) {
-                    vehicle.SetWorkplace(tmp);
+                if (oldWorkplace.GetBlueprint().allowedWorkers.Contains(vehicle.type)) {
+                    vehicle.SetWorkplace(oldWorkplace);
                 }
             }
 
