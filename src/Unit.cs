@@ -1042,16 +1042,16 @@ namespace Brinetor {
                 return;
             }
             searchForEnemy = 0f;
-            Point point2;
-            Giant giant2;
-            if (EnemyManager.instance.NearestEnemy(point, 7, out point2, out giant2)) {
-                if (giant2 == null) {
-                    ActionMoveTo action2 = new ActionMoveTo(this, point2, ActionMoveTo.MovePriority.low, null, false) {
+            Point enemyPoint;
+            Giant enemyGiant;
+            if (EnemyManager.instance.NearestEnemy(point, 7, out enemyPoint, out enemyGiant)) {
+                if (enemyGiant == null) {
+                    ActionMoveTo attackMoveAction = new ActionMoveTo(this, enemyPoint, ActionMoveTo.MovePriority.low, null, false) {
                         attackMove = true
                     };
-                    actions.Add(action2);
+                    actions.Add(attackMoveAction);
                 } else {
-                    actions.Insert(0, new ActionFightGiant(this, giant2.ID));
+                    actions.Insert(0, new ActionFightGiant(this, enemyGiant.ID));
                 }
             }
         }
