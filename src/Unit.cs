@@ -3220,9 +3220,9 @@ namespace Brinetor {
             foreach (Building building in firingRanges) {
                 if ((building as StorageBuilding).storage.NumOfMats(type, MatContainer.MatAmountParam.available) > 0) {
                     actions.Insert(0, new ActionEquip(this, building));
-                    Point point2 = Grid.Around8PointRandom(building.point, GetBlueprint().movementType);
-                    if (point2 != null) {
-                        actions.Insert(1, new ActionMoveTo(this, point2, ActionMoveTo.MovePriority.low, null, true));
+                    Point aroundPoint = Grid.Around8PointRandom(building.point, GetBlueprint().movementType);
+                    if (aroundPoint != null) {
+                        actions.Insert(1, new ActionMoveTo(this, aroundPoint, ActionMoveTo.MovePriority.low, null, true));
                     }
                     return true;
                 }
@@ -3238,9 +3238,9 @@ namespace Brinetor {
             foreach (Building building in fittingStations) {
                 if ((building as StorageBuilding).storage.NumOfMats(type, MatContainer.MatAmountParam.available) > 0) {
                     actions.Insert(0, new ActionEquip(this, building));
-                    Point point2 = Grid.Around8PointRandom(building.point, GetBlueprint().movementType);
-                    if (point2 != null) {
-                        actions.Insert(1, new ActionMoveTo(this, point2, ActionMoveTo.MovePriority.low, null, true));
+                    Point aroundPoint = Grid.Around8PointRandom(building.point, GetBlueprint().movementType);
+                    if (aroundPoint != null) {
+                        actions.Insert(1, new ActionMoveTo(this, aroundPoint, ActionMoveTo.MovePriority.low, null, true));
                     }
                     return true;
                 }
