@@ -487,10 +487,10 @@ namespace Brinetor {
 
             vehicle.AddCrew(this);
             if (GetWorkplace() != null) {
-                Building tmp = GetWorkplace();
+                Building oldWorkplace = GetWorkplace();
                 SetWorkplace(null);
-                if (tmp.GetBlueprint().allowedWorkers.Contains(vehicle.type)) {
-                    vehicle.SetWorkplace(tmp);
+                if (oldWorkplace.GetBlueprint().allowedWorkers.Contains(vehicle.type)) {
+                    vehicle.SetWorkplace(oldWorkplace);
                 }
             }
 
@@ -755,28 +755,28 @@ namespace Brinetor {
             if (crew == null || crew.Count == 0) {
                 return 0;
             }
-            int num = 0;
+            int seatedCount = 0;
             foreach (Unit u in crew) {
                 if (u.IsSeatedCrew()) {
-                    num++;
+                    seatedCount++;
                 }
             }
-            return num;
+            return seatedCount;
         }
 
         public int NumOfSeatedCrew(Type type) {
             if (crew == null || crew.Count == 0) {
                 return 0;
             }
-            int num = 0;
+            int seatedCount = 0;
             foreach (Unit u in crew) {
                 if (u.type == type) {
                     if (u.IsSeatedCrew()) {
-                        num++;
+                        seatedCount++;
                     }
                 }
             }
-            return num;
+            return seatedCount;
         }
 
         /// <summary>
@@ -1042,16 +1042,16 @@ namespace Brinetor {
                 return;
             }
             searchForEnemy = 0f;
-            Point point2;
-            Giant giant2;
-            if (EnemyManager.instance.NearestEnemy(point, 7, out point2, out giant2)) {
-                if (giant2 == null) {
-                    ActionMoveTo action2 = new ActionMoveTo(this, point2, ActionMoveTo.MovePriority.low, null, false) {
+            Point enemyPoint;
+            Giant enemyGiant;
+            if (EnemyManager.instance.NearestEnemy(point, 7, out enemyPoint, out enemyGiant)) {
+                if (enemyGiant == null) {
+                    ActionMoveTo attackMoveAction = new ActionMoveTo(this, enemyPoint, ActionMoveTo.MovePriority.low, null, false) {
                         attackMove = true
                     };
-                    actions.Add(action2);
+                    actions.Add(attackMoveAction);
                 } else {
-                    actions.Insert(0, new ActionFightGiant(this, giant2.ID));
+                    actions.Insert(0, new ActionFightGiant(this, enemyGiant.ID));
                 }
             }
         }
@@ -1069,7 +1069,7 @@ namespace Brinetor {
                 }
                 if (mats.NumOfMats(Mats.Type.explosives, MatContainer.MatAmountParam.stored) > 0) {
                     mats.RemoveMats(Mats.Type.explosives, 1);
-                    granades = MatManager.instance.blueprints[22].ammo;
+                    granades = MatManager.instance.blueprints[(int)Mats.Type.explosives].ammo;
                 }
             }
             if (HasEquipment(Mats.Type.rifle)) {
@@ -1078,7 +1078,7 @@ namespace Brinetor {
                 }
                 if (mats.NumOfMats(Mats.Type.ammoBox, MatContainer.MatAmountParam.stored) > 0) {
                     mats.RemoveMats(Mats.Type.ammoBox, 1);
-                    bullets = MatManager.instance.blueprints[17].ammo;
+                    bullets = MatManager.instance.blueprints[(int)Mats.Type.ammoBox].ammo;
                 }
             }
             if (HasEquipment(Mats.Type.bow)) {
@@ -1087,7 +1087,7 @@ namespace Brinetor {
                 }
                 if (mats.NumOfMats(Mats.Type.quiver, MatContainer.MatAmountParam.stored) > 0) {
                     mats.RemoveMats(Mats.Type.quiver, 1);
-                    arrows = MatManager.instance.blueprints[7].ammo;
+                    arrows = MatManager.instance.blueprints[(int)Mats.Type.quiver].ammo;
                 }
             }
         }
@@ -1176,13 +1176,13 @@ namespace Brinetor {
         public int AmmoLeft() {
             int ammoLeft = 0;
             if (HasEquipment(Mats.Type.bow)) {
-                ammoLeft = arrows + (mats.NumOfMats(Mats.Type.quiver, MatContainer.MatAmountParam.stored)) * MatManager.instance.blueprints[7].ammo;
+                ammoLeft = arrows + (mats.NumOfMats(Mats.Type.quiver, MatContainer.MatAmountParam.stored)) * MatManager.instance.blueprints[(int)Mats.Type.quiver].ammo;
             }
             if (HasEquipment(Mats.Type.rifle)) {
-                ammoLeft = bullets + (mats.NumOfMats(Mats.Type.ammoBox, MatContainer.MatAmountParam.stored)) * MatManager.instance.blueprints[17].ammo;
+                ammoLeft = bullets + (mats.NumOfMats(Mats.Type.ammoBox, MatContainer.MatAmountParam.stored)) * MatManager.instance.blueprints[(int)Mats.Type.ammoBox].ammo;
             }
             if (HasEquipment(Mats.Type.granadeLauncher)) {
-                ammoLeft = granades + (mats.NumOfMats(Mats.Type.explosives, MatContainer.MatAmountParam.stored)) * MatManager.instance.blueprints[22].ammo;
+                ammoLeft = granades + (mats.NumOfMats(Mats.Type.explosives, MatContainer.MatAmountParam.stored)) * MatManager.instance.blueprints[(int)Mats.Type.explosives].ammo;
             }
             return ammoLeft;
         }
@@ -1262,8 +1262,8 @@ namespace Brinetor {
 
                     // Need grows as available stock falls: 1 when nothing is available, 0 when
                     // available equals the limit.
-                    float supplyWater = 1f - (float)storedMats.NumOfMats(Mats.Type.water, MatContainer.MatAmountParam.available) / (float)storedMats.NumOfMats(Mats.Type.water, MatContainer.MatAmountParam.limit);
-                    float supplyFood = 1f - (float)storedMats.NumOfMats(Mats.Type.food, MatContainer.MatAmountParam.available) / (float)storedMats.NumOfMats(Mats.Type.food, MatContainer.MatAmountParam.limit);
+                    float supplyWater = 1f - (float)storedMats.NumOfMats(Mats.Type.water, MatContainer.MatAmountParam.available) / storedMats.NumOfMats(Mats.Type.water, MatContainer.MatAmountParam.limit);
+                    float supplyFood = 1f - (float)storedMats.NumOfMats(Mats.Type.food, MatContainer.MatAmountParam.available) / storedMats.NumOfMats(Mats.Type.food, MatContainer.MatAmountParam.limit);
 
                     // House supply weight is all or nothing: 1 while any is available.
                     float supplyWater2 = 1f;
@@ -1275,7 +1275,7 @@ namespace Brinetor {
                         supplyFood2 = 0f;
                     }
 
-                    float rags = 1f - (float)storedMats.NumOfMats(Mats.Type.rags, MatContainer.MatAmountParam.available) / (float)storedMats.NumOfMats(Mats.Type.rags, MatContainer.MatAmountParam.limit);
+                    float rags = 1f - (float)storedMats.NumOfMats(Mats.Type.rags, MatContainer.MatAmountParam.available) / storedMats.NumOfMats(Mats.Type.rags, MatContainer.MatAmountParam.limit);
 
                     // user disabeled supplying them
                     if (!storedMats.enabled[(int)Mats.Type.water]) {
@@ -1595,11 +1595,11 @@ namespace Brinetor {
             }
 
             public int AllAmounts() {
-                int num = 0;
+                int total = 0;
                 for (int i = 0; i < amounts.Length; i++) {
-                    num += amounts[i];
+                    total += amounts[i];
                 }
-                return num;
+                return total;
             }
 
             /// <summary>
@@ -1612,19 +1612,19 @@ namespace Brinetor {
             public void LevelAmounts(int toCount) {
                 int levelAmounts = 0;
                 int levelCheck = 0;
-                int[] array = new int[amounts.Length];
+                int[] levelled = new int[amounts.Length];
                 while (levelAmounts < toCount) {
                     levelCheck++;
                     if (levelCheck > 10000) {
                         break;
                     }
                     levelAmounts = 0;
-                    for (int i = 0; i < array.Length; i++) {
-                        levelAmounts += array[i];
+                    for (int i = 0; i < levelled.Length; i++) {
+                        levelAmounts += levelled[i];
                     }
                     for (int j = 0; j < amounts.Length; j++) {
-                        if (array[j] < amounts[j]) {
-                            array[j]++;
+                        if (levelled[j] < amounts[j]) {
+                            levelled[j]++;
                             levelAmounts++;
                         }
                         if (levelAmounts >= toCount) {
@@ -1633,7 +1633,7 @@ namespace Brinetor {
                     }
                 }
                 for (int k = 0; k < amounts.Length; k++) {
-                    amounts[k] = array[k];
+                    amounts[k] = levelled[k];
                 }
             }
 
@@ -1905,13 +1905,13 @@ namespace Brinetor {
             int thisFreeMats = storage.storage.NumOfMats(ii, MatContainer.MatAmountParam.freeStorage);
 
             // Fill states are stored divided by limit, from 0 for empty to 1 for full.
-            float thisFillState = (float)thisStoredMats / (float)storage.storage.NumOfMats(ii, MatContainer.MatAmountParam.limit);
+            float thisFillState = (float)thisStoredMats / storage.storage.NumOfMats(ii, MatContainer.MatAmountParam.limit);
             bool thisProducesMat = storage.ProducesMat(i);
             bool thisConsumesMat = storage.ConsumesMat(i);
 
             int candidateStoredMats = candidate.storage.NumOfMats(ii, MatContainer.MatAmountParam.stored);
             int candidateFreeMats = candidate.storage.NumOfMats(ii, MatContainer.MatAmountParam.freeStorage);
-            float candidateFillState = (float)candidateStoredMats / (float)candidate.storage.NumOfMats(ii, MatContainer.MatAmountParam.limit);
+            float candidateFillState = (float)candidateStoredMats / candidate.storage.NumOfMats(ii, MatContainer.MatAmountParam.limit);
             bool candidateProducesMat = candidate.ProducesMat(i);
             bool candidateConsumesMat = candidate.ConsumesMat(i);
 
@@ -3220,9 +3220,9 @@ namespace Brinetor {
             foreach (Building building in firingRanges) {
                 if ((building as StorageBuilding).storage.NumOfMats(type, MatContainer.MatAmountParam.available) > 0) {
                     actions.Insert(0, new ActionEquip(this, building));
-                    Point point2 = Grid.Around8PointRandom(building.point, GetBlueprint().movementType);
-                    if (point2 != null) {
-                        actions.Insert(1, new ActionMoveTo(this, point2, ActionMoveTo.MovePriority.low, null, true));
+                    Point aroundPoint = Grid.Around8PointRandom(building.point, GetBlueprint().movementType);
+                    if (aroundPoint != null) {
+                        actions.Insert(1, new ActionMoveTo(this, aroundPoint, ActionMoveTo.MovePriority.low, null, true));
                     }
                     return true;
                 }
@@ -3238,9 +3238,9 @@ namespace Brinetor {
             foreach (Building building in fittingStations) {
                 if ((building as StorageBuilding).storage.NumOfMats(type, MatContainer.MatAmountParam.available) > 0) {
                     actions.Insert(0, new ActionEquip(this, building));
-                    Point point2 = Grid.Around8PointRandom(building.point, GetBlueprint().movementType);
-                    if (point2 != null) {
-                        actions.Insert(1, new ActionMoveTo(this, point2, ActionMoveTo.MovePriority.low, null, true));
+                    Point aroundPoint = Grid.Around8PointRandom(building.point, GetBlueprint().movementType);
+                    if (aroundPoint != null) {
+                        actions.Insert(1, new ActionMoveTo(this, aroundPoint, ActionMoveTo.MovePriority.low, null, true));
                     }
                     return true;
                 }
