@@ -48,7 +48,7 @@ namespace Brinetor {
             if (!SimManager.instance.SimIsLoaded()) {
                 return 0;
             }
-            float tmp = (float)SimManager.instance.sim.simData.units.Count * 0.001f;
+            float tmp = SimManager.instance.sim.simData.units.Count * 0.001f;
             return Mathf.Clamp(5 + Mathf.FloorToInt(tmp * tmp), 5, 15);
         }
 

@@ -99,7 +99,7 @@ namespace Brinetor
                 return 0;
             }
             int i = (int)type;
-            int removed = Math.Min(amount, (int)mats[i]);
+            int removed = Math.Min(amount, mats[i]);
             mats[i] = (ushort)(mats[i] - removed);
             return removed;
         }

@@ -2564,7 +2564,7 @@ namespace Brinetor
                     // rounding from dropping a unit. For example, with 10 points and 3 units the
                     // step is 3.332: units land on points 0, 4 and 7, and point 7 is then moved to
                     // point 9.
-                    float space = (float)inputVectors.Count / (float)selLine[s].Count - .001f;
+                    float space = (float)inputVectors.Count / selLine[s].Count - .001f;
                     float rem = 0f;
 
                     for (int j = 1; j < inputVectors.Count; j++)
