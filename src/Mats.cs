@@ -10,9 +10,8 @@ namespace Brinetor
     {
         /// <summary>
         /// Saved by number. none must stay 0: loops start at 1 to skip it. The order also meets
-        /// the raw indices in Unit and UnitManager: melee weapons at 5, 19, 21; ranged weapons at
-        /// 6, 16, 20; their ammo at 7 (quiver), 17 (ammoBox), 22 (explosives). ActionEquip walks
-        /// from the top down, so elite armor comes before veteran armor.
+        /// the raw indices in Unit: ammo at 7 (quiver), 17 (ammoBox), 22 (explosives). ActionEquip
+        /// walks from the top down, so elite armor comes before veteran armor.
         /// </summary>
         public enum Type
         {

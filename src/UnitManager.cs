@@ -833,7 +833,7 @@ namespace Brinetor
                             if (multiOptions == multiOptionsSelected)
                             {
                                 string option = "";
-                                if (fittingMats[5] > 0 || fittingMats[19] > 0 || fittingMats[21] > 0)
+                                if (fittingMats[(int)Mats.Type.woodenBat] > 0 || fittingMats[(int)Mats.Type.warhammer] > 0 || fittingMats[(int)Mats.Type.shockBaton] > 0)
                                     option += Localize.Translate("Train in melee combat in {0}", buildingBlueprint.TranslatedNameSingular()) + "\n";
                                 option += Localize.Translate("Get equipment:");
 
@@ -892,7 +892,7 @@ namespace Brinetor
                             if (multiOptions == multiOptionsSelected)
                             {
                                 string option = "";
-                                if (fittingMats[5] > 0 || fittingMats[19] > 0 || fittingMats[21] > 0)
+                                if (fittingMats[(int)Mats.Type.woodenBat] > 0 || fittingMats[(int)Mats.Type.warhammer] > 0 || fittingMats[(int)Mats.Type.shockBaton] > 0)
                                     option += Localize.Translate("Retrain in melee combat in {0}", buildingBlueprint.TranslatedNameSingular()) + "\n";
                                 option += Localize.Translate("Get equipment:");
 
@@ -959,7 +959,7 @@ namespace Brinetor
                             if (multiOptions == multiOptionsSelected)
                             {
                                 string option = "";
-                                if (fittingMats[6] > 0 || fittingMats[16] > 0 || fittingMats[20] > 0)
+                                if (fittingMats[(int)Mats.Type.bow] > 0 || fittingMats[(int)Mats.Type.rifle] > 0 || fittingMats[(int)Mats.Type.granadeLauncher] > 0)
                                     option += Localize.Translate("Train in ranged combat in {0}", buildingBlueprint.TranslatedNameSingular()) + "\n";
                                 option += Localize.Translate("Get equipment:");
 
@@ -1016,7 +1016,7 @@ namespace Brinetor
                             if (multiOptions == multiOptionsSelected)
                             {
                                 string option = "";
-                                if (fittingMats[6] > 0 || fittingMats[16] > 0 || fittingMats[20] > 0)
+                                if (fittingMats[(int)Mats.Type.bow] > 0 || fittingMats[(int)Mats.Type.rifle] > 0 || fittingMats[(int)Mats.Type.granadeLauncher] > 0)
                                     option += Localize.Translate("Retrain in ranged combat in {0}", buildingBlueprint.TranslatedNameSingular()) + "\n";
                                 option += Localize.Translate("Get equipment:");
 
