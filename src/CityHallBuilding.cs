@@ -574,11 +574,11 @@ namespace Brinetor
                     {
                         if (forBuilding == Building.Type.lumberyard || forBuilding == Building.Type.lumberCamp)
                         {
-                            if (Grid.instance.Surrounded4ByRasourceAny(checkPoint, 8) && ValidLocation(checkPoint))
+                            if (Grid.instance.Surrounded4ByRasourceAny(checkPoint, (byte)Biome.BiomeType.tree) && ValidLocation(checkPoint))
                             {
                                 return checkPoint;
                             }
-                            if (Grid.instance.Surrounded4ByRasourceAny(checkPoint, 4) && ValidLocation(checkPoint))
+                            if (Grid.instance.Surrounded4ByRasourceAny(checkPoint, (byte)Biome.BiomeType.forest) && ValidLocation(checkPoint))
                             {
                                 return checkPoint;
                             }
@@ -587,28 +587,28 @@ namespace Brinetor
                                  forBuilding == Building.Type.shipyard ||
                                  forBuilding == Building.Type.port)
                         {
-                            if (Grid.instance.Surrounded4ByAny(checkPoint + Grid.instance.offSet, 0) && ValidLocation(checkPoint))
+                            if (Grid.instance.Surrounded4ByAny(checkPoint + Grid.instance.offSet, (byte)Biome.BiomeType.water) && ValidLocation(checkPoint))
                             {
                                 return checkPoint;
                             }
                         }
                         else if (forBuilding == Building.Type.mine)
                         {
-                            if (Grid.instance.Surrounded4ByAny(checkPoint + Grid.instance.offSet, 7) && ValidLocation(checkPoint))
+                            if (Grid.instance.Surrounded4ByAny(checkPoint + Grid.instance.offSet, (byte)Biome.BiomeType.hill) && ValidLocation(checkPoint))
                             {
                                 return checkPoint;
                             }
                         }
                         else if (forBuilding == Building.Type.junkyard)
                         {
-                            if (Grid.instance.Surrounded4ByAny(checkPoint + Grid.instance.offSet, 12) && ValidLocation(checkPoint))
+                            if (Grid.instance.Surrounded4ByAny(checkPoint + Grid.instance.offSet, (byte)Biome.BiomeType.waste) && ValidLocation(checkPoint))
                             {
                                 return checkPoint;
                             }
                         }
                         else if (forBuilding == Building.Type.marketplace)
                         {
-                            if (Grid.instance.Surrounded4ByAny(checkPoint + Grid.instance.offSet, 9) && ValidLocation(checkPoint))
+                            if (Grid.instance.Surrounded4ByAny(checkPoint + Grid.instance.offSet, (byte)Biome.BiomeType.city) && ValidLocation(checkPoint))
                             {
                                 return checkPoint;
                             }
