@@ -31,9 +31,9 @@ namespace Brinetor {
         public void Damage(float damage) {
             damage *= EnemyManager.instance.houseDamageModifiers[Settings.instance.gameSettings.difficulty];
             if (liberation > 0) {
-                float tmp = liberation - damage;
-                if (tmp > 0) {
-                    liberation = tmp;
+                float remaining = liberation - damage;
+                if (remaining > 0) {
+                    liberation = remaining;
                 } else {
                     liberation = 0;
                 }
