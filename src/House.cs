@@ -48,8 +48,8 @@ namespace Brinetor {
             if (!SimManager.instance.SimIsLoaded()) {
                 return 0;
             }
-            float tmp = SimManager.instance.sim.simData.units.Count * 0.001f;
-            return Mathf.Clamp(5 + Mathf.FloorToInt(tmp * tmp), 5, 15);
+            float thousands = SimManager.instance.sim.simData.units.Count * 0.001f;
+            return Mathf.Clamp(5 + Mathf.FloorToInt(thousands * thousands), 5, 15);
         }
 
         /// <summary>
