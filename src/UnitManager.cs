@@ -149,11 +149,11 @@ namespace Brinetor
                                 // the line toward the cursor. For example, a 1.0 jump with 0.4
                                 // spacing adds points at 0.4 and 0.8. The remaining 0.2 is
                                 // measured again from the last added point on the next frame.
-                                int num = Mathf.FloorToInt(dist / minSprayDist);
+                                int steps = Mathf.FloorToInt(dist / minSprayDist);
                                 Vector2 forward = curr - prev;
                                 forward.Normalize();
                                 forward *= minSprayDist;
-                                for (int i = 0; i < num; i++)
+                                for (int i = 0; i < steps; i++)
                                     sprayVecs.Add(sprayVecs[sprayVecs.Count - 1] + forward);
                             }
                             Point center = Select.instance.CenterOfSelectedUnits();
