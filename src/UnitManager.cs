@@ -2227,7 +2227,7 @@ namespace Brinetor
             if (area == null || area.units == null || area.units.Count == 0)
                 return 0;
 
-            int num = 0;
+            int alive = 0;
             for (int i = area.units.Count - 1; i >= 0; i--)
             {
                 Unit unit = area.units[i];
@@ -2235,9 +2235,9 @@ namespace Brinetor
                     continue;
                 if (unit.Health() <= 0f)
                     continue;
-                num++;
+                alive++;
             }
-            return num;
+            return alive;
         }
 
         /// <summary>
