@@ -1828,17 +1828,17 @@ namespace Brinetor
         /// </summary>
         private bool CanEquipFrom(Unit unit, StorageBuilding fittingStation, out int[] amounts)
         {
-            bool btn = false;
+            bool canEquip = false;
             amounts = new int[MatManager.NumOfMatTypes()];
             for (int i = 1; i < MatManager.NumOfMatTypes(); i++)
             {
                 if (fittingStation.storage.enabled[i] && fittingStation.storage.NumOfMats(i, MatContainer.MatAmountParam.available) > 0 && !unit.HasEquipment((Mats.Type)i) && unit.CanEquip((Mats.Type)i))
                 {
-                    btn = true;
+                    canEquip = true;
                     amounts[i]++;
                 }
             }
-            return btn;
+            return canEquip;
         }
 
         /// <summary>
