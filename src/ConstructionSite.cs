@@ -27,14 +27,14 @@ namespace Brinetor
         public float DeliveredPercentage()
         {
             BuildingBlueprint blueprint = building.GetBlueprint();
-            float d = 0;
+            float neededSum = 0;
             float f = 0;
             for (int i = 0; i < MatManager.NumOfMatTypes(); i++)
             {
-                d += blueprint.ConstructionMaterials(building.point)[i];
+                neededSum += blueprint.ConstructionMaterials(building.point)[i];
                 f += this.delivered[i];
             }
-            return f / d;
+            return f / neededSum;
         }
         public bool AllMatsDeliveredOrComing()
         {
