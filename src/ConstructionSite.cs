@@ -28,13 +28,13 @@ namespace Brinetor
         {
             BuildingBlueprint blueprint = building.GetBlueprint();
             float neededSum = 0;
-            float f = 0;
+            float deliveredSum = 0;
             for (int i = 0; i < MatManager.NumOfMatTypes(); i++)
             {
                 neededSum += blueprint.ConstructionMaterials(building.point)[i];
-                f += this.delivered[i];
+                deliveredSum += this.delivered[i];
             }
-            return f / neededSum;
+            return deliveredSum / neededSum;
         }
         public bool AllMatsDeliveredOrComing()
         {
