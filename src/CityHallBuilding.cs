@@ -214,7 +214,7 @@ namespace Brinetor
                 Building[] buildingsOpen = SimManager.instance.sim.areas.GetBuildings(point, CityPlans.instance.plans[planIndex].planOrder[b], blueprint.serviceReach, Building.Status.open);
                 bool needsWorkers = false;
                 bool needsConstructors = false;
-                bool needsBuilding = false;
+                bool hasBuilding = false;
                 foreach (Building building in buildingsInPlace)
                 {
                     // Only buildings the mayor can walk to count toward this entry. The demolish
@@ -270,7 +270,7 @@ namespace Brinetor
                         }
 
                         // True means this entry already has its own building in place.
-                        needsBuilding = buildingsInPlace.Length > amountOfBuildingsInPlan;
+                        hasBuilding = buildingsInPlace.Length > amountOfBuildingsInPlan;
 
 
                         // True once any reachable building of this type is open. Otherwise the
@@ -328,15 +328,15 @@ namespace Brinetor
                 // && binds tighter than ||. A mine entry without a building is skipped when stone
                 // already has a supply source in reach, and a junkyard entry likewise when waste
                 // has one.
-                if (!needsBuilding && CityPlans.instance.plans[planIndex].planOrder[b] == Building.Type.mine && SimManager.instance.sim.areas.HasMaterialSupplySource(point, Mats.Type.stone, blueprint.serviceReach)
-                    || !needsBuilding && CityPlans.instance.plans[planIndex].planOrder[b] == Building.Type.junkyard && SimManager.instance.sim.areas.HasMaterialSupplySource(point, Mats.Type.waste, blueprint.serviceReach))
+                if (!hasBuilding && CityPlans.instance.plans[planIndex].planOrder[b] == Building.Type.mine && SimManager.instance.sim.areas.HasMaterialSupplySource(point, Mats.Type.stone, blueprint.serviceReach)
+                    || !hasBuilding && CityPlans.instance.plans[planIndex].planOrder[b] == Building.Type.junkyard && SimManager.instance.sim.areas.HasMaterialSupplySource(point, Mats.Type.waste, blueprint.serviceReach))
                 {
                     continue;
                 }
 
                 // The checks run in this order: missing building first, then workers, then
                 // construction. The first one that fails ends the walk.
-                if (!needsBuilding)
+                if (!hasBuilding)
                 {
                     typeNeedsDistributeMatUpgrade = CityPlans.instance.plans[planIndex].planOrder[b];
                     break;
