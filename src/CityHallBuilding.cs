@@ -212,7 +212,7 @@ namespace Brinetor
                 //check other requirements
                 Building[] buildingsInPlace = SimManager.instance.sim.areas.GetBuildings(point, CityPlans.instance.plans[planIndex].planOrder[b], blueprint.serviceReach);
                 Building[] buildingsOpen = SimManager.instance.sim.areas.GetBuildings(point, CityPlans.instance.plans[planIndex].planOrder[b], blueprint.serviceReach, Building.Status.open);
-                bool needsWorkers = false;
+                bool hasWorkers = false;
                 bool needsConstructors = false;
                 bool hasBuilding = false;
                 foreach (Building building in buildingsInPlace)
@@ -291,7 +291,7 @@ namespace Brinetor
                         // least one.
                         if (building.GetBlueprint().workerCapacity == 0 || building.workers.Count > 0)
                         {
-                            needsWorkers = true;
+                            hasWorkers = true;
                         }
 
 
@@ -341,7 +341,7 @@ namespace Brinetor
                     typeNeedsDistributeMatUpgrade = CityPlans.instance.plans[planIndex].planOrder[b];
                     break;
                 }
-                if (!needsWorkers)
+                if (!hasWorkers)
                 {
                     buildingLacksWorkers = CityPlans.instance.plans[planIndex].planOrder[b];
                     break;
