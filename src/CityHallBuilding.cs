@@ -213,7 +213,7 @@ namespace Brinetor
                 Building[] buildingsInPlace = SimManager.instance.sim.areas.GetBuildings(point, CityPlans.instance.plans[planIndex].planOrder[b], blueprint.serviceReach);
                 Building[] buildingsOpen = SimManager.instance.sim.areas.GetBuildings(point, CityPlans.instance.plans[planIndex].planOrder[b], blueprint.serviceReach, Building.Status.open);
                 bool hasWorkers = false;
-                bool needsConstructors = false;
+                bool constructed = false;
                 bool hasBuilding = false;
                 foreach (Building building in buildingsInPlace)
                 {
@@ -277,7 +277,7 @@ namespace Brinetor
                         // last unopened reachable one is kept as the construction target.
                         if (building.status == Building.Status.open)
                         {
-                            needsConstructors = true;
+                            constructed = true;
                         }
                         else
                         {
@@ -285,7 +285,7 @@ namespace Brinetor
                         }
                         if (buildingsOpen.Length < amountOfBuildingsInPlan)
                         {
-                            needsConstructors = true;
+                            constructed = true;
                         }
                         // True when the type takes no workers or this building already has at
                         // least one.
@@ -346,7 +346,7 @@ namespace Brinetor
                     buildingLacksWorkers = CityPlans.instance.plans[planIndex].planOrder[b];
                     break;
                 }
-                if (!needsConstructors)
+                if (!constructed)
                 {
                     typeNeedsConstruction = CityPlans.instance.plans[planIndex].planOrder[b];
                     break;
