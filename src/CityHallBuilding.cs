@@ -180,7 +180,7 @@ namespace Brinetor
             // below is followed by a break, so at most one of them leaves none.
             Building.Type typeNeedsConstruction = Building.Type.none;
             Building typeBuilding = null;
-            Building.Type typeNeedsDistributeMatUpgrade = Building.Type.none;
+            Building.Type typeNeedsFounding = Building.Type.none;
             Building.Type buildingLacksWorkers = Building.Type.none;
             Building.Type cityHallType = Building.Type.none;
 
@@ -338,7 +338,7 @@ namespace Brinetor
                 // construction. The first one that fails ends the walk.
                 if (!hasBuilding)
                 {
-                    typeNeedsDistributeMatUpgrade = CityPlans.instance.plans[planIndex].planOrder[b];
+                    typeNeedsFounding = CityPlans.instance.plans[planIndex].planOrder[b];
                     break;
                 }
                 if (!hasWorkers)
@@ -385,7 +385,7 @@ namespace Brinetor
             }
 
             // The walk ended without a missing building, so the plan counts as finished.
-            if (typeNeedsDistributeMatUpgrade == Building.Type.none)
+            if (typeNeedsFounding == Building.Type.none)
             {
                 decision = 7;
                 return;
@@ -393,7 +393,7 @@ namespace Brinetor
 
             // Founding a building that takes workers first needs workers in range. This is handled
             // the same way as above.
-            if (BuildingManager.instance.blueprints[(int) typeNeedsDistributeMatUpgrade].workerCapacity > 0)
+            if (BuildingManager.instance.blueprints[(int) typeNeedsFounding].workerCapacity > 0)
             {
                 if (workerSearch == null)
                 {
@@ -417,48 +417,48 @@ namespace Brinetor
             // hall's own point.
             Point pointOfBuilding = null;
 
-            if (typeNeedsDistributeMatUpgrade == Building.Type.lumberCamp)
+            if (typeNeedsFounding == Building.Type.lumberCamp)
             {
-                pointOfBuilding = FindLocation(point, typeNeedsDistributeMatUpgrade);
+                pointOfBuilding = FindLocation(point, typeNeedsFounding);
             }
-            else if (typeNeedsDistributeMatUpgrade == Building.Type.lumberyard)
+            else if (typeNeedsFounding == Building.Type.lumberyard)
             {
-                pointOfBuilding = FindLocation(point, typeNeedsDistributeMatUpgrade);
+                pointOfBuilding = FindLocation(point, typeNeedsFounding);
             }
-            else if (typeNeedsDistributeMatUpgrade == Building.Type.marketplace)
+            else if (typeNeedsFounding == Building.Type.marketplace)
             {
                 Point centerOfHouses = CenterOfHouses();
-                pointOfBuilding = FindLocation(centerOfHouses, typeNeedsDistributeMatUpgrade);
+                pointOfBuilding = FindLocation(centerOfHouses, typeNeedsFounding);
             }
-            else if (typeNeedsDistributeMatUpgrade == Building.Type.well)
+            else if (typeNeedsFounding == Building.Type.well)
             {
                 Building[] marketplaces = BuildingManager.instance.FindBuildingsInRange(point, blueprint.serviceReach, Building.Type.marketplace);
                 if (marketplaces.Length != 0)
                 {
-                    pointOfBuilding = FindLocation(marketplaces[0].point, typeNeedsDistributeMatUpgrade);
+                    pointOfBuilding = FindLocation(marketplaces[0].point, typeNeedsFounding);
                 }
             }
-            else if (typeNeedsDistributeMatUpgrade == Building.Type.wastePlant)
+            else if (typeNeedsFounding == Building.Type.wastePlant)
             {
                 Building[] junkyards = BuildingManager.instance.FindBuildingsInRange(point, blueprint.serviceReach, Building.Type.junkyard);
                 if (junkyards.Length != 0)
                 {
-                    pointOfBuilding = FindLocation(junkyards[0].point, typeNeedsDistributeMatUpgrade);
+                    pointOfBuilding = FindLocation(junkyards[0].point, typeNeedsFounding);
                 }
                 else
                 {
-                    pointOfBuilding = FindLocation(point, typeNeedsDistributeMatUpgrade);
+                    pointOfBuilding = FindLocation(point, typeNeedsFounding);
                 }
             }
-            else if (typeNeedsDistributeMatUpgrade == Building.Type.farm)
+            else if (typeNeedsFounding == Building.Type.farm)
             {
                 Building[] wells = BuildingManager.instance.FindBuildingsInRange(point, blueprint.serviceReach, Building.Type.well);
                 if (wells.Length != 0)
                 {
-                    pointOfBuilding = FindLocation(wells[0].point, typeNeedsDistributeMatUpgrade);
+                    pointOfBuilding = FindLocation(wells[0].point, typeNeedsFounding);
                 }
             }
-            else if (typeNeedsDistributeMatUpgrade == Building.Type.mediumStorage)
+            else if (typeNeedsFounding == Building.Type.mediumStorage)
             {
                 Building[] smallCampNearby = BuildingManager.instance.FindBuildingsInRange(point, blueprint.serviceReach, Building.Type.smallCamp);
                 if (smallCampNearby.Length != 0)
@@ -469,10 +469,10 @@ namespace Brinetor
                 }
                 else
                 {
-                    pointOfBuilding = FindLocation(point, typeNeedsDistributeMatUpgrade);
+                    pointOfBuilding = FindLocation(point, typeNeedsFounding);
                 }
             }
-            else if (typeNeedsDistributeMatUpgrade == Building.Type.largeStorage)
+            else if (typeNeedsFounding == Building.Type.largeStorage)
             {
                 Building[] mediumStorageNearby = BuildingManager.instance.FindBuildingsInRange(point, blueprint.serviceReach, Building.Type.mediumStorage);
                 if (mediumStorageNearby.Length != 0)
@@ -481,17 +481,17 @@ namespace Brinetor
                 }
                 else
                 {
-                    pointOfBuilding = FindLocation(point, typeNeedsDistributeMatUpgrade);
+                    pointOfBuilding = FindLocation(point, typeNeedsFounding);
                 }
             }
             else
             {
-                pointOfBuilding = FindLocation(point, typeNeedsDistributeMatUpgrade);
+                pointOfBuilding = FindLocation(point, typeNeedsFounding);
             }
             // A null location means nothing is queued, and the walk repeats after decisionTime.
             if (pointOfBuilding != null)
             {
-                workers[0].actions.Add(new ActionFoundBuilding(workers[0], pointOfBuilding, typeNeedsDistributeMatUpgrade));
+                workers[0].actions.Add(new ActionFoundBuilding(workers[0], pointOfBuilding, typeNeedsFounding));
             }
             // Also -1 after queuing: the next pass sees a busy mayor and reports 2. With nothing
             // queued, -1 lets Decision() report a missing stone or waste source.
