@@ -182,7 +182,7 @@ namespace Brinetor
             Building typeBuilding = null;
             Building.Type typeNeedsFounding = Building.Type.none;
             Building.Type buildingLacksWorkers = Building.Type.none;
-            Building.Type cityHallType = Building.Type.none;
+            Building.Type highestStorage = Building.Type.none;
 
             // Highest storage tier already standing in reach. The >= compares enum values, so the
             // declared order of smallCamp, mediumStorage and largeStorage decides which tier
@@ -191,9 +191,9 @@ namespace Brinetor
             {
                 if (b.type == Building.Type.smallCamp || b.type == Building.Type.mediumStorage || b.type == Building.Type.largeStorage)
                 {
-                    if (b.type >= cityHallType)
+                    if (b.type >= highestStorage)
                     {
-                        cityHallType = b.type;
+                        highestStorage = b.type;
                     }
                 }
             }
@@ -317,7 +317,7 @@ namespace Brinetor
                     case Building.Type.smallCamp:
                     case Building.Type.mediumStorage:
                     case Building.Type.largeStorage:
-                        if (cityHallType >= CityPlans.instance.plans[planIndex].planOrder[b])
+                        if (highestStorage >= CityPlans.instance.plans[planIndex].planOrder[b])
                         {
                             continue;
                         }
