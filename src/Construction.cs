@@ -750,9 +750,9 @@ namespace Brinetor
 
                             if (units != null)
                             {
-                                foreach (Unit et in units)
+                                foreach (Unit worker in units)
                                 {
-                                    et.SetWorkplace(bld);
+                                    worker.SetWorkplace(bld);
                                 }
                             }
                         }
