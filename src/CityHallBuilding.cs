@@ -549,8 +549,8 @@ namespace Brinetor
             for (int k = 0; k < maxDist; k++)
             {
                 int tempC = 0;
-                List<Point> temp = new List<Point>(Onions.onions[k]);
-                while (temp.Count > 0)
+                List<Point> offsets = new List<Point>(Onions.onions[k]);
+                while (offsets.Count > 0)
                 {
                     tempC++;
                     // Every pass either returns or removes one candidate, so the loop ends by
@@ -559,12 +559,12 @@ namespace Brinetor
                     {
                         break;
                     }
-                    int j = SimRandom.Range(0, temp.Count);
-                    Point checkPoint = aroundPoint + temp[j];
+                    int j = SimRandom.Range(0, offsets.Count);
+                    Point checkPoint = aroundPoint + offsets[j];
                     // Occupied cells are dropped without any further tests.
                     if (BuildingManager.instance.BuildingOnLoaction(checkPoint))
                     {
-                        temp.RemoveAt(j);
+                        offsets.RemoveAt(j);
                         continue;
                     }
                     Biome biome = Grid.instance.GetBiome(checkPoint);
@@ -650,7 +650,7 @@ namespace Brinetor
                             }
                         }
                     }
-                    temp.RemoveAt(j);
+                    offsets.RemoveAt(j);
                 }
             }
 
