@@ -548,14 +548,14 @@ namespace Brinetor
             int maxDist = BuildingManager.instance.blueprints[(int) Building.Type.cityHall].serviceReach;
             for (int k = 0; k < maxDist; k++)
             {
-                int tempC = 0;
+                int passes = 0;
                 List<Point> offsets = new List<Point>(Onions.onions[k]);
                 while (offsets.Count > 0)
                 {
-                    tempC++;
+                    passes++;
                     // Every pass either returns or removes one candidate, so the loop ends by
                     // itself. The cap only cuts short an entry that holds more than 1000 offsets.
-                    if (tempC > 1000)
+                    if (passes > 1000)
                     {
                         break;
                     }
