@@ -180,9 +180,9 @@ namespace Brinetor
             // below is followed by a break, so at most one of them leaves none.
             Building.Type typeNeedsConstruction = Building.Type.none;
             Building typeBuilding = null;
-            Building.Type typeNeedsDistributeMatUpgrade = Building.Type.none;
+            Building.Type typeNeedsFounding = Building.Type.none;
             Building.Type buildingLacksWorkers = Building.Type.none;
-            Building.Type cityHallType = Building.Type.none;
+            Building.Type highestStorage = Building.Type.none;
 
             // Highest storage tier already standing in reach. The >= compares enum values, so the
             // declared order of smallCamp, mediumStorage and largeStorage decides which tier
@@ -191,9 +191,9 @@ namespace Brinetor
             {
                 if (b.type == Building.Type.smallCamp || b.type == Building.Type.mediumStorage || b.type == Building.Type.largeStorage)
                 {
-                    if (b.type >= cityHallType)
+                    if (b.type >= highestStorage)
                     {
-                        cityHallType = b.type;
+                        highestStorage = b.type;
                     }
                 }
             }
@@ -212,9 +212,9 @@ namespace Brinetor
                 //check other requirements
                 Building[] buildingsInPlace = SimManager.instance.sim.areas.GetBuildings(point, CityPlans.instance.plans[planIndex].planOrder[b], blueprint.serviceReach);
                 Building[] buildingsOpen = SimManager.instance.sim.areas.GetBuildings(point, CityPlans.instance.plans[planIndex].planOrder[b], blueprint.serviceReach, Building.Status.open);
-                bool needsWorkers = false;
-                bool needsConstructors = false;
-                bool needsBuilding = false;
+                bool hasWorkers = false;
+                bool constructed = false;
+                bool hasBuilding = false;
                 foreach (Building building in buildingsInPlace)
                 {
                     // Only buildings the mayor can walk to count toward this entry. The demolish
@@ -270,14 +270,14 @@ namespace Brinetor
                         }
 
                         // True means this entry already has its own building in place.
-                        needsBuilding = buildingsInPlace.Length > amountOfBuildingsInPlan;
+                        hasBuilding = buildingsInPlace.Length > amountOfBuildingsInPlan;
 
 
                         // True once any reachable building of this type is open. Otherwise the
                         // last unopened reachable one is kept as the construction target.
                         if (building.status == Building.Status.open)
                         {
-                            needsConstructors = true;
+                            constructed = true;
                         }
                         else
                         {
@@ -285,13 +285,13 @@ namespace Brinetor
                         }
                         if (buildingsOpen.Length < amountOfBuildingsInPlan)
                         {
-                            needsConstructors = true;
+                            constructed = true;
                         }
                         // True when the type takes no workers or this building already has at
                         // least one.
                         if (building.GetBlueprint().workerCapacity == 0 || building.workers.Count > 0)
                         {
-                            needsWorkers = true;
+                            hasWorkers = true;
                         }
 
 
@@ -317,7 +317,7 @@ namespace Brinetor
                     case Building.Type.smallCamp:
                     case Building.Type.mediumStorage:
                     case Building.Type.largeStorage:
-                        if (cityHallType >= CityPlans.instance.plans[planIndex].planOrder[b])
+                        if (highestStorage >= CityPlans.instance.plans[planIndex].planOrder[b])
                         {
                             continue;
                         }
@@ -328,25 +328,25 @@ namespace Brinetor
                 // && binds tighter than ||. A mine entry without a building is skipped when stone
                 // already has a supply source in reach, and a junkyard entry likewise when waste
                 // has one.
-                if (!needsBuilding && CityPlans.instance.plans[planIndex].planOrder[b] == Building.Type.mine && SimManager.instance.sim.areas.HasMaterialSupplySource(point, Mats.Type.stone, blueprint.serviceReach)
-                    || !needsBuilding && CityPlans.instance.plans[planIndex].planOrder[b] == Building.Type.junkyard && SimManager.instance.sim.areas.HasMaterialSupplySource(point, Mats.Type.waste, blueprint.serviceReach))
+                if (!hasBuilding && CityPlans.instance.plans[planIndex].planOrder[b] == Building.Type.mine && SimManager.instance.sim.areas.HasMaterialSupplySource(point, Mats.Type.stone, blueprint.serviceReach)
+                    || !hasBuilding && CityPlans.instance.plans[planIndex].planOrder[b] == Building.Type.junkyard && SimManager.instance.sim.areas.HasMaterialSupplySource(point, Mats.Type.waste, blueprint.serviceReach))
                 {
                     continue;
                 }
 
                 // The checks run in this order: missing building first, then workers, then
                 // construction. The first one that fails ends the walk.
-                if (!needsBuilding)
+                if (!hasBuilding)
                 {
-                    typeNeedsDistributeMatUpgrade = CityPlans.instance.plans[planIndex].planOrder[b];
+                    typeNeedsFounding = CityPlans.instance.plans[planIndex].planOrder[b];
                     break;
                 }
-                if (!needsWorkers)
+                if (!hasWorkers)
                 {
                     buildingLacksWorkers = CityPlans.instance.plans[planIndex].planOrder[b];
                     break;
                 }
-                if (!needsConstructors)
+                if (!constructed)
                 {
                     typeNeedsConstruction = CityPlans.instance.plans[planIndex].planOrder[b];
                     break;
@@ -385,7 +385,7 @@ namespace Brinetor
             }
 
             // The walk ended without a missing building, so the plan counts as finished.
-            if (typeNeedsDistributeMatUpgrade == Building.Type.none)
+            if (typeNeedsFounding == Building.Type.none)
             {
                 decision = 7;
                 return;
@@ -393,7 +393,7 @@ namespace Brinetor
 
             // Founding a building that takes workers first needs workers in range. This is handled
             // the same way as above.
-            if (BuildingManager.instance.blueprints[(int) typeNeedsDistributeMatUpgrade].workerCapacity > 0)
+            if (BuildingManager.instance.blueprints[(int) typeNeedsFounding].workerCapacity > 0)
             {
                 if (workerSearch == null)
                 {
@@ -417,48 +417,48 @@ namespace Brinetor
             // hall's own point.
             Point pointOfBuilding = null;
 
-            if (typeNeedsDistributeMatUpgrade == Building.Type.lumberCamp)
+            if (typeNeedsFounding == Building.Type.lumberCamp)
             {
-                pointOfBuilding = FindLocation(point, typeNeedsDistributeMatUpgrade);
+                pointOfBuilding = FindLocation(point, typeNeedsFounding);
             }
-            else if (typeNeedsDistributeMatUpgrade == Building.Type.lumberyard)
+            else if (typeNeedsFounding == Building.Type.lumberyard)
             {
-                pointOfBuilding = FindLocation(point, typeNeedsDistributeMatUpgrade);
+                pointOfBuilding = FindLocation(point, typeNeedsFounding);
             }
-            else if (typeNeedsDistributeMatUpgrade == Building.Type.marketplace)
+            else if (typeNeedsFounding == Building.Type.marketplace)
             {
                 Point centerOfHouses = CenterOfHouses();
-                pointOfBuilding = FindLocation(centerOfHouses, typeNeedsDistributeMatUpgrade);
+                pointOfBuilding = FindLocation(centerOfHouses, typeNeedsFounding);
             }
-            else if (typeNeedsDistributeMatUpgrade == Building.Type.well)
+            else if (typeNeedsFounding == Building.Type.well)
             {
                 Building[] marketplaces = BuildingManager.instance.FindBuildingsInRange(point, blueprint.serviceReach, Building.Type.marketplace);
                 if (marketplaces.Length != 0)
                 {
-                    pointOfBuilding = FindLocation(marketplaces[0].point, typeNeedsDistributeMatUpgrade);
+                    pointOfBuilding = FindLocation(marketplaces[0].point, typeNeedsFounding);
                 }
             }
-            else if (typeNeedsDistributeMatUpgrade == Building.Type.wastePlant)
+            else if (typeNeedsFounding == Building.Type.wastePlant)
             {
                 Building[] junkyards = BuildingManager.instance.FindBuildingsInRange(point, blueprint.serviceReach, Building.Type.junkyard);
                 if (junkyards.Length != 0)
                 {
-                    pointOfBuilding = FindLocation(junkyards[0].point, typeNeedsDistributeMatUpgrade);
+                    pointOfBuilding = FindLocation(junkyards[0].point, typeNeedsFounding);
                 }
                 else
                 {
-                    pointOfBuilding = FindLocation(point, typeNeedsDistributeMatUpgrade);
+                    pointOfBuilding = FindLocation(point, typeNeedsFounding);
                 }
             }
-            else if (typeNeedsDistributeMatUpgrade == Building.Type.farm)
+            else if (typeNeedsFounding == Building.Type.farm)
             {
                 Building[] wells = BuildingManager.instance.FindBuildingsInRange(point, blueprint.serviceReach, Building.Type.well);
                 if (wells.Length != 0)
                 {
-                    pointOfBuilding = FindLocation(wells[0].point, typeNeedsDistributeMatUpgrade);
+                    pointOfBuilding = FindLocation(wells[0].point, typeNeedsFounding);
                 }
             }
-            else if (typeNeedsDistributeMatUpgrade == Building.Type.mediumStorage)
+            else if (typeNeedsFounding == Building.Type.mediumStorage)
             {
                 Building[] smallCampNearby = BuildingManager.instance.FindBuildingsInRange(point, blueprint.serviceReach, Building.Type.smallCamp);
                 if (smallCampNearby.Length != 0)
@@ -469,10 +469,10 @@ namespace Brinetor
                 }
                 else
                 {
-                    pointOfBuilding = FindLocation(point, typeNeedsDistributeMatUpgrade);
+                    pointOfBuilding = FindLocation(point, typeNeedsFounding);
                 }
             }
-            else if (typeNeedsDistributeMatUpgrade == Building.Type.largeStorage)
+            else if (typeNeedsFounding == Building.Type.largeStorage)
             {
                 Building[] mediumStorageNearby = BuildingManager.instance.FindBuildingsInRange(point, blueprint.serviceReach, Building.Type.mediumStorage);
                 if (mediumStorageNearby.Length != 0)
@@ -481,17 +481,17 @@ namespace Brinetor
                 }
                 else
                 {
-                    pointOfBuilding = FindLocation(point, typeNeedsDistributeMatUpgrade);
+                    pointOfBuilding = FindLocation(point, typeNeedsFounding);
                 }
             }
             else
             {
-                pointOfBuilding = FindLocation(point, typeNeedsDistributeMatUpgrade);
+                pointOfBuilding = FindLocation(point, typeNeedsFounding);
             }
             // A null location means nothing is queued, and the walk repeats after decisionTime.
             if (pointOfBuilding != null)
             {
-                workers[0].actions.Add(new ActionFoundBuilding(workers[0], pointOfBuilding, typeNeedsDistributeMatUpgrade));
+                workers[0].actions.Add(new ActionFoundBuilding(workers[0], pointOfBuilding, typeNeedsFounding));
             }
             // Also -1 after queuing: the next pass sees a busy mayor and reports 2. With nothing
             // queued, -1 lets Decision() report a missing stone or waste source.
@@ -548,23 +548,23 @@ namespace Brinetor
             int maxDist = BuildingManager.instance.blueprints[(int) Building.Type.cityHall].serviceReach;
             for (int k = 0; k < maxDist; k++)
             {
-                int tempC = 0;
-                List<Point> temp = new List<Point>(Onions.onions[k]);
-                while (temp.Count > 0)
+                int passes = 0;
+                List<Point> offsets = new List<Point>(Onions.onions[k]);
+                while (offsets.Count > 0)
                 {
-                    tempC++;
+                    passes++;
                     // Every pass either returns or removes one candidate, so the loop ends by
                     // itself. The cap only cuts short an entry that holds more than 1000 offsets.
-                    if (tempC > 1000)
+                    if (passes > 1000)
                     {
                         break;
                     }
-                    int j = SimRandom.Range(0, temp.Count);
-                    Point checkPoint = aroundPoint + temp[j];
+                    int j = SimRandom.Range(0, offsets.Count);
+                    Point checkPoint = aroundPoint + offsets[j];
                     // Occupied cells are dropped without any further tests.
                     if (BuildingManager.instance.BuildingOnLoaction(checkPoint))
                     {
-                        temp.RemoveAt(j);
+                        offsets.RemoveAt(j);
                         continue;
                     }
                     Biome biome = Grid.instance.GetBiome(checkPoint);
@@ -574,11 +574,11 @@ namespace Brinetor
                     {
                         if (forBuilding == Building.Type.lumberyard || forBuilding == Building.Type.lumberCamp)
                         {
-                            if (Grid.instance.Surrounded4ByRasourceAny(checkPoint, 8) && ValidLocation(checkPoint))
+                            if (Grid.instance.Surrounded4ByRasourceAny(checkPoint, (byte)Biome.BiomeType.tree) && ValidLocation(checkPoint))
                             {
                                 return checkPoint;
                             }
-                            if (Grid.instance.Surrounded4ByRasourceAny(checkPoint, 4) && ValidLocation(checkPoint))
+                            if (Grid.instance.Surrounded4ByRasourceAny(checkPoint, (byte)Biome.BiomeType.forest) && ValidLocation(checkPoint))
                             {
                                 return checkPoint;
                             }
@@ -587,28 +587,28 @@ namespace Brinetor
                                  forBuilding == Building.Type.shipyard ||
                                  forBuilding == Building.Type.port)
                         {
-                            if (Grid.instance.Surrounded4ByAny(checkPoint + Grid.instance.offSet, 0) && ValidLocation(checkPoint))
+                            if (Grid.instance.Surrounded4ByAny(checkPoint + Grid.instance.offSet, (byte)Biome.BiomeType.water) && ValidLocation(checkPoint))
                             {
                                 return checkPoint;
                             }
                         }
                         else if (forBuilding == Building.Type.mine)
                         {
-                            if (Grid.instance.Surrounded4ByAny(checkPoint + Grid.instance.offSet, 7) && ValidLocation(checkPoint))
+                            if (Grid.instance.Surrounded4ByAny(checkPoint + Grid.instance.offSet, (byte)Biome.BiomeType.hill) && ValidLocation(checkPoint))
                             {
                                 return checkPoint;
                             }
                         }
                         else if (forBuilding == Building.Type.junkyard)
                         {
-                            if (Grid.instance.Surrounded4ByAny(checkPoint + Grid.instance.offSet, 12) && ValidLocation(checkPoint))
+                            if (Grid.instance.Surrounded4ByAny(checkPoint + Grid.instance.offSet, (byte)Biome.BiomeType.waste) && ValidLocation(checkPoint))
                             {
                                 return checkPoint;
                             }
                         }
                         else if (forBuilding == Building.Type.marketplace)
                         {
-                            if (Grid.instance.Surrounded4ByAny(checkPoint + Grid.instance.offSet, 9) && ValidLocation(checkPoint))
+                            if (Grid.instance.Surrounded4ByAny(checkPoint + Grid.instance.offSet, (byte)Biome.BiomeType.city) && ValidLocation(checkPoint))
                             {
                                 return checkPoint;
                             }
@@ -650,7 +650,7 @@ namespace Brinetor
                             }
                         }
                     }
-                    temp.RemoveAt(j);
+                    offsets.RemoveAt(j);
                 }
             }
 

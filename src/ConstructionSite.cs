@@ -27,14 +27,14 @@ namespace Brinetor
         public float DeliveredPercentage()
         {
             BuildingBlueprint blueprint = building.GetBlueprint();
-            float d = 0;
-            float f = 0;
+            float neededSum = 0;
+            float deliveredSum = 0;
             for (int i = 0; i < MatManager.NumOfMatTypes(); i++)
             {
-                d += blueprint.ConstructionMaterials(building.point)[i];
-                f += this.delivered[i];
+                neededSum += blueprint.ConstructionMaterials(building.point)[i];
+                deliveredSum += this.delivered[i];
             }
-            return f / d;
+            return deliveredSum / neededSum;
         }
         public bool AllMatsDeliveredOrComing()
         {

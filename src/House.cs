@@ -31,9 +31,9 @@ namespace Brinetor {
         public void Damage(float damage) {
             damage *= EnemyManager.instance.houseDamageModifiers[Settings.instance.gameSettings.difficulty];
             if (liberation > 0) {
-                float tmp = liberation - damage;
-                if (tmp > 0) {
-                    liberation = tmp;
+                float remaining = liberation - damage;
+                if (remaining > 0) {
+                    liberation = remaining;
                 } else {
                     liberation = 0;
                 }
@@ -48,8 +48,8 @@ namespace Brinetor {
             if (!SimManager.instance.SimIsLoaded()) {
                 return 0;
             }
-            float tmp = (float)SimManager.instance.sim.simData.units.Count * 0.001f;
-            return Mathf.Clamp(5 + Mathf.FloorToInt(tmp * tmp), 5, 15);
+            float thousands = SimManager.instance.sim.simData.units.Count * 0.001f;
+            return Mathf.Clamp(5 + Mathf.FloorToInt(thousands * thousands), 5, 15);
         }
 
         /// <summary>

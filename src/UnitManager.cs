@@ -149,11 +149,11 @@ namespace Brinetor
                                 // the line toward the cursor. For example, a 1.0 jump with 0.4
                                 // spacing adds points at 0.4 and 0.8. The remaining 0.2 is
                                 // measured again from the last added point on the next frame.
-                                int num = Mathf.FloorToInt(dist / minSprayDist);
+                                int steps = Mathf.FloorToInt(dist / minSprayDist);
                                 Vector2 forward = curr - prev;
                                 forward.Normalize();
                                 forward *= minSprayDist;
-                                for (int i = 0; i < num; i++)
+                                for (int i = 0; i < steps; i++)
                                     sprayVecs.Add(sprayVecs[sprayVecs.Count - 1] + forward);
                             }
                             Point center = Select.instance.CenterOfSelectedUnits();
@@ -833,7 +833,7 @@ namespace Brinetor
                             if (multiOptions == multiOptionsSelected)
                             {
                                 string option = "";
-                                if (fittingMats[5] > 0 || fittingMats[19] > 0 || fittingMats[21] > 0)
+                                if (fittingMats[(int)Mats.Type.woodenBat] > 0 || fittingMats[(int)Mats.Type.warhammer] > 0 || fittingMats[(int)Mats.Type.shockBaton] > 0)
                                     option += Localize.Translate("Train in melee combat in {0}", buildingBlueprint.TranslatedNameSingular()) + "\n";
                                 option += Localize.Translate("Get equipment:");
 
@@ -892,7 +892,7 @@ namespace Brinetor
                             if (multiOptions == multiOptionsSelected)
                             {
                                 string option = "";
-                                if (fittingMats[5] > 0 || fittingMats[19] > 0 || fittingMats[21] > 0)
+                                if (fittingMats[(int)Mats.Type.woodenBat] > 0 || fittingMats[(int)Mats.Type.warhammer] > 0 || fittingMats[(int)Mats.Type.shockBaton] > 0)
                                     option += Localize.Translate("Retrain in melee combat in {0}", buildingBlueprint.TranslatedNameSingular()) + "\n";
                                 option += Localize.Translate("Get equipment:");
 
@@ -959,7 +959,7 @@ namespace Brinetor
                             if (multiOptions == multiOptionsSelected)
                             {
                                 string option = "";
-                                if (fittingMats[6] > 0 || fittingMats[16] > 0 || fittingMats[20] > 0)
+                                if (fittingMats[(int)Mats.Type.bow] > 0 || fittingMats[(int)Mats.Type.rifle] > 0 || fittingMats[(int)Mats.Type.granadeLauncher] > 0)
                                     option += Localize.Translate("Train in ranged combat in {0}", buildingBlueprint.TranslatedNameSingular()) + "\n";
                                 option += Localize.Translate("Get equipment:");
 
@@ -1016,7 +1016,7 @@ namespace Brinetor
                             if (multiOptions == multiOptionsSelected)
                             {
                                 string option = "";
-                                if (fittingMats[6] > 0 || fittingMats[16] > 0 || fittingMats[20] > 0)
+                                if (fittingMats[(int)Mats.Type.bow] > 0 || fittingMats[(int)Mats.Type.rifle] > 0 || fittingMats[(int)Mats.Type.granadeLauncher] > 0)
                                     option += Localize.Translate("Retrain in ranged combat in {0}", buildingBlueprint.TranslatedNameSingular()) + "\n";
                                 option += Localize.Translate("Get equipment:");
 
@@ -1828,17 +1828,17 @@ namespace Brinetor
         /// </summary>
         private bool CanEquipFrom(Unit unit, StorageBuilding fittingStation, out int[] amounts)
         {
-            bool btn = false;
+            bool canEquip = false;
             amounts = new int[MatManager.NumOfMatTypes()];
             for (int i = 1; i < MatManager.NumOfMatTypes(); i++)
             {
                 if (fittingStation.storage.enabled[i] && fittingStation.storage.NumOfMats(i, MatContainer.MatAmountParam.available) > 0 && !unit.HasEquipment((Mats.Type)i) && unit.CanEquip((Mats.Type)i))
                 {
-                    btn = true;
+                    canEquip = true;
                     amounts[i]++;
                 }
             }
-            return btn;
+            return canEquip;
         }
 
         /// <summary>
@@ -2227,7 +2227,7 @@ namespace Brinetor
             if (area == null || area.units == null || area.units.Count == 0)
                 return 0;
 
-            int num = 0;
+            int alive = 0;
             for (int i = area.units.Count - 1; i >= 0; i--)
             {
                 Unit unit = area.units[i];
@@ -2235,9 +2235,9 @@ namespace Brinetor
                     continue;
                 if (unit.Health() <= 0f)
                     continue;
-                num++;
+                alive++;
             }
-            return num;
+            return alive;
         }
 
         /// <summary>
@@ -2564,7 +2564,7 @@ namespace Brinetor
                     // rounding from dropping a unit. For example, with 10 points and 3 units the
                     // step is 3.332: units land on points 0, 4 and 7, and point 7 is then moved to
                     // point 9.
-                    float space = (float)inputVectors.Count / (float)selLine[s].Count - .001f;
+                    float space = (float)inputVectors.Count / selLine[s].Count - .001f;
                     float rem = 0f;
 
                     for (int j = 1; j < inputVectors.Count; j++)
