@@ -8,7 +8,7 @@ namespace Game.Tests
 {
     /// <summary>
     /// Rally points, the overlays and route arrows, the path debugger and the small views and
-    /// effects of the ground view (issue 15).
+    /// effects of the ground view.
     /// </summary>
     public class GroundViewTests
     {

@@ -8,7 +8,7 @@ namespace Game.Tests
 {
     /// <summary>
     /// Houses and their people, from a new game: the refugee camp at (60,58) with its tents, grass
-    /// east of it, the town's houses at x 66..72, y 60..66 (issue 9).
+    /// east of it, the town's houses at x 66..72, y 60..66.
     /// </summary>
     public class HouseTests
     {

@@ -8,7 +8,7 @@ namespace Game.Tests
 {
     /// <summary>
     /// Selecting units and commanding them with the mouse and keys, their views walking after
-    /// them, and the paths they walk (issue 5). Mouse button 0 selects, 1 commands.
+    /// them, and the paths they walk. Mouse button 0 selects, 1 commands.
     /// </summary>
     public class MovementTests
     {

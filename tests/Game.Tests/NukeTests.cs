@@ -7,7 +7,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The nuke brought to a launch pad, its rocket and blast, and the space shuttle (issue 17).
+    /// The nuke brought to a launch pad, its rocket and blast, and the space shuttle.
     /// </summary>
     public class NukeTests
     {

@@ -7,7 +7,7 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>
-    /// The orbital view and its satellite markers (issue 16), from a new game: M switches views,
+    /// The orbital view and its satellite markers, from a new game: M switches views,
     /// the arrow keys aim, the wheel zooms; grass lies east of the camp at (60,58).
     /// </summary>
     public class OrbitalTests
