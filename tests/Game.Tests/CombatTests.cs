@@ -263,7 +263,7 @@ namespace Game.Tests
         [Fact]
         public void XPPromotesARecruitToVeteran()
         {
-            Sim sim = Play.NewGame();
+            Play.NewGame();
             Unit recruit = UnitManager.instance.AddUnit(Unit.Type.recruit, post, null);
             int level = recruit.GetBlueprint().nextXPlevel;
             for (int i = 0; i < level; i++)

@@ -146,7 +146,7 @@ namespace Game.Tests
         [Fact]
         public void TentsArePaintedWhileTheButtonIsHeldAndTheRightButtonOrEscCancels()
         {
-            Sim sim = Play.NewGame();
+            Play.NewGame();
             Item(Building.Type.refugeeTent).Click();
             Play.MouseOver(new Point(60, 62));
             Play.Frames(1);

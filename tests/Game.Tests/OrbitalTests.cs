@@ -183,7 +183,7 @@ namespace Game.Tests
         [Fact]
         public void PassesRunInBatchesUnlessShownImmediatelyAndCanBeInteruptedOrCleared()
         {
-            Sim sim = Play.NewGame();
+            Play.NewGame();
             SatView sat = PausedInOrbit();
             int markers = sat.buildings.Count + sat.units.Count;
 
