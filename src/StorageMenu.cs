@@ -27,9 +27,9 @@ namespace Brinetor
             for (int i = 1; i < numOfMatTypes; i++)
             {
                 GameObject go = Instantiate(matItemPrefab, content);
-                MatItemMenu mim = go.GetComponent<MatItemMenu>();
-                mim.Init((Mats.Type)i);
-                mats[i] = mim;
+                MatItemMenu matItem = go.GetComponent<MatItemMenu>();
+                matItem.Init((Mats.Type)i);
+                mats[i] = matItem;
             }   
         }
 
