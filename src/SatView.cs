@@ -144,8 +144,8 @@ namespace Brinetor {
             //loop all nukes
             for (int i = nukeList.Count - 1; i >= 0; i--) {
                 //if we no longer have units on the tile remove from memory
-                if (UnitManager.instance.UnitsOnTile(nukeList[i], false).Length == 0 && units.TryGetValue(nukeList[i], out SatUnit position)) {
-                    unitPool.Return(position.gameObject);
+                if (UnitManager.instance.UnitsOnTile(nukeList[i], false).Length == 0 && units.TryGetValue(nukeList[i], out SatUnit satUnit)) {
+                    unitPool.Return(satUnit.gameObject);
                     units.Remove(nukeList[i]);
                     nukeList.RemoveAt(i);
                 }
