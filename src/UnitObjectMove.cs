@@ -597,18 +597,18 @@ namespace Brinetor
             RaycastHit[] hits = Physics.SphereCastAll(new Ray(transform.position, Vector3.down), 0.03f, 0.01f, 1 << 10);
             if (hits.Length > 1)
             {//at least one is not the unit itself
-                int num = 0;
+                int neighbours = 0;
                 Vector3 evasion = Vector3.zero;//from all others moving in this direction
                 foreach (RaycastHit hit in hits)
                 {
                     if (hit.collider.gameObject != gameObject)
                     {//should ignore self
-                        num++;
+                        neighbours++;
                         Vector3 other = transform.position - hit.transform.position;
                         // Sums horizontal offsets away from up to five neighbours.
                         other[1] = 0f;//only two dimensional
                         evasion += other;
-                        if (num > 4)
+                        if (neighbours > 4)
                         {
                             break;
                         }
