@@ -22,19 +22,19 @@ namespace Brinetor
                 // with nothing active stays hidden. All other panels close.
                 if (category == (int)sa.category)
                 {
-                    bool on = true;
+                    bool empty = true;
 
                     for (int i = 0; i < sa.transform.childCount; i++)
                     {
                         if (sa.transform.GetChild(i).gameObject.activeSelf)
                         {
-                            on = false;
+                            empty = false;
                             break;
                         }
                     }
 
 
-                    sa.gameObject.SetActive(!on);
+                    sa.gameObject.SetActive(!empty);
                 }
                 else
                 {
