@@ -58,13 +58,11 @@ namespace Brinetor
             }
 
             Vector2 keys = ArrowKeys();
-            float longitude = keys.x;
-            float latitude = keys.y;
-            if (longitude != 0f || latitude != 0f)
+            if (keys.x != 0f || keys.y != 0f)
             {
                 Vector3 aim = camTarget.position;
-                float lon = Mathf.Atan2(aim.z, aim.x) * Mathf.Rad2Deg + longitude * aimSpeed * Time.deltaTime;
-                float lat = Mathf.Atan2(aim.y, Mathf.Sqrt(aim.x * aim.x + aim.z * aim.z)) * Mathf.Rad2Deg + latitude * aimSpeed * Time.deltaTime;
+                float lon = Mathf.Atan2(aim.z, aim.x) * Mathf.Rad2Deg + keys.x * aimSpeed * Time.deltaTime;
+                float lat = Mathf.Atan2(aim.y, Mathf.Sqrt(aim.x * aim.x + aim.z * aim.z)) * Mathf.Rad2Deg + keys.y * aimSpeed * Time.deltaTime;
                 camTarget.position = SurfaceVec(lon * Mathf.Deg2Rad, Mathf.Clamp(lat, -maxLatitude, maxLatitude) * Mathf.Deg2Rad, radius);
             }
 
