@@ -87,8 +87,7 @@ namespace Brinetor
             {
                 return;
             }
-            Vector3 envOffset;
-            envOffset = Ground.instance.patch.EdgeSituationAddVector(unitObject.unit.worldX);
+            Vector3 envOffset = Ground.instance.patch.EdgeSituationAddVector(unitObject.unit.worldX);
             target = WorldPos(targetVariation) + envOffset;//this doesnt change
             // The edge offset jumped with the patch change, so the unit is placed at the new
             // target instead of walking across the jump.
