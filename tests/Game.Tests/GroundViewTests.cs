@@ -35,7 +35,7 @@ namespace Game.Tests
             return SimManager.instance.transform.parent.Find(name).GetComponent<T>();
         }
 
-        // ---- Job 1: rally points ----
+        // ---- Rally points ----
 
         [Fact]
         public void RallyPointSetByClickSendsIdleUnitsThereAndShowsItsLine()
@@ -135,7 +135,7 @@ namespace Game.Tests
             Assert.Equal(start.y, Ground.instance.patch.center.y);
         }
 
-        // ---- Job 2: overlays and routes ----
+        // ---- Overlays and routes ----
 
         [Fact]
         public void HealthbarKeyCyclesTheUnderlineStyle()
@@ -218,7 +218,7 @@ namespace Game.Tests
             Assert.Equal(1, LongArrows.instance.arrows.Count(a => a.active));
         }
 
-        // ---- Job 3: the path debugger ----
+        // ---- The path debugger ----
 
         [Fact]
         public void PathDebuggerShowsWhatEachModeNames()
@@ -253,7 +253,7 @@ namespace Game.Tests
             Assert.Contains(action.path, p => Helpers.Shown(p, Color.red));
         }
 
-        // ---- Job 4: effects and small views ----
+        // ---- Effects and small views ----
 
         [Fact]
         public void SelectorScalesWithZoomTorchesLightAtNightEffectsReturnAndLeaksAreSwept()
