@@ -9,9 +9,8 @@ namespace Brinetor
     public class Mats
     {
         /// <summary>
-        /// Saved by number. none must stay 0: loops start at 1 to skip it. The order also meets
-        /// the raw indices in Unit: ammo at 7 (quiver), 17 (ammoBox), 22 (explosives). ActionEquip
-        /// walks from the top down, so elite armor comes before veteran armor.
+        /// Saved by number. none must stay 0: loops start at 1 to skip it. ActionEquip walks from
+        /// the top down, so elite armor comes before veteran armor.
         /// </summary>
         public enum Type
         {
