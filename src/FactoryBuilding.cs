@@ -20,9 +20,9 @@ namespace Brinetor
         }
 
         /// <summary>
-        /// A batch starts when the inputs are stored and there is room for the outputs, and runs
-        /// faster with more workers at work. Its inputs are taken at the start and its outputs
-        /// stored at the end.
+        /// A batch starts when the inputs are stored and there is room for the outputs that the
+        /// storage allows, and runs faster with more workers at work. Its inputs are taken at the
+        /// start and its allowed outputs stored at the end.
         /// </summary>
         public override void Advance(float stepTime)
         {
@@ -55,33 +55,38 @@ namespace Brinetor
                 production = 0f;
                 foreach (BuildingBlueprint.MatAmount output in blueprint.outputs)
                 {
-                    storage.AddMats(output.mat, output.amount);
+                    if (storage.enabled[(int)output.mat])
+                    {
+                        storage.AddMats(output.mat, output.amount);
+                    }
                 }
             }
         }
 
         /// <summary>
-        /// Every input stored and room for every output.
+        /// Every input stored, at least one output allowed and room for every allowed output.
         /// </summary>
         public bool ReadyToProduce()
         {
             BuildingBlueprint blueprint = GetBlueprint();
-            if (blueprint.outputs.Count == 0)
-            {
-                return false;
-            }
             if (MissingMats().Length > 0)
             {
                 return false;
             }
+            bool allowed = false;
             foreach (BuildingBlueprint.MatAmount output in blueprint.outputs)
             {
+                if (!storage.enabled[(int)output.mat])
+                {
+                    continue;
+                }
+                allowed = true;
                 if (storage.NumOfMats(output.mat, MatContainer.MatAmountParam.freeStorage) < output.amount)
                 {
                     return false;
                 }
             }
-            return true;
+            return allowed;
         }
 
         /// <summary>

@@ -33,8 +33,9 @@ namespace Brinetor
         }
 
         /// <summary>
-        /// The select button (left): a click selects the unit under the mouse, else the building,
-        /// giant or resource tile there, and clears the selection on bare ground; a drag in the
+        /// The select button (left): a click selects a unit under the mouse (repeated clicks take
+        /// each unit there in turn, then the building), else the building, giant or resource tile
+        /// there, and clears the selection on bare ground; a drag in the
         /// ground view selects the units in the box between press and release. Shift adds to the
         /// selected units (a click on a selected unit takes it out). Runs after every tool's
         /// Update, so a click a tool used up in its Update (SuspendClick) is skipped.
@@ -117,6 +118,19 @@ namespace Brinetor
         void Click(bool add)
         {
             Unit unit = UnitUnderMouse();
+            if (unit != null && !add)
+            {
+                // Repeated clicks on one tile take each unit there in turn, after the last unit
+                // the building there, else the first unit again.
+                Unit[] units = UnitsUnderMouse();
+                int next = units.Length;
+                while (next > 0 && !selectedUnits.Contains(units[next - 1]))
+                {
+                    next--;
+                }
+                bool building = next == units.Length && BuildingManager.instance.GetBuilding(units[0].point, false) != null;
+                unit = building ? null : units[next % units.Length];
+            }
             if (unit != null)
             {
                 if (add && selectedUnits.Contains(unit))
@@ -296,11 +310,7 @@ namespace Brinetor
         /// </summary>
         public Unit UnitUnderMouse()
         {
-            Point point = GameManager.instance.PointUnderMouse();
-            if (point == null)
-                return null;
-
-            Unit[] units = System.Array.FindAll(UnitManager.instance.UnitsOnTile(point, false), u => !(u.CurrentAction() is ActionBoardSpaceShuttle board && board.waitingOnRamp));
+            Unit[] units = UnitsUnderMouse();
             if (units.Length == 0)
                 return null;
 
@@ -310,6 +320,16 @@ namespace Brinetor
                     return unit;
             }
             return units[0];
+        }
+
+        // The units that a click on the tile under the mouse can select.
+        Unit[] UnitsUnderMouse()
+        {
+            Point point = GameManager.instance.PointUnderMouse();
+            if (point == null)
+                return new Unit[0];
+
+            return System.Array.FindAll(UnitManager.instance.UnitsOnTile(point, false), u => !(u.CurrentAction() is ActionBoardSpaceShuttle board && board.waitingOnRamp));
         }
 
         /// <summary>

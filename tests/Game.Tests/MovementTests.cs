@@ -137,6 +137,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void RepeatedClicksOnOneTileSelectEachUnitThereThenTheBuilding()
+        {
+            Sim sim = Play.NewGame();
+            Building storage = Open(sim, Building.Type.mediumStorage, new Point(66, 46));
+            Unit[] units = Enumerable.Range(0, 3).Select(i => New(Unit.Type.recruit, storage.point)).ToArray();
+            Arrive(sim, units);
+            Pause();
+
+            List<Unit> picked = new List<Unit>();
+            for (int i = 0; i < 3; i++)
+            {
+                Play.Click(storage.point, 0);
+                picked.Add(Assert.Single(Select.instance.selectedUnits));
+            }
+            Assert.Equal(units.OrderBy(u => u.ID), picked.OrderBy(u => u.ID));
+            Play.Click(storage.point, 0);
+            Assert.Empty(Select.instance.selectedUnits);
+            Assert.Same(storage, Select.instance.selectedBuilding);
+            Play.Click(storage.point, 0);
+            Assert.Equal(new[] { picked[0] }, Select.instance.selectedUnits);
+        }
+
+        [Fact]
         public void GroupScattersRoundTheClickedPoint()
         {
             Sim sim = Play.NewGame();

@@ -87,6 +87,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AShipyardWithOnlyRaftsAllowedMakesRaftsAndOffersThem()
+        {
+            Sim sim = Play.NewGame();
+            FactoryBuilding shipyard = Open<FactoryBuilding>(sim, Building.Type.shipyard, new Point(54, 56));
+            Mats.Type[] forbidden = { Mats.Type.barge, Mats.Type.baloon, Mats.Type.zeppelin, Mats.Type.gunboat };
+            StorageMenu panel = Play.Panel(shipyard);
+            foreach (Mats.Type mat in forbidden)
+                panel.mats[(int)mat].ToggleAllowed();
+            shipyard.storage.AddMats(Mats.Type.wood, 10);
+            New(sim, Unit.Type.housekeeper, new Point(56, 55)).SetWorkplace(shipyard);
+            New(sim, Unit.Type.housekeeper, new Point(56, 57)).SetWorkplace(shipyard);
+            Assert.True(Play.RunUntil(() => Stored(shipyard, Mats.Type.raft) == 1, 4000));
+            Assert.All(forbidden, mat => Assert.Equal(0, Stored(shipyard, mat)));
+
+            Unit driver = New(sim, Unit.Type.housekeeper, new Point(57, 56));
+            Play.Choose(shipyard.point, new[] { driver }, "Pick up raft");
+            Assert.True(Play.RunUntil(() => driver.IsSeatedCrew()));
+            Assert.Equal(Unit.Type.raft, driver.inVehicle.type);
+            // The workers fetch wood and go on making rafts.
+            Assert.True(Play.RunUntil(() => Stored(shipyard, Mats.Type.raft) == 1, 4000));
+        }
+
+        [Fact]
         public void ADriverAndPassengersRideATruckAndGetOffButTheDriver()
         {
             Sim sim = Play.NewGame();
