@@ -117,20 +117,7 @@ namespace Brinetor
 
         void Click(bool add)
         {
-            Unit unit = UnitUnderMouse();
-            if (unit != null && !add)
-            {
-                // Repeated clicks on one tile take each unit there in turn, after the last unit
-                // the building there, else the first unit again.
-                Unit[] units = UnitsUnderMouse();
-                int next = units.Length;
-                while (next > 0 && !selectedUnits.Contains(units[next - 1]))
-                {
-                    next--;
-                }
-                bool building = next == units.Length && BuildingManager.instance.GetBuilding(units[0].point, false) != null;
-                unit = building ? null : units[next % units.Length];
-            }
+            Unit unit = add ? UnitUnderMouse() : NextUnitUnderMouse();
             if (unit != null)
             {
                 if (add && selectedUnits.Contains(unit))
@@ -320,6 +307,24 @@ namespace Brinetor
                     return unit;
             }
             return units[0];
+        }
+
+        // Repeated clicks on one tile take each unit there in turn: the unit after the last
+        // selected one; after the last unit null when a building stands there (the click takes
+        // the building), else the first unit again. Null with no unit there.
+        Unit NextUnitUnderMouse()
+        {
+            Unit[] units = UnitsUnderMouse();
+            int next = units.Length;
+            while (next > 0 && !selectedUnits.Contains(units[next - 1]))
+            {
+                next--;
+            }
+            if (next == units.Length && (next == 0 || BuildingManager.instance.GetBuilding(units[0].point, false) != null))
+            {
+                return null;
+            }
+            return units[next % units.Length];
         }
 
         // The units that a click on the tile under the mouse can select.
