@@ -309,18 +309,18 @@ namespace Brinetor
             return units[0];
         }
 
-        // Repeated clicks on one tile take each unit there in turn: the unit after the last
-        // selected one; after the last unit null when a building stands there (the click takes
-        // the building), else the first unit again. Null with no unit there.
+        // Repeated clicks on one tile take each unit there in turn, from the one unit that the last
+        // click selected: with exactly that unit selected and it on the tile, the unit after it;
+        // after the last unit null when a building stands there (the click takes the building),
+        // else the first unit again. In every other case the first unit there. Null with no unit.
         Unit NextUnitUnderMouse()
         {
             Unit[] units = UnitsUnderMouse();
-            int next = units.Length;
-            while (next > 0 && !selectedUnits.Contains(units[next - 1]))
-            {
-                next--;
-            }
-            if (next == units.Length && (next == 0 || BuildingManager.instance.GetBuilding(units[0].point, false) != null))
+            if (units.Length == 0)
+                return null;
+
+            int next = selectedUnits.Count == 1 ? System.Array.IndexOf(units, selectedUnits[0]) + 1 : 0;
+            if (next == units.Length && BuildingManager.instance.GetBuilding(units[0].point, false) != null)
             {
                 return null;
             }

@@ -157,6 +157,12 @@ namespace Game.Tests
             Assert.Same(storage, Select.instance.selectedBuilding);
             Play.Click(storage.point, 0);
             Assert.Equal(new[] { picked[0] }, Select.instance.selectedUnits);
+
+            // After a box takes all three, a click takes the first unit alone.
+            Drag(new Point(storage.point.x - 4, storage.point.y - 4), new Point(storage.point.x + 4, storage.point.y + 4), 0);
+            Assert.Equal(3, Select.instance.selectedUnits.Count);
+            Play.Click(storage.point, 0);
+            Assert.Equal(new[] { picked[0] }, Select.instance.selectedUnits);
         }
 
         [Fact]
