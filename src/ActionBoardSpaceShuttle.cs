@@ -24,7 +24,7 @@ namespace Brinetor
             base.Advance(stepTime);
             // The pad has left the sim (or a save was loaded without it): the base completed
             // this action.
-            if (!SimManager.instance.sim.simData.buildings.ContainsKey(buildingPoint))
+            if (!base.IsStillValid())
             {
                 return;
             }

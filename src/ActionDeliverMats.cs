@@ -44,7 +44,7 @@ namespace Brinetor
         {
             base.Advance(stepTime);           
             // The building has left the sim: the base completed this action.
-            if (!SimManager.instance.sim.simData.buildings.ContainsKey(buildingPoint))
+            if (!base.IsStillValid())
             {
                 return;
             }

@@ -31,7 +31,7 @@ namespace Brinetor
 		{
 			base.Advance(stepTime);
 			// The building has left the sim: the base completed this action.
-			if (!SimManager.instance.sim.simData.buildings.ContainsKey(buildingPoint)) { return; }
+			if (!base.IsStillValid()) { return; }
 			
 			if(unit.point != building.point)
 			{
