@@ -70,6 +70,9 @@ namespace Game.Tests
         {
             Play.NewGame();
             CityHallBuilding noMayor = (CityHallBuilding)Play.Ready(HallPoint, Building.Type.cityHall);
+            // Read before the hall's first worker search, which takes a refugee from the camp.
+            Assert.True(Play.RunUntil(() => noMayor.decision == 0, 5));
+            Assert.Equal("No mayor!", noMayor.Decision());
             // Inside the hill: its mayor can walk to nothing from it.
             CityHallBuilding enclosed = (CityHallBuilding)Play.Ready(new Point(66, 76), Building.Type.cityHall);
             Unit enclosedMayor = Worker(enclosed, new Point(63, 76));
@@ -79,8 +82,6 @@ namespace Game.Tests
             Unit westMayor = Worker(west, westPoint);
 
             Assert.True(Play.RunUntil(() => west.decision == 6 && enclosed.decision == 6));
-            Assert.Equal(0, noMayor.decision);
-            Assert.Equal("No mayor!", noMayor.Decision());
             Assert.Equal("Not enough workers!", enclosed.Decision());
             Assert.Empty(enclosedMayor.actions);
             Assert.Null(BuildingManager.instance.FindBuildingInRange(enclosed.point, 10, Building.Type.smallCamp));
